@@ -1,0 +1,51 @@
+using Valdaro.Core;
+using UnityEngine;
+
+namespace Valdaro.Gameplay
+{
+    public abstract class ParticleSystemAudioEmitter : MonoBehaviour
+    {
+        int _numberOfParticles;
+
+        bool _enabled = true;
+        
+        Camera _camera;
+
+        protected ParticleSystem ParticleSystem;
+        protected Services.ISoundManager SoundManager;
+
+        void Start()
+        {
+            ParticleSystem = GetComponent<ParticleSystem>();
+            SoundManager = this.GetSoundManager();
+            _camera = this.GetGameManager().Session.GameCamera.Camera;
+
+            var gameManager = this.GetGameManager();
+            gameManager.Paused += (o) => _enabled = false;
+            gameManager.UnPaused += () => _enabled = true;
+            gameManager.GameOver += (o) => _enabled = false;
+            gameManager.SessionRestarted += (o) => _enabled = true;
+            gameManager.StageLoaded += (o) => _enabled = true;
+            gameManager.StageCompleted += (o) => _enabled = false;
+        }
+
+        void Update()
+        {
+            // Sound plays only when the particle count rises since the last frame, which is how a
+            // new burst is detected.
+            if (_enabled && ParticleSystem.particleCount > _numberOfParticles)
+            {
+                // Despite its name, this value is the vertical screen position divided by screen
+                // height, so 0 to 1 means on screen vertically.
+                var screenX = _camera.WorldToScreenPoint(transform.position).y / Screen.height;
+                if (screenX >= 0 && screenX <= 1) PlaySFX();
+            }
+
+            // Updated even while disabled, so a burst during a pause does not trigger sound on
+            // resume.
+            _numberOfParticles = ParticleSystem.particleCount;
+        }
+
+        protected abstract void PlaySFX();
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace Valdaro.Visuals
+{
+    /// <summary>
+    /// Camera framing values used to place and cull gameplay objects.
+    /// </summary>
+    public interface IGameCamera
+    {
+        Rect DefaultBounds { get; }
+        float AdjustmentOffset { get; }
+        Camera Camera { get; }
+        float ScreenMultiplier { get; }
+        float OutsideViewDistance { get; }
+
+        /// <summary>
+        /// Returns the visible rectangle for a given orthographic size, so callers can test a size
+        /// before applying it.
+        /// </summary>
+        Rect CalcViewBounds(float orthoSize);
+    }
+}

@@ -162,7 +162,7 @@ namespace Valdaro.Gameplay
             var platformDis = MoveTowardsPlatform(_targetPlatform);
             // While dropping off, any active input with room left allows switching to a pickup on
             // the way.
-            if (_gameManager.CurrentInput != ValdaroInput.None && _lift.HasAnyRoom)
+            if (_gameManager.CurrentInput != MoveInput.None && _lift.HasAnyRoom)
             {
                 DecideTarget(this._targetLevel);
             }

@@ -6,6 +6,7 @@ namespace Valdaro.Gameplay
     using Fox.Extensions;
     using JetBrains.Annotations;
     using Valdaro.Core;
+    using Valdaro.Services;
     using UnityEngine;
 
     /// <summary>

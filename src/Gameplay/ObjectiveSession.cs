@@ -68,8 +68,8 @@ namespace Valdaro.Gameplay
             Setup(session, objective);
 
 
-            // Generated requirements are made once, on the first record only; a restart creates a
-            // fresh record without them, so Requirements would then return null in Generated mode.
+            // Generated requirements are made once, on the first record; a restart's fresh record
+            // takes them over in Setup.
             if (objective.GenerationMode == ObjectiveRequirementMode.Generated)
                 _activeSession.GeneratedRequirements =
                     Objective.GenerateObjectiveRequirements(allPassengers, recentlyUnlocked);
@@ -168,7 +168,7 @@ namespace Valdaro.Gameplay
         /// <param name="objective"> The state data for the objective running on the stage</param>
         void Setup(IStageSession session, Objective objective)
         {
-            _sessions.Add(new ObjectiveSessionData(session, objective));
+            _sessions.Add(new ObjectiveSessionData(session, objective) { GeneratedRequirements = _activeSession?.GeneratedRequirements });
             _activeSession = _sessions.Last();
             _isDestroyed = false;
 
@@ -195,6 +195,7 @@ namespace Valdaro.Gameplay
         /// </summary>
         public void Activate(int lives)
         {
+            _activeSession.NumberOfLives = lives;
             foreach (var level in Levels)
                 level.Activate();
         }

@@ -3,7 +3,6 @@ using System.IO;
 using Fox.Extensions;
 using JetBrains.Annotations;
 using Valdaro.Core;
-using Valdaro.Core.ContentManager;
 using Valdaro.Gameplay;
 using UnityEngine;
 
@@ -31,7 +30,7 @@ namespace Valdaro.Services
 
                 // Next bonus is the last one plus HoursBetweenBonuses; the result goes negative
                 // once that time has passed.
-                DateTime nextBonus = _coinStore.LastDailyBonus.TimeStamp.AddHours(GameConstants.HoursBetweenBonuses);
+                DateTime nextBonus = _coinStore.LastDailyBonus.TimeStamp.AddHours(ContentManager.GameConstants.HoursBetweenBonuses);
                 return nextBonus - DateTime.UtcNow;
             }
         }
@@ -47,7 +46,7 @@ namespace Valdaro.Services
                 }
                 // Fraction of the interval passed, e.g. with 24 hours between bonuses and 6 left
                 // it is 1 - 6/24 = 0.75.
-                return 1 - (float) (timeSpan.Value.TotalHours / GameConstants.HoursBetweenBonuses);
+                return 1 - (float) (timeSpan.Value.TotalHours / ContentManager.GameConstants.HoursBetweenBonuses);
             }
         }
 
@@ -93,7 +92,7 @@ namespace Valdaro.Services
             // Seeds the starting balance when the store was created rather than loaded.
             if (this.ReadDataOrDefault(CoinStoreFile, out _coinStore, _gameManager.UseReleaseSecurity))
             {
-                AddBalance(GameConstants.StartValues.InitialCoinBalance, BalanceChangeReason.InitialCoins);
+                AddBalance(ContentManager.GameConstants.StartValues.InitialCoinBalance, BalanceChangeReason.InitialCoins);
             }
         }
 
@@ -104,7 +103,7 @@ namespace Valdaro.Services
                 return;
             }
 
-            CoinBalanceChangedData data = _coinStore.AddFacebookBonus(GameConstants.FacebookConnectionBonusCoins);
+            CoinBalanceChangedData data = _coinStore.AddFacebookBonus(ContentManager.GameConstants.FacebookConnectionBonusCoins);
             
             BalanceChanged.SafeInvoke(data);
 
@@ -151,7 +150,7 @@ namespace Valdaro.Services
 
         public void ClaimDailyBonus(bool wasDoubled)
         {
-            int bonus = GameConstants.DailyBonusCoins * (wasDoubled ? 2 : 1);
+            int bonus = ContentManager.GameConstants.DailyBonusCoins * (wasDoubled ? 2 : 1);
 
             CoinBalanceChangedData data = _coinStore.AddDailyBonus(bonus);
 
@@ -210,7 +209,7 @@ namespace Valdaro.Services
 
         public CoinGroupSetup GetCoinsForGroup(CoinPurchaseGroup group)
         {
-            return GameConstants.GetCoinsForGroup(group);
+            return ContentManager.GameConstants.GetCoinsForGroup(group);
         }
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using Valdaro.Core.ContentManager;
+using Valdaro.Core;
 using Newtonsoft.Json;
 
 namespace Valdaro.Services
@@ -32,7 +32,7 @@ namespace Valdaro.Services
                 // clock zone changes do not shift the window.
                 var delta = DateTime.UtcNow - LastDailyBonus.TimeStamp;
                 var hours = delta.TotalHours;
-                return hours < GameConstants.HoursBetweenBonuses;
+                return hours < ContentManager.GameConstants.HoursBetweenBonuses;
             }
         }
 

@@ -273,6 +273,7 @@ namespace Valdaro.Services
 			_analyticsManager = this.GetAnalyticsManager();
 			_leaderboardService = this.GetExternalLeaderboardService();
 			_storeService = this.GetStoreService();
+			_facebook = this.GetFacebookService();
 
 			_storeService.OwnedProductConfirmed += ProductRestored;
 
@@ -927,7 +928,7 @@ namespace Valdaro.Services
 				if (minSpawnInterval <= 0)
 				{
 					// Weighted objectives spawn everyone on start..
-					yield break;
+					continue;
 				}
 
 				// Wait before we spawn another passenger.
@@ -1711,8 +1712,7 @@ namespace Valdaro.Services
 						return false;
 					}
 					break;
-				case ReviveMethod.WatchAd:
-				case ReviveMethod.FirstAttempt:
+				case ReviveMethod.WatchedAd:
 					break;
 			}
 			// Game revived here, reset the game.

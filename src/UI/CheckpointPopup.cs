@@ -44,7 +44,7 @@ namespace Valdaro.UI {
                 // An advert runs only when there have been at least 5 play presses, ads are not
                 // disabled, and the flag is on. The press counter is reset only inside the advert
                 // callback.
-                if (_gameManager.UserStats.CurrentPlayButtonPresses >= 5 && !_gameManager.UserStats.AdsDisabled && GameConstants.UseAdsEveryXPlay)
+                if (_gameManager.UserStats.CurrentPlayButtonPresses >= 5 && !_gameManager.UserStats.AdsDisabled && ContentManager.GameConstants.UseAdsEveryXPlay)
                 {
                     _soundManager.PlayClip("MainMenuPlay");
                     // The game continues from inside this callback, whatever the result. If the
@@ -65,7 +65,7 @@ namespace Valdaro.UI {
             
             _resumeButton.SafeAddListenerWithTap(() => {
                 Hide( false);
-                if (_gameManager.UserStats.CurrentPlayButtonPresses >= 5 && !_gameManager.UserStats.AdsDisabled && GameConstants.UseAdsEveryXPlay)
+                if (_gameManager.UserStats.CurrentPlayButtonPresses >= 5 && !_gameManager.UserStats.AdsDisabled && ContentManager.GameConstants.UseAdsEveryXPlay)
                 {
                     _soundManager.PlayClip("MainMenuPlay");
                     _adsManager.ShowAd(null, (session, result) => {

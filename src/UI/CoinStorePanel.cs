@@ -53,6 +53,7 @@ namespace Valdaro.UI
 			_adsManager = this.GetAdsManager();
 			_analyticsManager = this.GetAnalyticsManager();
 			_storeService = this.GetStoreService();
+			_facebook = this.GetFacebookService();
 			_soundManager = this.GetSoundManager();
 			_gameManager = this.GetGameManager();
 			_screenManager = this.GetScreenManager();

@@ -71,7 +71,7 @@ namespace Valdaro.UI
         private LiftSelectorConfiguration _selectorConfig;
 
         [UsedImplicitly, SerializeField]
-        private Animation _titleAnimation;
+        private UnityEngine.Animation _titleAnimation;
 
         [UsedImplicitly, SerializeField]
         private CanvasGroup _subtitleCanvasGroup;

@@ -10,7 +10,6 @@ using I2.Loc;
 using JetBrains.Annotations;
 using Valdaro.Core;
 using Valdaro.Gameplay;
-using Valdaro.Physics.Lift;
 using Valdaro.Services;
 using Valdaro.User;
 using TMPro;
@@ -177,7 +176,7 @@ namespace Valdaro.UI
         {
             if (_pauseButton != null)
             {
-                _pauseButton.SafeAddListenerWithTap(() => { _gameManager.Pause(userInitiated: true); });
+                _pauseButton.SafeAddListenerWithTap(() => { _gameManager.Pause(usePausePanel: true); });
             }
 
             _skipObjectiveButton.SafeAddListenerWithTap(() =>
@@ -282,7 +281,7 @@ namespace Valdaro.UI
             if (!paused && _gameManager.StageSession != null && _gameManager.StageSession.IsRunning &&
                 !_gameManager.StageSession.Stage.IsTutorial)
             {
-                _gameManager.Pause(userInitiated: true);
+                _gameManager.Pause(usePausePanel: true);
             }
         }
 

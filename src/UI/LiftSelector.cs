@@ -2,7 +2,6 @@ using DG.Tweening;
 using Fox;
 using Fox.Extensions;
 using Valdaro.Core;
-using Valdaro.Core.ContentManager.Lifts;
 using Valdaro.Services;
 using Valdaro.User;
 using Valdaro.Visuals;
@@ -52,7 +51,7 @@ namespace Valdaro.UI
         {
             get
             {
-                return Constants.GetSpeedUpgradeCost(_currentSelected.Lift);
+                return ContentManager.Lifts.Constants.GetSpeedUpgradeCost(_currentSelected.Lift);
             }
         }
 
@@ -60,7 +59,7 @@ namespace Valdaro.UI
         {
             get
             {
-                return Constants.GetCapacityUpgradeCost(_currentSelected.Lift);
+                return ContentManager.Lifts.Constants.GetCapacityUpgradeCost(_currentSelected.Lift);
             }
         }
 

@@ -101,7 +101,7 @@ namespace Valdaro.UI
 
         [UsedImplicitly]
         [SerializeField]
-        private Animation _logoAnimation = null;
+        private UnityEngine.Animation _logoAnimation = null;
 
         [UsedImplicitly]
         [SerializeField]
@@ -173,7 +173,7 @@ namespace Valdaro.UI
 
         public RectTransform BottomButtonsRect => _bottomButtonsRect;
 
-        public Animation LogoAnimation => _logoAnimation;
+        public UnityEngine.Animation LogoAnimation => _logoAnimation;
 
         public CanvasGroup CoinTallyCanvasGroup => _coinTallyCanvasGroup;
 

@@ -74,7 +74,7 @@ namespace Valdaro.UI
                 // re-enable adds another tap handler.
                 glow.SafeAddListenerWithTap(() => 
                     this.GetScreenManager().ShowPopup<BioPopup>()
-                        .Init(_unlockVariationId, _unlockColorId));
+                        .Init(_unlockVariationId, _unlockColorId, null));
             }
         }
     }

@@ -2,7 +2,6 @@ using Fox.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Valdaro.Data;
 using Valdaro.Gameplay;
 using DG.Tweening;
 using UnityEngine.Scripting;

@@ -9,7 +9,6 @@ using Fox.Extensions;
 using Fox.Helpers;
 using I2.Loc;
 using Valdaro.Core;
-using Valdaro.Core.ContentManager;
 using Valdaro.Services;
 using TMPro;
 using UnityEngine;
@@ -276,7 +275,7 @@ namespace Valdaro.UI
             popup.Init(LocalizationManager.GetTranslation("Popups/PrePermissionHead" + req.TriggerValue), LocalizationManager.GetTranslation("Popups/PrePermissionText" + req.TriggerValue), LocalizationManager.GetTranslation("Popups/PrePermissionSubmit" + req.TriggerValue), LocalizationManager.GetTranslation("Popups/PrePermissionCancel" + req.TriggerValue),
                 () =>
                 {
-                    _notificationsManager.ConsumeQueuedNotification(req);
+                    _notificationsManager.ConsumeQueuedNotification(req, true);
 
                     // The system permission request is delayed 0.5s, after the popup has been
                     // dismissed.
@@ -286,7 +285,7 @@ namespace Valdaro.UI
                     _currentPopup = null;
                 }, () =>
                 {
-                    _notificationsManager.ConsumeQueuedNotification(req, isAccepted: false);
+                    _notificationsManager.ConsumeQueuedNotification(req, false);
 
                     _liftSelector.Resume();
                     _currentPopup = null;
@@ -316,7 +315,7 @@ namespace Valdaro.UI
             
             // Counts the label from the base amount to twice that, for example 50 to 100 coins if
             // DailyBonusCoins is 50.
-            label.CountLabelToValue(GameConstants.DailyBonusCoins, GameConstants.DailyBonusCoins * 2, 1f, 0.4f, true, false, string.Empty, " " + ScriptLocalization.CoinStore.Coins);
+            label.CountLabelToValue(ContentManager.GameConstants.DailyBonusCoins, ContentManager.GameConstants.DailyBonusCoins * 2, 1f, 0.4f, true, false, string.Empty, " " + ScriptLocalization.CoinStore.Coins);
 
             Delay(0.4f, () =>
             {
@@ -335,7 +334,7 @@ namespace Valdaro.UI
                     _soundManager.PlayClip("CounterUpEnd");
                 });
 
-                _analyticsManager.ReportAdWatchToDoubleGift(GameConstants.DailyBonusCoins);
+                _analyticsManager.ReportAdWatchToDoubleGift(ContentManager.GameConstants.DailyBonusCoins);
             });
         }
 
@@ -367,7 +366,7 @@ namespace Valdaro.UI
 
             _doubleCoinsButton.transform.parent.gameObject.SetActive(true);
             _dailyCoinLabel.gameObject.SetActive(true);
-            _dailyCoinLabel.text = $"{GameConstants.DailyBonusCoins.ToString()} {ScriptLocalization.CoinStore.Coins}";
+            _dailyCoinLabel.text = $"{ContentManager.GameConstants.DailyBonusCoins.ToString()} {ScriptLocalization.CoinStore.Coins}";
             TextMeshProUGUI subLabel = _dailyCoinLabel.transform.GetChild(0).GetComponent<TextMeshProUGUI>();
             subLabel.alpha = 0f;
             subLabel.DOFade(1f, 1f).SetDelay(0.5f);

@@ -152,8 +152,8 @@ namespace Valdaro.UI
             _stageCompletedHeadLabel.text = headText;
             _stageCompletedHeadBackLabel.text = headText;
 
-            _stageCompletedHeadLabel.GetComponent<Animation>().Play();
-            _stageCompletedHeadBackLabel.GetComponent<Animation>().Play();
+            _stageCompletedHeadLabel.GetComponent<UnityEngine.Animation>().Play();
+            _stageCompletedHeadBackLabel.GetComponent<UnityEngine.Animation>().Play();
             
             if (!isBackNav)
             {

@@ -6,7 +6,6 @@ using Valdaro.Core;
 using Valdaro.Services;
 using UnityEngine;
 using UnityEngine.UI;
-using Extensions = Valdaro.Core.Extensions;
 
 namespace Valdaro.UI {
 	public class TowerProgressVisualiser : FoxBase {

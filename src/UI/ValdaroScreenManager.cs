@@ -11,8 +11,6 @@ namespace Valdaro.UI
     using Fox.UI;
     using I2.Loc;
     using JetBrains.Annotations;
-    using PartnerProgram;
-    using StateManager;
     using UnityEngine;
     using UnityEngine.SceneManagement;
     using UnityEngine.UI;
@@ -236,7 +234,7 @@ namespace Valdaro.UI
                 yield return null;
             }
             var cb = FindObjectOfType<CutsceneController>();
-            cb.StartCutscene(() => { ShowScreen<EndSharePanel>(); });
+            cb.StartCutscene(() => { ShowScreen<EndPanel>(); });
         }
 
         private void HandleStageCompletedAdResult(StageOutroCompletedData data)

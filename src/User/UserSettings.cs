@@ -51,6 +51,7 @@ namespace Valdaro.User
             }
         }
         
+        [JsonIgnore]
         public PropertyInfo[] Properties
         {
             // Reflection result cached per instance; HasChanges walks every public property in it.

@@ -21,6 +21,7 @@ namespace Valdaro.Visuals
     [UsedImplicitly]
     public void Init(string userId)
     {
+      _facebook = this.GetFacebookService();
       // The picture loads into the image asynchronously while the first name is set at once.
       _facebook.WaitForProfileImage(userId, _headImage);
       _userNameLabel.text = _facebook.GetFriendById(userId).FirstName;

@@ -67,7 +67,7 @@ namespace UnityEngine
         private static float Wrap360(float a)
         {
             a %= 360f;
-            return a < 0f ? a + 360f : a;
+            return a < 0f ? a + 360f : a + 0f;
         }
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace Valdaro.Core
+{
+	/// <summary>
+	/// A lift model: its stats, names and visual prefab.
+	/// </summary>
+	public interface ILiftProfile
+	{
+		string Id { get; }
+		string Name { get; }
+		string SafeName { get; }
+		string ReadableId { get; }
+		int Capacity { get; }
+		int Speed { get; }
+		int Acceleration { get; }
+		int Decceleration { get; }
+		int MaxCapacity { get; }
+		int MaxSpeed { get; }
+		GameObject Visual { get; }
+	}
+}

@@ -1,0 +1,18 @@
+namespace Valdaro.Gameplay
+{
+    /// <summary>
+    /// Sent when the game pauses; UsePausePanel tells whether the pause screen should show.
+    /// </summary>
+    public class PausedData
+    {
+        public PausedData(IStageSession session, bool usePausePanel)
+        {
+            Session = session;
+            UsePausePanel = usePausePanel;
+        }
+
+        public IStageSession Session { get; private set; }
+
+        public bool UsePausePanel { get; private set; }
+    }
+}

@@ -93,6 +93,13 @@ namespace UnityEngine
                     if (c._stack.Count == 0)
                     {
                         Finish(c);
+                        foreach (Coroutine waiter in _running.ToArray())
+                        {
+                            if (waiter._wait == (object)c && !waiter._done)
+                            {
+                                Advance(waiter);
+                            }
+                        }
                     }
                     continue;
                 }
@@ -103,7 +110,7 @@ namespace UnityEngine
                     continue;
                 }
                 c._wait = y;
-                c._waitFrame = Time.frameCount;
+                c._waitFrame = PlayerLoop.InStep ? Time.frameCount : Time.frameCount - 1;
                 if (y is WaitForSeconds w)
                 {
                     c._waitUntil = Time._time + w._seconds;

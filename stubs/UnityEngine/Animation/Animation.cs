@@ -5,17 +5,19 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         public AnimationClip clip;
-        public bool isPlaying { get; private set; }
+        [System.NonSerialized] private bool _isPlaying;
+
+        public bool isPlaying => _isPlaying;
 
         public bool Play()
         {
-            isPlaying = clip != null;
-            return isPlaying;
+            _isPlaying = clip != null;
+            return _isPlaying;
         }
 
         public void Stop()
         {
-            isPlaying = false;
+            _isPlaying = false;
         }
     }
 

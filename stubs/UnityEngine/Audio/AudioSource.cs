@@ -8,10 +8,10 @@ namespace UnityEngine
 {
     public class AudioSource : Behaviour
     {
-        private bool _playing;
-        private bool _paused;
-        private float _startTime;
-        private float _pausedPosition;
+        [NonSerialized] private bool _playing;
+        [NonSerialized] private bool _paused;
+        [NonSerialized] private float _startTime;
+        [NonSerialized] private float _pausedPosition;
 
         public AudioClip clip;
         public float volume = 1f;

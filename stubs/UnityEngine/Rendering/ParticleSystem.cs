@@ -11,7 +11,9 @@ namespace UnityEngine
         [SerializeField] private bool _prewarm;
         [SerializeField] private Color _startColor = Color.white;
 
-        public bool isPlaying { get; private set; }
+        [NonSerialized] private bool _isPlaying;
+
+        public bool isPlaying => _isPlaying;
         public int particleCount => _particles.Count;
         public MainModule main => new MainModule(this);
 
@@ -19,7 +21,7 @@ namespace UnityEngine
         {
             foreach (var system in Systems(withChildren))
             {
-                system.isPlaying = true;
+                system._isPlaying = true;
             }
         }
 
@@ -27,7 +29,7 @@ namespace UnityEngine
         {
             foreach (var system in Systems(withChildren))
             {
-                system.isPlaying = false;
+                system._isPlaying = false;
             }
         }
 

@@ -9,7 +9,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         [SerializeField] private Material _material;
-        private bool _ownsMaterial;
+        [NonSerialized] private bool _ownsMaterial;
 
         public bool enabled = true;
         public string sortingLayerName = "Default";

@@ -87,7 +87,7 @@ public static class ServiceExtensions
         {
             return cached as T;
         }
-        var service = Object.FindObjectsOfType<MonoBehaviour>().OfType<T>().FirstOrDefault();
+        var service = Object.FindObjectsOfType<MonoBehaviour>(true).OfType<T>().FirstOrDefault();
         _services[typeof(T)] = service as Object;
         return service;
     }

@@ -53,7 +53,7 @@ namespace UnityEngine
                     if (op.TryFinish())
                     {
                         _asyncOps.Remove(op);
-                        op.Finish();
+                        Guard(op.Finish);
                     }
                 }
                 foreach (MonoBehaviour mb in _behaviours.ToArray())
@@ -70,7 +70,10 @@ namespace UnityEngine
                 }
                 RunUpdate("Update");
                 Coroutines.Resume(false);
-                Ticking?.Invoke();
+                foreach (Delegate tick in Ticking?.GetInvocationList() ?? new Delegate[0])
+                {
+                    Guard((Action)tick);
+                }
                 RunUpdate("LateUpdate");
                 PastEndOfFrame = true;
                 Coroutines.Resume(true);
@@ -114,6 +117,18 @@ namespace UnityEngine
             Input.Clear();
             PlayerPrefs.ClearCache();
             Application.Clear();
+        }
+
+        private static void Guard(Action a)
+        {
+            try
+            {
+                a();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         internal static void Register(GameObject go) => _objects.Add(go);

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Newtonsoft.Json;
-using UnityEngine;
 
 namespace Fox
 {
@@ -34,36 +33,22 @@ namespace Fox
                 BuildNumber = "0",
                 ScmCommitId = "local",
                 BuildStartTime = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture),
-                UnityVersion = Application.unityVersion,
+                UnityVersion = "local",
                 CloudBuildTargetName = "local"
             };
         }
     }
 
     /// <summary>
-    /// The cloud build manifest from Resources when the build has one, else a local one.
+    /// What is known of this build: a local build has no cloud build manifest, so Manifest is the
+    /// local one and HasRealInfo is false.
     /// </summary>
     public static class RuntimeBuildInfo
     {
         private static CloudBuildManifest _manifest;
-        private static bool _hasRealInfo;
 
-        public static bool HasRealInfo => Manifest != null && _hasRealInfo;
+        public static bool HasRealInfo => false;
 
-        public static CloudBuildManifest Manifest
-        {
-            get
-            {
-                if (_manifest == null)
-                {
-                    var asset = Resources.Load<TextAsset>("UnityCloudBuildManifest.json");
-                    _hasRealInfo = asset != null;
-                    _manifest = _hasRealInfo
-                        ? JsonConvert.DeserializeObject<CloudBuildManifest>(asset.text)
-                        : CloudBuildManifest.CreateFakeManifest();
-                }
-                return _manifest;
-            }
-        }
+        public static CloudBuildManifest Manifest => _manifest ?? (_manifest = CloudBuildManifest.CreateFakeManifest());
     }
 }

@@ -61,11 +61,13 @@ namespace Fox.UI
             }
         }
 
+        /// <summary>
+        /// Whether the screens take more than one touch at a time.
+        /// </summary>
         protected virtual bool EnableMultiTouch => false;
 
         private void Start()
         {
-            Input.multiTouchEnabled = EnableMultiTouch;
             FindPanels();
             StartCoroutine(AddStartScreenWhenReady());
         }

@@ -62,6 +62,12 @@ namespace UnityEngine
                     _bytes = await File.ReadAllBytesAsync(uri.LocalPath).ConfigureAwait(false);
                     return;
                 }
+                if (string.IsNullOrEmpty(Proxy) && !uri.IsLoopback)
+                {
+                    // Only loopback is reachable: elsewhere the device is offline unless a local proxy is set.
+                    _error = "Cannot resolve destination host";
+                    return;
+                }
                 var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri);
                 if (postData != null)
                 {

@@ -133,10 +133,10 @@ namespace UnityEngine
         {
             Transform old = _transform;
             t._gameObject = this;
-            t._localPosition = old._localPosition;
+            t._parent = old._parent;
+            t.localPosition = old._localPosition;
             t._localRotation = old._localRotation;
             t._localScale = old._localScale;
-            t._parent = old._parent;
             if (old._parent != null)
             {
                 old._parent._children[old._parent._children.IndexOf(old)] = t;

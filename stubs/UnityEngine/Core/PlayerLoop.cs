@@ -185,7 +185,7 @@ namespace UnityEngine
                 return;
             }
             _behaviours.Add(mb);
-            if (!InStep || _deferDepth > 0)
+            if (_deferDepth > 0)
             {
                 mb._pending = true;
                 _pending.Add(mb);

@@ -242,8 +242,7 @@ namespace DG.Tweening
                 for (int i = 0; i < _children.Count; i++)
                 {
                     var c = _children[i];
-                    if (!c.active || (local < _starts[i] && !c.StartedUp)) continue;
-                    c.Goto(Math.Max(0f, local - _starts[i]));
+                    if (c.active && local >= _starts[i]) c.Goto(local - _starts[i]);
                 }
             }
             else

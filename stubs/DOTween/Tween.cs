@@ -88,7 +88,8 @@ namespace DG.Tweening
             {
                 _complete = true;
                 onComplete?.Invoke();
-                if (parent == null) Kill();
+                // A callback may have restarted the tween; only a tween still complete is killed.
+                if (parent == null && _complete) Kill();
             }
         }
 

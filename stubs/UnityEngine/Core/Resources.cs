@@ -130,6 +130,12 @@ namespace UnityEngine
 
             private static bool IsUnityShaped(Type t) => typeof(Object).IsAssignableFrom(t) || SerialRules.IsSerializableClass(t);
 
+            // A library that is also a collection of its items is still read as an object of fields.
+            protected override JsonContract CreateContract(Type objectType) =>
+                IsUnityShaped(objectType) && !objectType.IsPrimitive && !objectType.IsEnum && objectType != typeof(string)
+                    ? CreateObjectContract(objectType)
+                    : base.CreateContract(objectType);
+
             protected override List<MemberInfo> GetSerializableMembers(Type objectType) =>
                 IsUnityShaped(objectType) ? SerialRules.Fields(objectType).Cast<MemberInfo>().ToList() : base.GetSerializableMembers(objectType);
 

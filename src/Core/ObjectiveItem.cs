@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Valdaro.Gameplay;
-using Valdaro.Helpers.Attributes;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -47,7 +47,7 @@ namespace DG.Tweening
 
         public static int Play(object target)
         {
-            return TweenManager.ForTarget(target, t => t.isPlaying = true);
+            return TweenManager.ForTarget(target, t => t.Play());
         }
 
         public static int Restart(object target)

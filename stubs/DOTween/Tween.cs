@@ -118,6 +118,13 @@ namespace DG.Tweening
             return EaseManager.Evaluate(ease, null, p, 1f, 1.70158f, 0f);
         }
 
+        internal void Play()
+        {
+            if (isPlaying) return;
+            isPlaying = true;
+            _playCalled = false;
+        }
+
         internal void Restart()
         {
             Goto(0f);

@@ -73,8 +73,6 @@ namespace UnityEngine
 
         public static string identifier { get; set; } = "com.valdaro.game";
 
-        public static string version { get; set; } = "1.0";
-
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;

@@ -92,7 +92,6 @@ namespace UnityEngine
             var go = st is RectTransform ? new GameObject(src.name, typeof(RectTransform)) : new GameObject(src.name);
             go._activeSelf = src._activeSelf;
             go.tag = src.tag;
-            go.layer = src.layer;
             map[src] = go;
             Transform t = go.transform;
             map[st] = t;

@@ -22,13 +22,9 @@ namespace UnityEngine
 
         internal override void SetName(string value) => _gameObject.name = value;
 
-        public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
-
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
 
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-
-        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
 
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
 
@@ -95,7 +91,5 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, null, routine);
 
         public void StopAllCoroutines() => Coroutines.StopAll(this);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

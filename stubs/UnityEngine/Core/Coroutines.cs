@@ -79,7 +79,7 @@ namespace UnityEngine
                 }
                 catch (Exception e)
                 {
-                    Debug.LogException(e, c._owner);
+                    Debug.LogException(e);
                     Finish(c);
                     return;
                 }

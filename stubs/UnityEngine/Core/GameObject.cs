@@ -70,8 +70,6 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public int layer { get; set; }
-
         public Scene scene => _transform.root._gameObject._scene;
 
         public bool CompareTag(string tag) => this.tag == tag;
@@ -100,10 +98,6 @@ namespace UnityEngine
                     ReplaceTransform(new RectTransform());
                 }
                 return _transform;
-            }
-            if (componentType.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(componentType) != null)
-            {
-                return null;
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
@@ -165,12 +159,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();

@@ -62,11 +62,7 @@ namespace UnityEngine
 
         public static bool anyKey => _keys.Count > 0 || _buttons.Count > 0;
 
-        public static bool anyKeyDown => _keysDown.Count > 0 || _buttonsDown.Count > 0;
-
         public static int touchCount => _touches.Length;
-
-        public static Touch[] touches => (Touch[])_touches.Clone();
 
         public static Touch GetTouch(int index) => _touches[index];
 
@@ -76,11 +72,7 @@ namespace UnityEngine
 
         public static bool GetKeyUp(KeyCode key) => _keysUp.Contains(key);
 
-        public static bool GetKey(string name) => GetKey(Parse(name));
-
         public static bool GetKeyDown(string name) => GetKeyDown(Parse(name));
-
-        public static bool GetKeyUp(string name) => GetKeyUp(Parse(name));
 
         public static bool GetMouseButton(int button) => _buttons.Contains(button);
 

@@ -378,7 +378,7 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                Debug.LogException(e.InnerException ?? e, target);
+                Debug.LogException(e.InnerException ?? e);
                 return null;
             }
         }

@@ -50,8 +50,6 @@ namespace UnityEngine
 
         public string error => isDone ? _error : null;
 
-        public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
-
         private async Task Run(byte[] postData, Dictionary<string, string> headers)
         {
             try
@@ -83,10 +81,6 @@ namespace UnityEngine
                 using (HttpResponseMessage response = await Client().SendAsync(request).ConfigureAwait(false))
                 {
                     _bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                    foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers.Concat(response.Content.Headers))
-                    {
-                        responseHeaders[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                    }
                     if (!response.IsSuccessStatusCode)
                     {
                         _error = $"{(int)response.StatusCode} {response.ReasonPhrase}";

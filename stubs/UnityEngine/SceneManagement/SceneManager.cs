@@ -20,19 +20,9 @@ namespace UnityEngine.SceneManagement
             _handle = handle;
         }
 
-        public int handle => _handle;
-
         public string name => SceneManager.NameOf(_handle);
 
-        public bool isLoaded => SceneManager.IsLoaded(_handle);
-
         public bool IsValid() => _handle != 0;
-
-        public GameObject[] GetRootGameObjects()
-        {
-            int handle = _handle;
-            return PlayerLoop.SceneObjects().Where(g => g.transform._parent == null && g._scene._handle == handle).ToArray();
-        }
 
         public static bool operator ==(Scene a, Scene b) => a._handle == b._handle;
 
@@ -73,24 +63,10 @@ namespace UnityEngine.SceneManagement
 
         internal static string NameOf(int handle) => _names.TryGetValue(handle, out string n) ? n : null;
 
-        internal static bool IsLoaded(int handle) => handle == DontDestroyHandle || _loaded.Contains(handle);
-
         /// <summary>Not part of Unity: the host registers the code that builds a scene.</summary>
         public static void Register(string sceneName, Action build) => _builders[sceneName] = build;
 
-        public static int sceneCount => _loaded.Count;
-
         public static Scene GetActiveScene() => SceneForNewObjects;
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!_loaded.Contains(scene._handle))
-            {
-                return false;
-            }
-            _active = scene;
-            return true;
-        }
 
         public static Scene GetSceneByName(string name) =>
             new Scene(_loaded.FirstOrDefault(h => _names[h] == name));

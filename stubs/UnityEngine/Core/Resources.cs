@@ -34,7 +34,12 @@ namespace UnityEngine
             {
                 go._isPrefab = true;
             }
+            _registered.TryGetValue(path, out Object old);
             _registered[path] = asset;
+            if (old is GameObject replaced && old != asset && !_registered.ContainsValue(old))
+            {
+                PlayerLoop.DestroyNow(replaced);
+            }
         }
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;

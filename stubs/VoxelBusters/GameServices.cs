@@ -50,7 +50,7 @@ namespace VoxelBusters.NativePlugins
         public User User { get; set; }
         public long Value { get; set; }
         public int Rank { get; set; }
-        public DateTime Date { get; set; }
+        internal DateTime Date { get; set; }
     }
 
     public class Leaderboard

@@ -1,4 +1,3 @@
-using Fox.Extensions;
 using UnityEngine;
 
 namespace Fox

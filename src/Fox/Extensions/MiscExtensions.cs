@@ -38,6 +38,11 @@ namespace Fox.Extensions
             action?.Invoke(argument1, argument2, argument3);
         }
 
+        public static void SafeInvoke<T1, T2, T3, T4>(this Action<T1, T2, T3, T4> action, T1 argument1, T2 argument2, T3 argument3, T4 argument4)
+        {
+            action?.Invoke(argument1, argument2, argument3, argument4);
+        }
+
         public static IEnumerator DelayInvoke(Action action, float seconds)
         {
             yield return new WaitForSeconds(seconds);
@@ -96,6 +101,14 @@ namespace Fox.Extensions
             }
         }
 
+        /// <summary>
+        /// Converts to the enum value of TEnum with the same name; false when it has none.
+        /// </summary>
+        public static bool TryConvertEnum<TEnum>(this Enum value, out TEnum result) where TEnum : struct
+        {
+            return Enum.TryParse(value.ToString(), out result);
+        }
+
         public static float ApplyDifficulty(this float value, bool inverse = false)
         {
             return inverse ? value / Difficulty : value * Difficulty;
@@ -104,16 +117,6 @@ namespace Fox.Extensions
         public static float ApplyDifficulty(this int value, bool inverse = false)
         {
             return ApplyDifficulty((float) value, inverse);
-        }
-
-        public static float RemapValue(this float value, float inMin, float inMax, float outMin, float outMax, bool clampInput = false, bool clampOutput = false)
-        {
-            if (clampInput)
-            {
-                value = Mathf.Clamp(value, Mathf.Min(inMin, inMax), Mathf.Max(inMin, inMax));
-            }
-            var result = outMin + (value - inMin) / (inMax - inMin) * (outMax - outMin);
-            return clampOutput ? Mathf.Clamp(result, Mathf.Min(outMin, outMax), Mathf.Max(outMin, outMax)) : result;
         }
 
         public static Vector3 ReplaceX(this Vector3 vector, float x)

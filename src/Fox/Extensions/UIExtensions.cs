@@ -11,29 +11,13 @@ namespace Fox.Extensions
 {
     /// <summary>
     /// The SafeAdd* methods replace the button's earlier listeners, since screens and popups add
-    /// theirs again each time they show; null actions are skipped. The Tap and BackTap variants
-    /// name the kind of button and add listeners the same way.
+    /// theirs again each time they show; null actions are skipped.
     /// </summary>
     public static class UIExtensions
     {
         public static void SafeAddListener(this Button button, UnityAction action)
         {
             button.SafeAddListeners(action);
-        }
-
-        public static void SafeAddListenerWithTap(this Button button, UnityAction action)
-        {
-            button.SafeAddListeners(action);
-        }
-
-        public static void SafeAddListenerWithBackTap(this Button button, UnityAction action)
-        {
-            button.SafeAddListeners(action);
-        }
-
-        public static void SafeAddListenersWithTap(this Button button, params UnityAction[] actions)
-        {
-            button.SafeAddListeners(actions);
         }
 
         public static void SafeAddListeners(this Button button, params UnityAction[] actions)
@@ -48,34 +32,11 @@ namespace Fox.Extensions
             }
         }
 
-        public static void SafeAddListenerWithTap(this Toggle toggle, UnityAction<bool> action)
-        {
-            toggle.onValueChanged.RemoveAllListeners();
-            if (action != null)
-            {
-                toggle.onValueChanged.AddListener(action);
-            }
-        }
-
         public static void AddListener(this EventTrigger trigger, EventTriggerType type, Action<PointerEventData> action)
         {
             var entry = new EventTrigger.Entry { eventID = type };
             entry.callback.AddListener(data => action(data as PointerEventData));
             trigger.triggers.Add(entry);
-        }
-
-        public static void SetAlpha(this Graphic graphic, float alpha)
-        {
-            var color = graphic.color;
-            color.a = alpha;
-            graphic.color = color;
-        }
-
-        public static void SetAlpha(this Material material, float alpha)
-        {
-            var color = material.color;
-            color.a = alpha;
-            material.color = color;
         }
 
         public static T ApplySettings<T>(this T tween, TweenSetup setup) where T : Tween
@@ -101,19 +62,6 @@ namespace Fox.Extensions
         public static Tween CountTimeLabelToValue(this TextMeshProUGUI label, int from, int to, float duration, float delay, Action onUpdate = null)
         {
             return CountLabel(label, from, to, duration, delay, v => v.ToString("00"), false, null, onUpdate);
-        }
-
-        /// <summary>
-        /// Fades the label out, swaps the text, and fades it back in, over duration each way.
-        /// </summary>
-        public static void CrossFadeTo(this TextMeshProUGUI label, string text, float duration)
-        {
-            label.DOKill();
-            label.DOFade(0f, duration).OnComplete(() =>
-            {
-                label.text = text;
-                label.DOFade(1f, duration);
-            });
         }
 
         /// <summary>

@@ -98,8 +98,11 @@ namespace Fox
         void WaitForProfileImage(string userId, Image target);
     }
 
-    public enum ErrorCode
+    /// <summary>
+    /// Error codes the screens report through HandleError.
+    /// </summary>
+    public static class ErrorCode
     {
-        FbLoginFailed = 2
+        public const int FbLoginFailed = 2;
     }
 }

@@ -7,11 +7,8 @@ namespace Valdaro.Gameplay
     {
         public PausedData(IStageSession session, bool usePausePanel)
         {
-            Session = session;
             UsePausePanel = usePausePanel;
         }
-
-        public IStageSession Session { get; private set; }
 
         public bool UsePausePanel { get; private set; }
     }

@@ -81,11 +81,6 @@ public static class ServiceExtensions
         Debug.LogWarning($"Error {errorCode} reported by {caller}");
     }
 
-    public static void HandleError(this object caller, ErrorCode errorCode)
-    {
-        Debug.LogWarning($"Error {errorCode} reported by {caller}");
-    }
-
     private static T Find<T>() where T : class
     {
         if (_services.TryGetValue(typeof(T), out var cached) && cached != null)

@@ -11,8 +11,8 @@ namespace Fox.UI
 {
     /// <summary>
     /// Shows one screen at a time (with a back history) and popups above it.
-    /// Its screens and popups are every ScreenBase/PopupBase among its children (built inactive),
-    /// found and initialized at Start; the start screen is added once IsReady.
+    /// Its screens and popups are every ScreenBase/PopupBase among its children, found, initialized
+    /// and hidden at its Start; the start screen is added once IsReady.
     /// </summary>
     public class ScreenManager : FoxBase
     {
@@ -20,8 +20,7 @@ namespace Fox.UI
 
         private readonly List<ScreenBase> _history = new List<ScreenBase>();
         private readonly List<PopupBase> _shownPopups = new List<PopupBase>();
-        private List<ScreenBase> _screens;
-        private List<PopupBase> _popups;
+        private List<UIBase> _panels;
         private ScreenBase _currentScreen;
         private ScreenBase _previousScreen;
         private Canvas _canvas;
@@ -91,7 +90,7 @@ namespace Fox.UI
         /// </summary>
         protected virtual void AddStartScreen()
         {
-            var screen = _screens.FirstOrDefault();
+            var screen = FindPanels().OfType<ScreenBase>().FirstOrDefault();
             if (screen != null)
             {
                 Show(screen, null, false);
@@ -100,7 +99,7 @@ namespace Fox.UI
 
         public virtual TScreen ShowScreen<TScreen>(IPanelSubmitResult content = null) where TScreen : ScreenBase
         {
-            var screen = GetPanel<TScreen>(_screens);
+            var screen = GetPanel<TScreen>();
             Show(screen, content, false);
             return screen;
         }
@@ -117,7 +116,7 @@ namespace Fox.UI
 
         public virtual TPopup ShowPopup<TPopup>() where TPopup : PopupBase
         {
-            var popup = GetPanel<TPopup>(_popups);
+            var popup = GetPanel<TPopup>();
             _shownPopups.Remove(popup);
             _shownPopups.Add(popup);
             popup.transform.SetAsLastSibling();
@@ -214,16 +213,21 @@ namespace Fox.UI
             screen.Show(content, null, isBackNav);
         }
 
-        private void FindPanels()
+        /// <summary>
+        /// Found once, at Start or at the first call that needs them, whichever comes first.
+        /// </summary>
+        private List<UIBase> FindPanels()
         {
-            var panels = GetComponentsInChildren<UIBase>(true);
-            _screens = panels.OfType<ScreenBase>().ToList();
-            _popups = panels.OfType<PopupBase>().ToList();
-            foreach (var panel in panels)
+            if (_panels == null)
             {
-                panel.InitializeOnce();
-                panel.gameObject.SetActive(false);
+                _panels = GetComponentsInChildren<UIBase>(true).ToList();
+                foreach (var panel in _panels)
+                {
+                    panel.InitializeOnce();
+                    panel.gameObject.SetActive(false);
+                }
             }
+            return _panels;
         }
 
         private IEnumerator AddStartScreenWhenReady()
@@ -235,9 +239,9 @@ namespace Fox.UI
             AddStartScreen();
         }
 
-        private static T GetPanel<T>(IEnumerable<UIBase> panels) where T : UIBase
+        private T GetPanel<T>() where T : UIBase
         {
-            var panel = panels.OfType<T>().FirstOrDefault();
+            var panel = FindPanels().OfType<T>().FirstOrDefault();
             if (panel == null)
             {
                 throw new InvalidOperationException($"The screen manager has no {typeof(T).Name} among its children.");

@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fox;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Valdaro.Core;
+using Valdaro.Gameplay;
+using Valdaro.GameServices;
+using Valdaro.Services;
+using Valdaro.UI;
+using Valdaro.Visuals;
+using static Valdaro.Host.Placeholders;
+
+namespace Valdaro.Host
+{
+	/// <summary>
+	/// The game's scenes, built in code as the Unity player would load them from the scene files.
+	/// </summary>
+	public static class Scenes
+	{
+		/// <summary>
+		/// Adds the bot player to the Main scene, so the game plays itself.
+		/// </summary>
+		public static bool WithBot { get; set; }
+
+		public static void RegisterAll()
+		{
+			Prefabs.RegisterAll();
+			SceneManager.Register("MFLogo", BuildLogo);
+			SceneManager.Register("Main", BuildMain);
+			SceneManager.Register("Cutscene_Crown", BuildCutscene);
+		}
+
+		/// <summary>
+		/// Creates the roots inactive, lets the builder set them up, then activates them in order, as a loaded scene
+		/// wakes its objects only once every reference is in place.
+		/// </summary>
+		private static void Build(Action<Func<string, GameObject>> build)
+		{
+			var roots = new List<GameObject>();
+			build(name =>
+			{
+				var go = Create(name);
+				go.SetActive(false);
+				roots.Add(go);
+				return go;
+			});
+			foreach (var root in roots)
+			{
+				root.SetActive(true);
+			}
+		}
+
+		private static void BuildLogo()
+		{
+			Build(root =>
+			{
+				On<AnalyticsManager>(root("AnalyticsManager"));
+				On<Preloader>(root("Preloader"));
+
+				var camera = root("SplashCamera").AddComponent<Camera>();
+				var canvas = root("MFLogoCanvas");
+				canvas.AddComponent<Canvas>();
+				var panel = canvas.AddComponent<MFLogoPanel>();
+				Set(panel, "_mfCamera", camera);
+				Fill(panel);
+			});
+		}
+
+		private static void BuildCutscene()
+		{
+			Build(root =>
+			{
+				var go = root("Cutscene");
+				var camera = Add<Camera>(go.transform, "CutsceneCamera");
+				camera.enabled = true;
+				var controller = go.AddComponent<CutsceneController>();
+				Set(controller, "_cutsceneCamera", camera);
+				Fill(controller);
+			});
+		}
+
+		private static void BuildMain()
+		{
+			Build(root =>
+			{
+				var gameManager = BuildGameManager(root);
+				BuildServices(root);
+				BuildSound(root("SoundManager"));
+				BuildStageVisuals(root("StageVisuals"));
+				Ui.Build(root("UI"), root("Lifts"), root("PlacementDummy"));
+				if (WithBot)
+				{
+					On<BotPlayer>(root("BotPlayer"));
+				}
+			});
+		}
+
+		private static GameManager BuildGameManager(Func<string, GameObject> root)
+		{
+			var rig = root("CameraRig");
+			var gameCamera = Create("GameCamera", rig.transform).AddComponent<GameCamera>();
+			var shake = Create("Shake", gameCamera.transform);
+			var camera = Create("Camera", shake.transform).AddComponent<Camera>();
+			camera.tag = "MainCamera";
+			camera.orthographic = true;
+			camera.orthographicSize = 4.3f;
+			camera.transform.localPosition = new Vector3(0, 4.3f, -10);
+			var introRig = Create("IntroRig", gameCamera.transform);
+			var introCamera = Create("IntroCamera", introRig.transform).AddComponent<Camera>();
+			introCamera.transform.localPosition = new Vector3(0, 4.3f, -10);
+			var cameraShake = gameCamera.gameObject.AddComponent<CameraShake>();
+			cameraShake.camTransform = shake.transform;
+			cameraShake._shakeDuration = 0.3f;
+			Set(gameCamera, "_camera", camera);
+			Set(gameCamera, "_introCamera", introCamera);
+			Set(gameCamera, "_cameraShake", cameraShake);
+			Fill(gameCamera);
+			Fill(cameraShake);
+
+			var gameManager = root("GameManager").AddComponent<GameManager>();
+			Set(gameManager, "_gameCamera", gameCamera);
+			Set(gameManager, "_levelPrefab", Prefabs.Level);
+			Set(gameManager, "_gameBounds", new Rect(-2.43f, 0.5f, 4.86f, 8f));
+			Set(gameManager, "_logger", LogHelper.CreateDefaults("GameManager"));
+			Set(gameManager, "_generalLogger", LogHelper.CreateDefaults("General"));
+			Fill(gameManager);
+			return gameManager;
+		}
+
+		private static void BuildServices(Func<string, GameObject> root)
+		{
+			On<CoinManager>(root("CoinManager"));
+			var iap = root("IAPManager").AddComponent<IAPManager>();
+			Set(iap, "_productLibrary", Resources.Load<ProductLibrary>("Content/ProductLibrary"));
+			Fill(iap);
+			On<AdsManager>(root("AdsManager"));
+			On<ApplovinManager>(root("ApplovinManager"));
+
+			var leaderboards = root("LeaderboardManager");
+			var manager = leaderboards.AddComponent<LeaderboardManager>();
+			foreach (var name in new[] { "_proxyFriendsLeaderboard", "_proxyGlobalLeaderboard" })
+			{
+				var board = Add<ProxyLeaderboard>(leaderboards.transform, name.TrimStart('_'));
+				// The designer filled the boards with the component's context menu.
+				typeof(ProxyLeaderboard).GetMethod("SetupDefaults", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(board, null);
+				Set(manager, name, board);
+			}
+			Fill(manager);
+			On<ExternalLeaderboardHandler>(root("ExternalLeaderboardHandler"));
+
+			var tutorial = root("TutorialManager").AddComponent<TutorialManager>();
+			tutorial.enabled = false;
+			Set(tutorial, "_infoSteps", TutorialSteps());
+			Fill(tutorial);
+
+			On<NotificationManager>(root("NotificationManager"));
+			On<LocalNotificationsHandler>(root("LocalNotificationsHandler"));
+			var appServices = root("AppServices").AddComponent<AppServices>();
+			// Fixed keys, as they would sit in the scene file, so saves stay readable from run to run.
+			appServices.EncryptionKeys = Enumerable.Range(0, 32).Select(i => (byte)(i * 7 + 3)).ToArray();
+			appServices.EncryptionVector = Enumerable.Range(0, 16).Select(i => (byte)(i * 11 + 5)).ToArray();
+			Fill(appServices);
+			On<LogglyHandler>(root("LogglyHandler"));
+			On<TestLoopHandler>(root("TestLoopHandler"));
+			On<ObjectPoolHandler>(root("ObjectPoolHandler"));
+			On<PushService>(root("PushService"));
+			On<FacebookService>(root("FacebookService"));
+			On<iOSHapticFeedback>(root("HapticFeedback"));
+		}
+
+		/// <summary>
+		/// The tutorial's steps as the designer set them: the first passenger of the first objective greets, its platform
+		/// lights up and the tutorial popup explains the controls.
+		/// </summary>
+		private static List<TutorialManager.TutorialInfoStep> TutorialSteps()
+		{
+			var waiting = new TutorialManager.TutorialInfoStep();
+			Set(waiting, "_name", "Greet");
+			Set(waiting, "_passengerNumber", 1);
+			Set(waiting, "_state", PassengerState.Waiting);
+			Set(waiting, "_triggers", new List<TriggerAnimationData>());
+			Set(waiting, "_tutorialEventTypes", new List<TutorialEventData>
+			{
+				TutorialEvent(TutorialEventType.PlayHelloSound, 0.5f),
+				TutorialEvent(TutorialEventType.HighlightPlatform, 0),
+				TutorialEvent(TutorialEventType.ShowTutorialPopup, 1f)
+			});
+			var riding = new TutorialManager.TutorialInfoStep();
+			Set(riding, "_name", "Ride");
+			Set(riding, "_passengerNumber", 1);
+			Set(riding, "_state", PassengerState.RidingLift);
+			Set(riding, "_triggers", new List<TriggerAnimationData>());
+			Set(riding, "_tutorialEventTypes", new List<TutorialEventData> { TutorialEvent(TutorialEventType.DisableIntroCam, 0) });
+			return new List<TutorialManager.TutorialInfoStep> { waiting, riding };
+		}
+
+		private static TutorialEventData TutorialEvent(TutorialEventType type, float delay)
+		{
+			var data = new TutorialEventData();
+			Set(data, "_type", type);
+			Set(data, "_delay", delay);
+			return data;
+		}
+
+		private static void BuildSound(GameObject go)
+		{
+			var sound = go.AddComponent<SoundManager>();
+			Set(sound, "_musicSource", Add<AudioSource>(go.transform, "Music"));
+			Set(sound, "_stingerSource", Add<AudioSource>(go.transform, "Stinger"));
+			foreach (var pool in new[] { "_sourcePoolUI", "_sourcePoolSFX" })
+			{
+				var config = new SoundManager.SourcesPoolConfiguration();
+				var poolRoot = Create(pool.TrimStart('_'), go.transform);
+				Set(config, "_sourceRoot", poolRoot);
+				Set(config, "_sources", Enumerable.Range(0, 4).Select(i => poolRoot.AddComponent<AudioSource>()).ToArray());
+				Set(sound, pool, config);
+			}
+			Set(sound, "_mixer", Audio.Mixer);
+			Set(sound, "_clips", Audio.Clips(Audio.ClipNames));
+			Set(sound, "_musicClips", Audio.Clips(Audio.MusicNames));
+			Set(sound, "_stingerClips", Audio.Clips(Audio.StingerNames));
+			Fill(sound);
+		}
+
+		private static void BuildStageVisuals(GameObject go)
+		{
+			var handler = go.AddComponent<StageVisualsHandler>();
+			var indicator = Create("TopFloorIndicator", go.transform);
+			Add<TMPro.TextMeshPro>(indicator.transform, "FloorLabel");
+			Add<TMPro.TextMeshPro>(indicator.transform, "RecordLabel");
+			Add<LineRenderer>(indicator.transform, "Line");
+			Set(handler, "_topFloorIndicator", indicator);
+			Fill(handler);
+		}
+	}
+}

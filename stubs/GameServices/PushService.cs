@@ -1,0 +1,55 @@
+// Stand-in for the remote push-notification service (player id, push token, tags, OS permission): a device
+// that asks nothing of a server; it keeps the tags set and the permission answer given.
+using System;
+using System.Collections.Generic;
+using Fox;
+using UnityEngine;
+
+namespace Valdaro.GameServices
+{
+	public class PushService : MonoBehaviour, IPushService
+	{
+		private readonly Dictionary<string, object> _tags = new Dictionary<string, object>();
+
+		public event Action<string, string, string, IDictionary<string, object>> PushOpened;
+		public event Action<string, string, IDictionary<string, object>> PushReceived;
+		public event Action<string, string> PushIsReady;
+
+		public bool HasAcceptedNotifications { get; private set; }
+
+		public IReadOnlyDictionary<string, object> Tags => _tags;
+
+		public void SetTag(string key, object value)
+		{
+			_tags[key] = value;
+		}
+
+		/// <summary>
+		/// The OS permission dialog: the answer is the player's; once accepted the device is registered.
+		/// </summary>
+		public void ConfirmPrePermission(bool isAccepted)
+		{
+			HasAcceptedNotifications = isAccepted;
+			if (isAccepted)
+			{
+				PushIsReady?.Invoke(SystemInfo.deviceUniqueIdentifier, Guid.NewGuid().ToString("N"));
+			}
+		}
+
+		/// <summary>
+		/// A push arriving while the game runs, as the service would deliver it.
+		/// </summary>
+		public void Receive(string title, string body, IDictionary<string, object> data)
+		{
+			PushReceived?.Invoke(title, body, data);
+		}
+
+		/// <summary>
+		/// The player opening a push from the notification tray.
+		/// </summary>
+		public void Open(string title, string body, string actionId, IDictionary<string, object> data)
+		{
+			PushOpened?.Invoke(title, body, actionId, data);
+		}
+	}
+}

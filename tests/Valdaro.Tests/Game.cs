@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using Fox;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Valdaro.Host;
+using Valdaro.UI;
+
+namespace Valdaro.Tests
+{
+	/// <summary>
+	/// Starts the game as the player does, from a fresh engine and an empty save folder, and drives its frames.
+	/// </summary>
+	public sealed class Game : IDisposable
+	{
+		public Game(bool withBot = false)
+		{
+			PlayerLoop.Reset();
+			DataPath = Path.Combine(Path.GetTempPath(), "valdaro-tests", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(DataPath);
+			Application.SetPersistentDataPath(DataPath);
+			Scenes.WithBot = withBot;
+			Scenes.RegisterAll();
+			SceneManager.LoadScene("MFLogo");
+		}
+
+		public string DataPath { get; }
+
+		public ValdaroScreenManager ScreenManager => UnityEngine.Object.FindObjectOfType<ValdaroScreenManager>();
+
+		/// <summary>
+		/// Runs frames until the condition holds; false if it still doesn't after the given game seconds.
+		/// </summary>
+		public bool StepUntil(Func<bool> condition, float maxSeconds = 30f)
+		{
+			var frames = (int)(maxSeconds / PlayerLoop.FrameTime);
+			for (var i = 0; i < frames; i++)
+			{
+				if (condition())
+				{
+					return true;
+				}
+				PlayerLoop.Step();
+			}
+			return condition();
+		}
+
+		public void StepSeconds(float seconds)
+		{
+			var frames = (int)Math.Round(seconds / PlayerLoop.FrameTime);
+			for (var i = 0; i < frames; i++)
+			{
+				PlayerLoop.Step();
+			}
+		}
+
+		/// <summary>
+		/// Taps the button as a player would, then lets a frame run.
+		/// </summary>
+		public void Click(Button button)
+		{
+			button.onClick.Invoke();
+			PlayerLoop.Step();
+		}
+
+		public void Dispose()
+		{
+			PlayerLoop.Reset();
+			Scenes.WithBot = false;
+			try
+			{
+				Directory.Delete(DataPath, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+}

@@ -18,6 +18,17 @@ namespace Valdaro.Host
 
 		private static readonly Assembly GameAssembly = typeof(Services.GameManager).Assembly;
 
+		private static readonly Dictionary<Type, Action<Component>> Designs = new Dictionary<Type, Action<Component>>();
+
+		/// <summary>
+		/// What the designer set on every component of the type beyond its blank references (parents, siblings,
+		/// lists); runs after the component's references are filled.
+		/// </summary>
+		public static void Design<T>(Action<T> design) where T : Component
+		{
+			Designs[typeof(T)] = c => design((T)c);
+		}
+
 		/// <summary>
 		/// A new GameObject under the parent; a UI object (with a RectTransform) when the parent is one.
 		/// </summary>
@@ -82,6 +93,14 @@ namespace Valdaro.Host
 			return (T)FindField(target.GetType(), fieldName).GetValue(target);
 		}
 
+		/// <summary>
+		/// Runs a method the designer ran in the editor (a context-menu command, Reset).
+		/// </summary>
+		public static void Invoke(object target, string method)
+		{
+			target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, null);
+		}
+
 		private static FieldInfo FindField(Type type, string fieldName)
 		{
 			for (var t = type; t != null; t = t.BaseType)
@@ -101,10 +120,28 @@ namespace Valdaro.Host
 		/// </summary>
 		public static void Fill(Component component)
 		{
-			if (component.GetType().Assembly == GameAssembly)
+			Fill(component, 0);
+		}
+
+		private static void Fill(Component component, int depth)
+		{
+			if (component.GetType().Assembly != GameAssembly)
 			{
-				Fill(component, component.transform, 0);
+				return;
 			}
+			Fill((object)component, component.transform, depth);
+			if (Designs.TryGetValue(component.GetType(), out var design))
+			{
+				design(component);
+			}
+		}
+
+		/// <summary>
+		/// Fills a serializable object held by a component, its placeholders going under the owner.
+		/// </summary>
+		public static void Fill(object target, Transform owner)
+		{
+			Fill(target, owner, 0);
 		}
 
 		private static void Fill(object target, Transform owner, int depth)
@@ -137,16 +174,28 @@ namespace Valdaro.Host
 			var name = field.Name.TrimStart('_');
 			if (typeof(Object).IsAssignableFrom(type))
 			{
-				if (value as Object == null && depth < 4)
+				// A prefab reference is set by the builder that knows the prefab; an unset one stays unset.
+				if (value as Object == null && depth < 4 && !field.Name.EndsWith("Prefab"))
 				{
 					field.SetValue(target, Blank(type, owner, name, depth));
 				}
 			}
 			else if (type.IsArray)
 			{
-				if (value == null)
+				var element = type.GetElementType();
+				if (IsArt(element) && (value == null || ((Array)value).Length == 0))
 				{
-					field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+					// A few blank pictures where the code picks one by index.
+					var art = Array.CreateInstance(element, 4);
+					for (var i = 0; i < art.Length; i++)
+					{
+						art.SetValue(Blank(element, owner, name + i, depth), i);
+					}
+					field.SetValue(target, art);
+				}
+				else if (value == null)
+				{
+					field.SetValue(target, Array.CreateInstance(element, 0));
 				}
 				else
 				{
@@ -189,6 +238,12 @@ namespace Valdaro.Host
 			}
 		}
 
+		private static bool IsArt(Type type)
+		{
+			return typeof(Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject)
+			       && !typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract;
+		}
+
 		private static bool IsSerializableClass(Type type)
 		{
 			return type.IsClass && !type.IsAbstract && type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false)
@@ -210,10 +265,7 @@ namespace Valdaro.Host
 				}
 				var go = Create(name, owner);
 				var component = concrete == typeof(Transform) || concrete == typeof(RectTransform) ? go.transform : go.AddComponent(concrete);
-				if (concrete.Assembly == GameAssembly)
-				{
-					Fill(component, go.transform, depth + 1);
-				}
+				Fill(component, depth + 1);
 				return component;
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)

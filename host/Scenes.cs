@@ -27,6 +27,7 @@ namespace Valdaro.Host
 
 		public static void RegisterAll()
 		{
+			Ui.RegisterDesigns();
 			Prefabs.RegisterAll();
 			SceneManager.Register("MFLogo", BuildLogo);
 			SceneManager.Register("Main", BuildMain);
@@ -145,7 +146,7 @@ namespace Valdaro.Host
 			{
 				var board = Add<ProxyLeaderboard>(leaderboards.transform, name.TrimStart('_'));
 				// The designer filled the boards with the component's context menu.
-				typeof(ProxyLeaderboard).GetMethod("SetupDefaults", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(board, null);
+				Invoke(board, "SetupDefaults");
 				Set(manager, name, board);
 			}
 			Fill(manager);

@@ -40,9 +40,7 @@ namespace Valdaro.Host
 			{
 				var screen = Create(type.Name, go.transform);
 				screen.SetActive(false);
-				var component = screen.AddComponent(type);
-				Wire(component);
-				Fill(component);
+				Fill(screen.AddComponent(type));
 			}
 			Fill(screens);
 		}
@@ -50,84 +48,110 @@ namespace Valdaro.Host
 		/// <summary>
 		/// What each screen's hierarchy holds beyond its own references: the parents, siblings and lists its code reads.
 		/// </summary>
-		private static void Wire(Component screen)
+		public static void RegisterDesigns()
 		{
-			switch (screen)
+			Design<HUDPanel>(hud =>
 			{
-				case HUDPanel hud:
-					Fill(hud);
-					Also<CanvasGroup>(Parent(hud, "_pauseButton"));
-					Also<CanvasGroup>(Field(hud, "_upButton"));
-					Also<Button>(Field(hud, "_upButton"));
-					Also<CanvasGroup>(Field(hud, "_downButton"));
-					Also<Button>(Field(hud, "_downButton"));
-					Also<HorizontalLayoutGroup>(Field(hud, "_steeringButtonsRect"));
-					Also<CanvasGroup>(Field(hud, "_gameOverImage"));
-					Parent(hud, "_timeSecLabel");
-					Parent(hud, "_objectiveWindowLifeParent");
-					Parent(hud, "_doubleCoinsButton");
-					var coinTally = Get<GameObject>(hud, "_coinTally");
-					coinTally.AddComponent<CanvasGroup>();
-					CoinTally(coinTally, Valdaro.UI.CoinTally.CoinTallyType.NoAddCoinsButton);
-					Set(hud, "_livesPrefab", Prefab<UILife>("UI/Life"));
-					Set(hud, "_objectiveWindowLifePrefab", Prefab<UILife>("UI/ObjectiveLife"));
-					Set(hud, "_passengerPrefab", PassengerPrefab<UIPassenger>("UI/Passenger"));
-					Set(hud, "_objectiveWindowPassengerPrefab", PassengerPrefab<LevelInfoPassenger>("UI/ObjectivePassenger"));
-					Set(Get<RewindController>(hud, "_rewindController"), "_frames", new[] { Art<Sprite>("Rewind") });
-					break;
-				case SelectionPanel selection:
-					Fill(selection);
-					Also<Image>(Parent(selection, "_startGameButton"));
-					Parent(selection, "_doubleCoinsButton");
-					Add<TextMeshProUGUI>(Get<TextMeshProUGUI>(selection, "_dailyCoinLabel").transform, "SubLabel");
-					Set(selection, "_dailyGiftPrefab", Prefab("UI/DailyGift", gift =>
-					{
-						var coin = Create("Coin", gift.transform);
-						Create("Front", coin.transform);
-						Create("Back", coin.transform);
-						Create("Shine", gift.transform);
-						On<DailyGiftCoin>(gift);
-					}));
-					Selector(Get<LiftSelectorConfiguration>(selection, "_selectorConfig"));
-					break;
-				case StageCompletedPanel completed:
-					Fill(completed);
-					Also<Animation>(Field(completed, "_stageCompletedHeadLabel"));
-					Also<Animation>(Field(completed, "_stageCompletedHeadBackLabel"));
-					Also<CanvasGroup>(Field(completed, "_coinTally"));
-					CoinTally(Field(completed, "_coinTally"), Valdaro.UI.CoinTally.CoinTallyType.NoAddCoinsButton);
-					Selector(Get<LiftSelectorConfiguration>(completed, "_selectorConfig"));
-					break;
-				case GameOverPanel gameOver:
-					Fill(gameOver);
-					Add<TextMeshProUGUI>(Get<RectTransform>(gameOver, "_retryButtonTransform"), "Label");
-					Selector(Get<LiftSelectorConfiguration>(gameOver, "_selectorConfig"));
-					break;
-				case ProgressPanel progress:
-					Fill(progress);
-					var pointer = Get<RectTransform>(progress, "_pointerRect");
-					Add<DG.Tweening.DOTweenAnimation>(pointer, "Bounce");
-					Also<Slider>(Wrap(pointer, "PointerSlider"));
-					break;
-				case SettingsPanel settings:
-					Fill(settings);
-					Set(settings, "_uiLevelTogglePrefab", Prefab("UI/LevelToggle", toggle =>
-					{
-						Add<TextMeshProUGUI>(toggle.transform, "Label");
-						Add<Toggle>(toggle.transform, "Checkbox");
-					}));
-					break;
-				case LanguageSelectionPopup languages:
-					Fill(languages);
-					Set(languages, "_languageSelectionPrefab", Prefab("UI/Language", language =>
-					{
-						var setup = language.AddComponent<UILanguage>();
-						Set(setup, "_languageLabel", Add<TextMeshProUGUI>(language.transform, "Label"));
-						Set(setup, "_toggle", language.AddComponent<Toggle>());
-						Fill(setup);
-					}));
-					break;
-			}
+				Also<CanvasGroup>(Parent(hud, "_pauseButton"));
+				foreach (var trigger in new[] { "_upButton", "_downButton" })
+				{
+					Also<CanvasGroup>(Field(hud, trigger));
+					Also<Button>(Field(hud, trigger));
+				}
+				Also<HorizontalLayoutGroup>(Field(hud, "_steeringButtonsRect"));
+				Also<CanvasGroup>(Field(hud, "_gameOverImage"));
+				Parent(hud, "_timeSecLabel");
+				Parent(hud, "_objectiveWindowLifeParent");
+				Parent(hud, "_doubleCoinsButton");
+				var coinTally = Field(hud, "_coinTally");
+				Also<CanvasGroup>(coinTally);
+				On<CoinTally>(coinTally);
+				Set(hud, "_livesPrefab", Prefab<UILife>("UI/Life"));
+				Set(hud, "_objectiveWindowLifePrefab", Prefab<UILife>("UI/ObjectiveLife"));
+				Set(hud, "_passengerPrefab", PassengerPrefab<UIPassenger>("UI/Passenger"));
+				Set(hud, "_objectiveWindowPassengerPrefab", PassengerPrefab<LevelInfoPassenger>("UI/ObjectivePassenger"));
+			});
+			Design<SelectionPanel>(selection =>
+			{
+				Also<Image>(Parent(selection, "_startGameButton"));
+				Parent(selection, "_doubleCoinsButton");
+				Add<TextMeshProUGUI>(Get<TextMeshProUGUI>(selection, "_dailyCoinLabel").transform, "SubLabel");
+				Set(selection, "_dailyGiftPrefab", Prefab("UI/DailyGift", gift =>
+				{
+					var coin = Create("Coin", gift.transform);
+					Create("Front", coin.transform);
+					Create("Back", coin.transform);
+					Create("Shine", gift.transform);
+					On<DailyGiftCoin>(gift);
+				}));
+				Selector(Get<LiftSelectorConfiguration>(selection, "_selectorConfig"));
+			});
+			Design<StageCompletedPanel>(completed =>
+			{
+				Also<Animation>(Field(completed, "_stageCompletedHeadLabel"));
+				Also<Animation>(Field(completed, "_stageCompletedHeadBackLabel"));
+				Also<CanvasGroup>(Field(completed, "_coinTally"));
+				Selector(Get<LiftSelectorConfiguration>(completed, "_selectorConfig"));
+			});
+			Design<GameOverPanel>(gameOver =>
+			{
+				Set(gameOver, "_liftThumbs", ContentManager.Lifts.Lifts.Select(lift => new GameOverPanel.Thumb
+				{
+					LiftId = lift.Id,
+					ThumbGameObject = Create("Thumb" + lift.Id, gameOver.transform)
+				}).ToList());
+				Add<TextMeshProUGUI>(Get<RectTransform>(gameOver, "_retryButtonTransform"), "Label");
+				Selector(Get<LiftSelectorConfiguration>(gameOver, "_selectorConfig"));
+			});
+			Design<ProgressPanel>(progress =>
+			{
+				var pointer = Get<RectTransform>(progress, "_pointerRect");
+				Add<DG.Tweening.DOTweenAnimation>(pointer, "Bounce");
+				Also<Slider>(Wrap(pointer, "PointerSlider"));
+			});
+			Design<SettingsPanel>(settings => Set(settings, "_uiLevelTogglePrefab", Prefab("UI/LevelToggle", toggle =>
+			{
+				Add<TextMeshProUGUI>(toggle.transform, "Label");
+				Add<Toggle>(toggle.transform, "Checkbox");
+			})));
+			Design<LanguageSelectionPopup>(languages => Set(languages, "_languageSelectionPrefab", Prefab("UI/Language", language =>
+			{
+				var setup = language.AddComponent<UILanguage>();
+				Set(setup, "_languageLabel", Add<TextMeshProUGUI>(language.transform, "Label"));
+				Set(setup, "_toggle", language.AddComponent<Toggle>());
+				Fill(setup);
+			})));
+			Design<CoinTally>(tally =>
+			{
+				// The label sits in a frame whose first child is the coin icon; one setup for the tally's kind.
+				var frame = Wrap(Get<TextMeshProUGUI>(tally, "_label"), "Frame");
+				var icon = Get<Transform>(tally, "_coinIcon");
+				icon.SetParent(frame.transform, false);
+				icon.SetAsFirstSibling();
+				var setup = new CoinTally.CoinTallySetup();
+				Set(setup, "_coinTallyType", Get<CoinTally.CoinTallyType>(tally, "_coinTallyType"));
+				Set(setup, "_size", new Vector2(200, 80));
+				Set(tally, "_coinTallySetups", new List<CoinTally.CoinTallySetup> { setup });
+			});
+			Design<TowerProgressVisualiser>(tower =>
+			{
+				// A toggle per stage, named after it, with its image; the component's Reset matches them up.
+				foreach (var stage in ContentManager.Stages.Stages)
+				{
+					var toggle = Add<Toggle>(tower.transform, stage.Id);
+					Add<Image>(toggle.transform, "Lock");
+				}
+				Invoke(tower, "Reset");
+			});
+			Design<CoinStorePanel>(store => Set(store, "_coinButtons", Enum.GetValues(typeof(Valdaro.Services.CoinPurchaseGroup)).Cast<Valdaro.Services.CoinPurchaseGroup>().Select(group =>
+			{
+				var button = new CoinStorePanel.CoinStoreButton();
+				Set(button, "_group", group);
+				var holder = Create(group + "Holder", store.transform);
+				Set(button, "_button", Add<Button>(holder.transform, group.ToString()));
+				Fill(button, holder.transform);
+				return button;
+			}).ToList()));
 		}
 
 		/// <summary>
@@ -145,25 +169,6 @@ namespace Valdaro.Host
 			}
 			Set(config, "_speedSlot", Prefab<UIAttributeSlot>("UI/SpeedSlot"));
 			Set(config, "_capacitySlot", Prefab<UIAttributeSlot>("UI/CapacitySlot"));
-		}
-
-		/// <summary>
-		/// A coin tally: its label sits in a frame whose first child is the coin icon, with the setup for its kind.
-		/// </summary>
-		public static CoinTally CoinTally(GameObject go, CoinTally.CoinTallyType type)
-		{
-			var tally = go.GetComponent<CoinTally>() ?? go.AddComponent<CoinTally>();
-			var frame = Create("Frame", go.transform, true);
-			var icon = Create("Coin", frame.transform);
-			Set(tally, "_coinIcon", icon.transform);
-			Set(tally, "_label", Add<TextMeshProUGUI>(frame.transform, "Label"));
-			Set(tally, "_coinTallyType", type);
-			var setup = new CoinTally.CoinTallySetup();
-			Set(setup, "_coinTallyType", type);
-			Set(setup, "_size", new Vector2(200, 80));
-			Set(tally, "_coinTallySetups", new List<CoinTally.CoinTallySetup> { setup });
-			Fill(tally);
-			return tally;
 		}
 
 		private static GameObject Field(Component component, string field)

@@ -2,6 +2,7 @@ using System.Linq;
 using Fox.Helpers;
 using UnityEngine;
 using UnityEngine.Audio;
+using Valdaro.Visuals;
 
 namespace Valdaro.Host
 {
@@ -40,14 +41,25 @@ namespace Valdaro.Host
 
 		public static AudioMixer Mixer => _mixer != null ? _mixer : (_mixer = Ui.Art<AudioMixer>("Main"));
 
-		public static AudioClipDictionary Clips(string[] names)
+		public static AudioClipDictionary Clips(string[] names, bool loop = false)
 		{
 			var clips = new AudioClipDictionary();
-			foreach (var name in names)
-			{
-				clips.Add(name, Ui.Art<AudioClip>(name));
-			}
+			Placeholders.Set(clips, "_clips", names.Select(name => new ExtendedAudioClip { Name = name, Clip = Ui.Art<AudioClip>(name), Loop = loop }).ToList());
 			return clips;
+		}
+
+		/// <summary>
+		/// The effects shown for 1 to 5 passengers unloaded at once.
+		/// </summary>
+		public static IntToGameObjectDictionary Effects(Transform parent, string name)
+		{
+			var effects = new IntToGameObjectDictionary();
+			Placeholders.Set(effects, "_entries", Enumerable.Range(1, 5).Select(i => new IntToGameObjectDictionary.Entry
+			{
+				Key = i,
+				Object = Placeholders.Create(name + i, parent)
+			}).ToList());
+			return effects;
 		}
 	}
 }

@@ -31,47 +31,42 @@ namespace Valdaro.Host
 			return go;
 		}
 
+		/// <summary>
+		/// Registered under the names the content data uses; the ones that need content read it after the prefabs it names.
+		/// </summary>
 		public static void RegisterAll()
 		{
-			Level = Make("Prefabs/Level", false, go => On<Platform>(go));
-			foreach (var name in new[] { "Prefabs/Platforms/Platform", "Prefabs/Platforms/SpecialPlatform" })
-			{
-				Make(name, false, Platform);
-			}
-			foreach (var name in new[] { "Prefabs/Lifts/Lift" })
-			{
-				Make(name, false, Lift);
-			}
-			Make("Prefabs/LiftAttributes", true, LiftAttributes);
+			Level = Make("Level", false, go => On<Platform>(go));
 			var models = new Dictionary<string, GameObject>();
 			foreach (var color in new[] { PassengerProfile.Blue, PassengerProfile.Green, PassengerProfile.Yellow, PassengerProfile.Orange, PassengerProfile.Red, PassengerProfile.Purple })
 			{
-				models[color] = Make("Prefabs/Passengers/Models/" + color, false, PassengerModel);
+				models[color] = Make("PassengerModel" + color, false, PassengerModel);
 			}
-			foreach (var name in new[] { "Prefabs/Passengers/Passenger" })
+			foreach (var variation in new[] { "SingleUnitDefault", "DoubleUnitDefault", "TripleUnitCar", "TripleUnitForklift", "ConfusedDefault" })
 			{
-				Make(name, false, go => Passenger(go, models));
+				Make("Passenger" + variation, false, go => Passenger(go, models));
 			}
-			foreach (var name in new[] { "Prefabs/Pickups/Time", "Prefabs/Pickups/Life", "Prefabs/Pickups/Speed", "Prefabs/Pickups/Slow" })
+			foreach (var name in new[] { "PlatformNormal", "PlatformTop" })
 			{
-				Make(name, false, Pickup);
+				Make(name, false, Platform);
 			}
-			foreach (var name in new[] { "Prefabs/Trails/Coin", "Prefabs/Trails/Heart", "Prefabs/Trails/Time" })
-			{
-				Make(name, false, go => Add<ParticleSystem>(go.transform, "Particles"));
-			}
-			foreach (var name in new[] { "Prefabs/Stages/Background" })
+			foreach (var name in new[] { "BackgroundTutorial", "BackgroundGoldMine01", "BackgroundGoldMine02", "BackgroundSubway01", "BackgroundSubway02" })
 			{
 				Make(name, false, Background);
 			}
-			foreach (var name in new[] { "Prefabs/Stages/EndSection" })
+			foreach (var name in new[] { "PickupTrail", "CoinTrail", "PickupCollectEffect", "GiftCollectEffect" })
 			{
-				Make(name, false, go => EndSection(go, models));
+				Make(name, false, go => On<ParticleSystem>(go));
 			}
-			foreach (var name in new[] { "Prefabs/Stages/MenuBackground" })
+			Make("GiftReward", false, go => Add<MeshRenderer>(go.transform, "Coins"));
+			Make("Pickup", false, Pickup);
+			Make("LiftAttributesDisplay", true, LiftAttributes);
+			var capacitySlot = Make("CapacitySlot", true, CapacitySlot);
+			foreach (var name in new[] { "Lift01", "Lift02", "Lift03" })
 			{
-				Make(name, false, go => On<SimplePoolable>(go));
+				Make(name, false, go => Lift(go, capacitySlot));
 			}
+			Make("EndSection", false, go => EndSection(go, models));
 		}
 
 		/// <summary>
@@ -96,7 +91,7 @@ namespace Valdaro.Host
 		/// <summary>
 		/// A lift: the cabin renderer, seats, thrusters and its world-space canvas with the capacity slots and score.
 		/// </summary>
-		private static void Lift(GameObject go)
+		private static void Lift(GameObject go, GameObject capacitySlot)
 		{
 			var visual = go.AddComponent<LiftVisual>();
 			var cabin = Add<MeshRenderer>(go.transform, "Cabin");
@@ -110,7 +105,7 @@ namespace Valdaro.Host
 			var slots = Create("Slots", capacity.transform);
 			Set(visual, "_capacityParent", slots);
 			Set(visual, "_capacityGroup", slots.AddComponent<HorizontalLayoutGroup>());
-			Set(visual, "_capacitySlotPrefab", Make("Prefabs/UI/CapacitySlot", true, CapacitySlot));
+			Set(visual, "_capacitySlotPrefab", capacitySlot);
 			var score = Create("Score", canvas.transform);
 			Set(visual, "_arriversScoreLabel", Add<TextMeshProUGUI>(score.transform, "ArriversScore"));
 			foreach (var name in new[] { "_upwardThrusters", "_downwardThrusters", "_idleThrusters", "_dockingParticles", "_speedChangeParticles" })
@@ -118,8 +113,8 @@ namespace Valdaro.Host
 				Set(visual, name, new List<ParticleSystem> { Add<ParticleSystem>(go.transform, name.TrimStart('_')) });
 			}
 			Set(visual, "_clips", Audio.Clips(Audio.LiftClipNames));
-			Set(visual, "_defaultUnloadVisuals", Audio.Visuals(go.transform, "DefaultUnload"));
-			Set(visual, "_perfectUnloadVisuals", Audio.Visuals(go.transform, "PerfectUnload"));
+			Set(visual, "_defaultUnloadVisuals", Audio.Effects(go.transform, "DefaultUnload"));
+			Set(visual, "_perfectUnloadVisuals", Audio.Effects(go.transform, "PerfectUnload"));
 			Fill(visual);
 		}
 
@@ -136,17 +131,16 @@ namespace Valdaro.Host
 		}
 
 		/// <summary>
-		/// A capacity slot: the setups for an empty slot, a single seat and each passenger weight.
+		/// A capacity slot: the setups for an empty slot and for each passenger weight up to a whole lift.
 		/// </summary>
 		private static void CapacitySlot(GameObject go)
 		{
 			var slot = go.AddComponent<Valdaro.UI.CapacitySlot>();
-			var setupType = typeof(Valdaro.UI.CapacitySlot.CapacitySlotSetup);
-			var units = new[] { 0, 1 }.Concat(ContentManager.Passengers.PassengerTypes.Select(t => t.Weight)).Distinct();
-			Set(slot, "_slotSetups", units.Select(u =>
+			Set(slot, "_slotSetups", Enumerable.Range(0, 6).Select(u =>
 			{
-				var setup = (Valdaro.UI.CapacitySlot.CapacitySlotSetup)Activator.CreateInstance(setupType, true);
+				var setup = new Valdaro.UI.CapacitySlot.CapacitySlotSetup();
 				Set(setup, "_units", u);
+				Set(setup, "_size", Math.Max(1, u) * 40);
 				return setup;
 			}).ToList());
 			Fill(slot);
@@ -184,7 +178,13 @@ namespace Valdaro.Host
 			body.transform.localPosition = new Vector3(0, 0.3f, 0);
 			Set(model, "_tintRenderers", new List<Renderer> { body });
 			Set(model, "_topMostRenderer", body);
+			Set(model, "_animationLibrary", Resources.Load<AnimationSetupLibrary>("Content/AnimationSetupLibrary"));
 			Fill(model);
+			var settings = model.AnimationSettings;
+			foreach (var clips in new[] { "_liftExitClips", "_celebrationClips", "_idleClips", "_dyingClips", "_enterFromStandingClips", "_enterFromWalkingClips", "_enterFromRunningClips" })
+			{
+				Set(settings, clips, new List<int> { 0, 1, 2 });
+			}
 		}
 
 		private static void Pickup(GameObject go)

@@ -221,7 +221,7 @@ namespace Valdaro.Host
 			}
 			Set(sound, "_mixer", Audio.Mixer);
 			Set(sound, "_clips", Audio.Clips(Audio.ClipNames));
-			Set(sound, "_musicClips", Audio.Clips(Audio.MusicNames));
+			Set(sound, "_musicClips", Audio.Clips(Audio.MusicNames, true));
 			Set(sound, "_stingerClips", Audio.Clips(Audio.StingerNames));
 			Fill(sound);
 		}

@@ -1,38 +1,42 @@
-// Stand-in for the Facebook sign-in service: no network; the player is not logged in until a sign-in is
-// answered (SetLoginResult), and it keeps the permissions granted.
+// Stand-in for the Facebook sign-in service: no network. The player is not logged in until a sign-in gets an
+// answer (SetLoginResult, the player's choice in the login dialog); it keeps the user, friends and permissions.
 using System;
+using System.Collections.Generic;
 using Fox;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Valdaro.GameServices
 {
 	public class FacebookService : MonoBehaviour, IFacebookService
 	{
-		private bool? _loginResult;
+		private readonly Dictionary<string, IFacebookUser> _friends = new Dictionary<string, IFacebookUser>();
+		private IFacebookUser _loginAnswer;
 
 		public bool IsLoggedIn => User != null;
 
-		public FacebookUser User { get; private set; }
+		public IFacebookUser User { get; private set; }
 
 		public bool HasPublishPermissions { get; private set; }
 
 		/// <summary>
-		/// The answer the next sign-in gets (the player's choice in the login dialog): a user id, or null for a
-		/// cancelled or failed login. Without an answer the login fails, as with no connection.
+		/// The user the next sign-in logs in, or null for a cancelled or failed one (also the answer when offline).
 		/// </summary>
-		public void SetLoginResult(string userId)
+		public void SetLoginResult(string userId, string firstName)
 		{
-			_loginResult = userId != null;
-			_userId = userId;
+			_loginAnswer = userId == null ? null : new FacebookUser(userId, firstName);
 		}
 
-		private string _userId;
+		public void AddFriend(string userId, string firstName)
+		{
+			_friends[userId] = new FacebookUser(userId, firstName);
+		}
 
 		public void Init(Action onSuccess, Action onFail)
 		{
-			if (_loginResult == true)
+			User = _loginAnswer;
+			if (IsLoggedIn)
 			{
-				User = new FacebookUser(_userId);
 				onSuccess?.Invoke();
 			}
 			else
@@ -44,6 +48,31 @@ namespace Valdaro.GameServices
 		public void AskForPublishPermissions()
 		{
 			HasPublishPermissions = IsLoggedIn;
+		}
+
+		public IFacebookUser GetFriendById(string userId)
+		{
+			return _friends.TryGetValue(userId, out var friend) ? friend : null;
+		}
+
+		/// <summary>
+		/// No picture loads without a connection; the target keeps what it shows.
+		/// </summary>
+		public void WaitForProfileImage(string userId, Image target)
+		{
+		}
+
+		private class FacebookUser : IFacebookUser
+		{
+			public FacebookUser(string id, string firstName)
+			{
+				Id = id;
+				FirstName = firstName;
+			}
+
+			public string Id { get; }
+
+			public string FirstName { get; }
 		}
 	}
 }

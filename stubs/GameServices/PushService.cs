@@ -19,6 +19,11 @@ namespace Valdaro.GameServices
 
 		public IReadOnlyDictionary<string, object> Tags => _tags;
 
+		/// <summary>
+		/// The player's answer to the system's permission dialog, asked after a yes to the game's own question.
+		/// </summary>
+		public bool SystemPermissionAnswer { get; set; } = true;
+
 		public void SetTag(string key, object value)
 		{
 			_tags[key] = value;
@@ -29,8 +34,8 @@ namespace Valdaro.GameServices
 		/// </summary>
 		public void ConfirmPrePermission(bool isAccepted)
 		{
-			HasAcceptedNotifications = isAccepted;
-			if (isAccepted)
+			HasAcceptedNotifications = isAccepted && SystemPermissionAnswer;
+			if (HasAcceptedNotifications)
 			{
 				PushIsReady?.Invoke(SystemInfo.deviceUniqueIdentifier, Guid.NewGuid().ToString("N"));
 			}

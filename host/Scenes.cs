@@ -87,11 +87,11 @@ namespace Valdaro.Host
 		{
 			Build(root =>
 			{
-				var gameManager = BuildGameManager(root);
 				BuildServices(root);
+				var gameManager = BuildGameManager(root);
 				BuildSound(root("SoundManager"));
 				BuildStageVisuals(root("StageVisuals"));
-				Ui.Build(root("UI"), root("Lifts"), root("PlacementDummy"));
+				Ui.Build(root("UI"), root("Lifts"), root("PlacementDummy"), gameManager.GameCamera.Camera);
 				if (WithBot)
 				{
 					On<BotPlayer>(root("BotPlayer"));
@@ -133,6 +133,11 @@ namespace Valdaro.Host
 
 		private static void BuildServices(Func<string, GameObject> root)
 		{
+			var appServices = root("AppServices").AddComponent<AppServices>();
+			// Fixed keys, as they would sit in the scene file, so saves stay readable from run to run.
+			appServices.EncryptionKeys = Enumerable.Range(0, 32).Select(i => (byte)(i * 7 + 3)).ToArray();
+			appServices.EncryptionVector = Enumerable.Range(0, 16).Select(i => (byte)(i * 11 + 5)).ToArray();
+			Fill(appServices);
 			On<CoinManager>(root("CoinManager"));
 			var iap = root("IAPManager").AddComponent<IAPManager>();
 			Set(iap, "_productLibrary", Resources.Load<ProductLibrary>("Content/ProductLibrary"));
@@ -159,11 +164,6 @@ namespace Valdaro.Host
 
 			On<NotificationManager>(root("NotificationManager"));
 			On<LocalNotificationsHandler>(root("LocalNotificationsHandler"));
-			var appServices = root("AppServices").AddComponent<AppServices>();
-			// Fixed keys, as they would sit in the scene file, so saves stay readable from run to run.
-			appServices.EncryptionKeys = Enumerable.Range(0, 32).Select(i => (byte)(i * 7 + 3)).ToArray();
-			appServices.EncryptionVector = Enumerable.Range(0, 16).Select(i => (byte)(i * 11 + 5)).ToArray();
-			Fill(appServices);
 			On<LogglyHandler>(root("LogglyHandler"));
 			On<TestLoopHandler>(root("TestLoopHandler"));
 			On<ObjectPoolHandler>(root("ObjectPoolHandler"));

@@ -18,11 +18,11 @@ namespace Valdaro.Host
 	/// </summary>
 	public static class Ui
 	{
-		public static void Build(GameObject go, GameObject lifts, GameObject placementDummy)
+		public static void Build(GameObject go, GameObject lifts, GameObject placementDummy, Camera camera)
 		{
 			go.AddComponent<RectTransform>();
 			var canvas = go.AddComponent<Canvas>();
-			canvas.worldCamera = Camera.main;
+			canvas.worldCamera = camera;
 			go.AddComponent<CanvasScaler>();
 			go.AddComponent<CanvasGroup>();
 			Create("EventSystem", go.transform).AddComponent<EventSystem>();

@@ -47,19 +47,5 @@ namespace Valdaro.Host
 			Placeholders.Set(clips, "_clips", names.Select(name => new ExtendedAudioClip { Name = name, Clip = Ui.Art<AudioClip>(name), Loop = loop }).ToList());
 			return clips;
 		}
-
-		/// <summary>
-		/// The effects shown for 1 to 5 passengers unloaded at once.
-		/// </summary>
-		public static IntToGameObjectDictionary Effects(Transform parent, string name)
-		{
-			var effects = new IntToGameObjectDictionary();
-			Placeholders.Set(effects, "_entries", Enumerable.Range(1, 5).Select(i => new IntToGameObjectDictionary.Entry
-			{
-				Key = i,
-				Object = Placeholders.Create(name + i, parent)
-			}).ToList());
-			return effects;
-		}
 	}
 }

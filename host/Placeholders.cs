@@ -292,9 +292,9 @@ namespace Valdaro.Host
 			{
 				return typeof(MeshRenderer);
 			}
-			if (type.IsAssignableFrom(typeof(VerticalLayoutGroup)))
+			if (type.IsAssignableFrom(typeof(HorizontalLayoutGroup)))
 			{
-				return typeof(VerticalLayoutGroup);
+				return typeof(HorizontalLayoutGroup);
 			}
 			return null;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Fox.Helpers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -62,9 +63,10 @@ namespace Valdaro.Host
 			Make("Pickup", false, Pickup);
 			Make("LiftAttributesDisplay", true, LiftAttributes);
 			var capacitySlot = Make("CapacitySlot", true, CapacitySlot);
+			var unloadEffects = new[] { UnloadEffects("UnloadEffect"), UnloadEffects("PerfectUnloadEffect") };
 			foreach (var name in new[] { "Lift01", "Lift02", "Lift03" })
 			{
-				Make(name, false, go => Lift(go, capacitySlot));
+				Make(name, false, go => Lift(go, capacitySlot, unloadEffects));
 			}
 			Make("EndSection", false, go => EndSection(go, models));
 		}
@@ -91,7 +93,21 @@ namespace Valdaro.Host
 		/// <summary>
 		/// A lift: the cabin renderer, seats, thrusters and its world-space canvas with the capacity slots and score.
 		/// </summary>
-		private static void Lift(GameObject go, GameObject capacitySlot)
+		/// <summary>
+		/// The effects shown for 1 to 5 passengers unloaded at once, a plain and a perfect set.
+		/// </summary>
+		private static IntToGameObjectDictionary UnloadEffects(string name)
+		{
+			var effects = new IntToGameObjectDictionary();
+			Set(effects, "_entries", Enumerable.Range(1, 5).Select(i => new IntToGameObjectDictionary.Entry
+			{
+				Key = i,
+				Object = Make(name + i, false, go => On<PassengerUnloadEffect>(go))
+			}).ToList());
+			return effects;
+		}
+
+		private static void Lift(GameObject go, GameObject capacitySlot, IntToGameObjectDictionary[] unloadEffects)
 		{
 			var visual = go.AddComponent<LiftVisual>();
 			var cabin = Add<MeshRenderer>(go.transform, "Cabin");
@@ -108,16 +124,22 @@ namespace Valdaro.Host
 			Set(visual, "_capacitySlotPrefab", capacitySlot);
 			var score = Create("Score", canvas.transform);
 			Set(visual, "_arriversScoreLabel", Add<TextMeshProUGUI>(score.transform, "ArriversScore"));
+			var attributes = Create("LiftAttributes", score.transform);
+			LiftAttributes(attributes);
+			Set(visual, "_liftAttributes", attributes.GetComponent<LiftAttributeController>());
 			foreach (var name in new[] { "_upwardThrusters", "_downwardThrusters", "_idleThrusters", "_dockingParticles", "_speedChangeParticles" })
 			{
 				Set(visual, name, new List<ParticleSystem> { Add<ParticleSystem>(go.transform, name.TrimStart('_')) });
 			}
 			Set(visual, "_clips", Audio.Clips(Audio.LiftClipNames));
-			Set(visual, "_defaultUnloadVisuals", Audio.Effects(go.transform, "DefaultUnload"));
-			Set(visual, "_perfectUnloadVisuals", Audio.Effects(go.transform, "PerfectUnload"));
+			Set(visual, "_defaultUnloadVisuals", unloadEffects[0]);
+			Set(visual, "_perfectUnloadVisuals", unloadEffects[1]);
 			Fill(visual);
 		}
 
+		/// <summary>
+		/// The speed-change icons above the lift, in their own rect with the icons as its first child.
+		/// </summary>
 		private static void LiftAttributes(GameObject go)
 		{
 			var controller = go.AddComponent<LiftAttributeController>();

@@ -37,6 +37,14 @@ namespace Valdaro.Host
 				}
 			}
 
+			// The console shows the game's log already; an exception also gets its stack trace, as in a player log.
+			Application.logMessageReceived += (condition, stackTrace, type) =>
+			{
+				if (type == LogType.Exception)
+				{
+					Console.WriteLine(stackTrace);
+				}
+			};
 			Scenes.RegisterAll();
 			SceneManager.LoadScene("MFLogo");
 			var frames = (int)Math.Ceiling(seconds / PlayerLoop.FrameTime);

@@ -23,7 +23,6 @@ namespace Valdaro.Host
 			go.AddComponent<RectTransform>();
 			var canvas = go.AddComponent<Canvas>();
 			canvas.worldCamera = camera;
-			go.AddComponent<CanvasScaler>();
 			go.AddComponent<CanvasGroup>();
 			Create("EventSystem", go.transform).AddComponent<EventSystem>();
 			var screens = go.AddComponent<ValdaroScreenManager>();
@@ -88,8 +87,8 @@ namespace Valdaro.Host
 			});
 			Design<StageCompletedPanel>(completed =>
 			{
-				Also<Animation>(Field(completed, "_stageCompletedHeadLabel"));
-				Also<Animation>(Field(completed, "_stageCompletedHeadBackLabel"));
+				Also<UnityEngine.Animation>(Field(completed, "_stageCompletedHeadLabel"));
+				Also<UnityEngine.Animation>(Field(completed, "_stageCompletedHeadBackLabel"));
 				Also<CanvasGroup>(Field(completed, "_coinTally"));
 				Selector(Get<LiftSelectorConfiguration>(completed, "_selectorConfig"));
 			});

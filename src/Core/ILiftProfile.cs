@@ -9,14 +9,11 @@ namespace Valdaro.Core
 	{
 		string Id { get; }
 		string Name { get; }
-		string SafeName { get; }
 		string ReadableId { get; }
 		int Capacity { get; }
 		int Speed { get; }
 		int Acceleration { get; }
 		int Decceleration { get; }
-		int MaxCapacity { get; }
-		int MaxSpeed { get; }
 		GameObject Visual { get; }
 	}
 }

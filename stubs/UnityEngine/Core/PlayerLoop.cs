@@ -244,6 +244,12 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour mb in Subtree(go).SelectMany(g => g._components.OfType<MonoBehaviour>()).ToList())
             {
+                if (mb._pending && now)
+                {
+                    // Deferred objects wake in the order they are activated.
+                    _pending.Remove(mb);
+                    _pending.Add(mb);
+                }
                 if (mb._pending || mb._destroyed)
                 {
                     continue;

@@ -95,11 +95,15 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in _objects.ToArray())
+            // OnDestroy may create objects: destroy until none is left.
+            for (int pass = 0; pass < 5 && _objects.Any(g => !g._destroyed && !g.transform.root._gameObject._isPrefab); pass++)
             {
-                if (!go._destroyed && go.transform._parent == null && !go._isPrefab)
+                foreach (GameObject go in _objects.ToArray())
                 {
-                    DestroyNow(go);
+                    if (!go._destroyed && go.transform._parent == null && !go._isPrefab)
+                    {
+                        DestroyNow(go);
+                    }
                 }
             }
             _objects.RemoveAll(g => g._destroyed);

@@ -25,29 +25,6 @@ namespace UnityEngine
         public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
         public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
 
-        public int length => keys.Length;
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        public int AddKey(Keyframe key)
-        {
-            var index = 0;
-            while (index < keys.Length && keys[index].time < key.time)
-            {
-                index++;
-            }
-            if (index < keys.Length && keys[index].time == key.time)
-            {
-                return -1;
-            }
-            var list = new Keyframe[keys.Length + 1];
-            Array.Copy(keys, 0, list, 0, index);
-            list[index] = key;
-            Array.Copy(keys, index, list, index + 1, keys.Length - index);
-            keys = list;
-            return index;
-        }
-
         public float Evaluate(float time)
         {
             if (keys.Length == 0)

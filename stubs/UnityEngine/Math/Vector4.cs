@@ -18,7 +18,5 @@ namespace UnityEngine
             this.z = z;
             this.w = w;
         }
-
-        public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
     }
 }

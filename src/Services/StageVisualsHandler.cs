@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Fox;
-using Fox.Audio;
 using Fox.Extensions;
 using Fox.UI;
 using JetBrains.Annotations;

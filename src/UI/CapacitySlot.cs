@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Fox;
-using Fox.Utils;
 using JetBrains.Annotations;
 using Valdaro.Core;
 using Valdaro.Gameplay;

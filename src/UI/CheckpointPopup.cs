@@ -1,6 +1,5 @@
 using Fox.Extensions;
 using Fox.UI;
-using Fox.Utils;
 using JetBrains.Annotations;
 using Valdaro.Core;
 using UnityEngine;

@@ -241,7 +241,7 @@ namespace Valdaro.UI
             // never selected for play.
             if (_currentSelected.Lift.IsOwned)
             {
-                _gameManager.SetCurrentLift(lift.Profile);
+                _gameManager.SetCurrentLift(lift.Profile, false);
                 // Saving waits until the scroller confirms a lift, so swiping through several
                 // lifts saves the profile once.
                 _hasPendingChanges = true;

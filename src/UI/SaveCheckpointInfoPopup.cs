@@ -2,7 +2,6 @@ using Fox.UI;
 using Fox.Extensions;
 using UnityEngine.Events;
 using TMPro;
-using Fox.Data;
 
 namespace Valdaro.UI
 {

@@ -60,7 +60,6 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject pointerEnter { get; set; }
-        public Vector2 position { get; set; }
     }
 
     public interface IEventSystemHandler

@@ -68,12 +68,12 @@ namespace UnityEngine
             return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
+        private Vector3 ViewportToScreenPoint(Vector3 position)
         {
             return new Vector3(position.x * Screen.width, position.y * Screen.height, position.z);
         }
 
-        public Vector3 ScreenToViewportPoint(Vector3 position)
+        private Vector3 ScreenToViewportPoint(Vector3 position)
         {
             return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);
         }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: ParticleSystem. Nothing is simulated: it keeps its playing state and its
-// main module's values; particles exist only when Emit adds them (they stay until Clear).
+// main module's values; particles exist only when Emit adds them (a test's way to feed the game's particle listeners), and stay.
 using System;
 using System.Collections.Generic;
 
@@ -33,19 +33,11 @@ namespace UnityEngine
             }
         }
 
-        public void Clear(bool withChildren = true)
-        {
-            foreach (var system in Systems(withChildren))
-            {
-                system._particles.Clear();
-            }
-        }
-
         public void Emit(int count)
         {
             for (var i = 0; i < count; i++)
             {
-                _particles.Add(new Particle { position = transform.position });
+                _particles.Add(new Particle());
             }
         }
 
@@ -85,7 +77,6 @@ namespace UnityEngine
 
         public struct Particle
         {
-            public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
         }
     }

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public bool interactable = true;
         public bool blocksRaycasts = true;
-        public bool ignoreParentGroups;
 
         public float alpha
         {

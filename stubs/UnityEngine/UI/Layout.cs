@@ -44,7 +44,6 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        public RectTransform content;
         public float verticalNormalizedPosition;
     }
 }

@@ -15,25 +15,19 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-        [SerializeField] private Graphic _targetGraphic;
+        [SerializeField] private Image _image;
 
         public bool interactable = true;
         public SpriteState spriteState;
 
-        /// <summary>When unset, the Graphic on the same object (as the editor assigns it).</summary>
-        public Graphic targetGraphic
-        {
-            get => _targetGraphic != null ? _targetGraphic : GetComponent<Graphic>();
-            set => _targetGraphic = value;
-        }
-
+        /// <summary>The target graphic; when unset, the Image on the same object (as the editor assigns it).</summary>
         public Image image
         {
-            get => targetGraphic as Image;
-            set => targetGraphic = value;
+            get => _image != null ? _image : GetComponent<Image>();
+            set => _image = value;
         }
 
-        /// <summary>Interactable, and no CanvasGroup above it (up to one that ignores its parents) forbids it.</summary>
+        /// <summary>Interactable, and no enabled CanvasGroup above it forbids it.</summary>
         public bool IsInteractable()
         {
             if (!interactable)
@@ -43,16 +37,9 @@ namespace UnityEngine.UI
             for (var t = transform; t != null; t = t.parent)
             {
                 var group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled)
+                if (group != null && group.enabled && !group.interactable)
                 {
-                    if (!group.interactable)
-                    {
-                        return false;
-                    }
-                    if (group.ignoreParentGroups)
-                    {
-                        break;
-                    }
+                    return false;
                 }
             }
             return true;

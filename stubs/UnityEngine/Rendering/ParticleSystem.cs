@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: ParticleSystem. Nothing is simulated: it keeps its playing state and its
-// main module's values; particles exist only when Emit adds them (a test's way to feed the game's particle listeners), and stay.
+// main module's values; particles exist only when Emit adds them (how a test feeds the game's particle
+// listeners), and they stay.
 using System;
 using System.Collections.Generic;
 
@@ -77,7 +78,7 @@ namespace UnityEngine
 
         public struct Particle
         {
-            public Vector3 velocity { get; set; }
+            public Vector3 velocity { get; }
         }
     }
 }

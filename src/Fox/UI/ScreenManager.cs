@@ -11,8 +11,9 @@ namespace Fox.UI
 {
     /// <summary>
     /// Shows one screen at a time (with a back history) and popups above it.
-    /// Its screens and popups are every ScreenBase/PopupBase among its children, found, initialized
-    /// and hidden at its Start; the start screen is added once IsReady.
+    /// Its screens and popups are every ScreenBase/PopupBase among its children, found and hidden at
+    /// its Start; each is activated (and so initialized) before its Show. The start screen is added
+    /// once IsReady.
     /// </summary>
     public class ScreenManager : FoxBase
     {
@@ -120,6 +121,7 @@ namespace Fox.UI
             _shownPopups.Remove(popup);
             _shownPopups.Add(popup);
             popup.transform.SetAsLastSibling();
+            popup.gameObject.SetActive(true);
             popup.Show(null, null, false);
             return popup;
         }
@@ -142,6 +144,7 @@ namespace Fox.UI
             {
                 current.Hide(true);
             }
+            screen.gameObject.SetActive(true);
             screen.Show(null, null, true);
         }
 
@@ -210,6 +213,7 @@ namespace Fox.UI
             _previousScreen = current;
             _currentScreen = screen;
             screen.transform.SetAsLastSibling();
+            screen.gameObject.SetActive(true);
             screen.Show(content, null, isBackNav);
         }
 
@@ -223,7 +227,6 @@ namespace Fox.UI
                 _panels = GetComponentsInChildren<UIBase>(true).ToList();
                 foreach (var panel in _panels)
                 {
-                    panel.InitializeOnce();
                     panel.gameObject.SetActive(false);
                 }
             }

@@ -90,9 +90,10 @@ namespace Fox.UI
         }
 
         /// <summary>
-        /// Runs Initialize once, at the first of Awake, the screen manager's start or Show.
+        /// Runs Initialize once, when the panel is first activated (or shown), so before its
+        /// OnEnable and Show.
         /// </summary>
-        internal void InitializeOnce()
+        private void InitializeOnce()
         {
             if (_isInitialized)
             {

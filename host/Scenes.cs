@@ -102,19 +102,20 @@ namespace Valdaro.Host
 
 		private static GameManager BuildGameManager(Func<string, GameObject> root)
 		{
+			// The game camera moves its own transform (the camera sits on it) and shifts its parent once to put the view's
+			// bottom at zero; the shake moves that parent, and the intro camera has a rig of its own beside it.
 			var rig = root("CameraRig");
 			var gameCamera = Create("GameCamera", rig.transform).AddComponent<GameCamera>();
-			var shake = Create("Shake", gameCamera.transform);
-			var camera = Create("Camera", shake.transform).AddComponent<Camera>();
+			gameCamera.transform.localPosition = new Vector3(0, 4.3f, -10);
+			var camera = gameCamera.gameObject.AddComponent<Camera>();
 			camera.tag = "MainCamera";
 			camera.orthographic = true;
 			camera.orthographicSize = 4.3f;
-			camera.transform.localPosition = new Vector3(0, 4.3f, -10);
-			var introRig = Create("IntroRig", gameCamera.transform);
+			var introRig = Create("IntroRig", rig.transform);
 			var introCamera = Create("IntroCamera", introRig.transform).AddComponent<Camera>();
 			introCamera.transform.localPosition = new Vector3(0, 4.3f, -10);
-			var cameraShake = gameCamera.gameObject.AddComponent<CameraShake>();
-			cameraShake.camTransform = shake.transform;
+			var cameraShake = rig.AddComponent<CameraShake>();
+			cameraShake.camTransform = rig.transform;
 			cameraShake._shakeDuration = 0.3f;
 			Set(gameCamera, "_camera", camera);
 			Set(gameCamera, "_introCamera", introCamera);
@@ -174,29 +175,29 @@ namespace Valdaro.Host
 		}
 
 		/// <summary>
-		/// The tutorial's steps as the designer set them: the first passenger of the first objective greets, its platform
-		/// lights up and the tutorial popup explains the controls.
+		/// The tutorial's steps as the designer set them: the first passenger greets and its platform lights up; once it
+		/// rides the lift the intro camera gives way and a popup explains the objective, after which the controls show.
 		/// </summary>
 		private static List<TutorialManager.TutorialInfoStep> TutorialSteps()
 		{
-			var waiting = new TutorialManager.TutorialInfoStep();
-			Set(waiting, "_name", "Greet");
-			Set(waiting, "_passengerNumber", 1);
-			Set(waiting, "_state", PassengerState.Waiting);
-			Set(waiting, "_triggers", new List<TriggerAnimationData>());
-			Set(waiting, "_tutorialEventTypes", new List<TutorialEventData>
+			return new List<TutorialManager.TutorialInfoStep>
 			{
-				TutorialEvent(TutorialEventType.PlayHelloSound, 0.5f),
-				TutorialEvent(TutorialEventType.HighlightPlatform, 0),
-				TutorialEvent(TutorialEventType.ShowTutorialPopup, 1f)
-			});
-			var riding = new TutorialManager.TutorialInfoStep();
-			Set(riding, "_name", "Ride");
-			Set(riding, "_passengerNumber", 1);
-			Set(riding, "_state", PassengerState.RidingLift);
-			Set(riding, "_triggers", new List<TriggerAnimationData>());
-			Set(riding, "_tutorialEventTypes", new List<TutorialEventData> { TutorialEvent(TutorialEventType.DisableIntroCam, 0) });
-			return new List<TutorialManager.TutorialInfoStep> { waiting, riding };
+				TutorialStep("1", PassengerState.Walking, TutorialEvent(TutorialEventType.PlayHelloSound, 0.5f), TutorialEvent(TutorialEventType.HighlightPlatform, 0)),
+				TutorialStep("1", PassengerState.RidingLift, TutorialEvent(TutorialEventType.DisableIntroCam, 0), TutorialEvent(TutorialEventType.ShowTutorialPopup, 0.5f)),
+				TutorialStep("2", PassengerState.RidingLift, TutorialEvent(TutorialEventType.ShowTutorialPopup, 0.5f))
+			};
+		}
+
+		private static TutorialManager.TutorialInfoStep TutorialStep(string objectiveId, PassengerState state, params TutorialEventData[] events)
+		{
+			var step = new TutorialManager.TutorialInfoStep();
+			Set(step, "_name", $"Objective {objectiveId}: {state}");
+			Set(step, "_objectiveId", objectiveId);
+			Set(step, "_passengerNumber", 1);
+			Set(step, "_state", state);
+			Set(step, "_triggers", new List<TriggerAnimationData>());
+			Set(step, "_tutorialEventTypes", events.ToList());
+			return step;
 		}
 
 		private static TutorialEventData TutorialEvent(TutorialEventType type, float delay)

@@ -142,6 +142,12 @@ namespace Valdaro.Host
 				}
 				Invoke(tower, "Reset");
 			});
+			Design<TutorialPopup>(popup =>
+			{
+				// An explanation per tutorial objective, at the index of its level number.
+				var levels = ContentManager.Stages.Stages.Where(s => s.IsTutorial).SelectMany(s => s.Objectives).Select(o => o.LevelNumber).DefaultIfEmpty(1).Max();
+				Set(popup, "_objectiveGameObjects", Enumerable.Range(1, levels).Select(level => Create("Step" + level, popup.transform)).ToList());
+			});
 			Design<CoinStorePanel>(store => Set(store, "_coinButtons", Enum.GetValues(typeof(Valdaro.Services.CoinPurchaseGroup)).Cast<Valdaro.Services.CoinPurchaseGroup>().Select(group =>
 			{
 				var button = new CoinStorePanel.CoinStoreButton();

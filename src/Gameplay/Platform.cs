@@ -126,6 +126,17 @@ namespace Valdaro.Gameplay
 			_passengers.RemoveAll(p => p.Visual.IsDestroyed);
 			_arrivers.RemoveAll(p => p.Visual.IsDestroyed);
 
+			// Arrivers walk off even on a floor that is no longer played.
+			foreach (var arriver in _arrivers.ToArray())
+			{
+				arriver.Refresh(deltaTime, this);
+			}
+
+			if (!isCurrentObjective)
+			{
+				return;
+			}
+
 			// Front of the queue first: the passenger closest to the lift.
 			var queue = _passengers.OrderBy(p => Mathf.Abs(p.XPosition)).ToArray();
 			IPassenger inFront = null;
@@ -135,12 +146,7 @@ namespace Valdaro.Gameplay
 				inFront = passenger;
 			}
 
-			foreach (var arriver in _arrivers.ToArray())
-			{
-				arriver.Refresh(deltaTime, this);
-			}
-
-			if (!isCurrentObjective || _objectiveSession == null || !_objectiveSession.IsActiveAndRunning)
+			if (_objectiveSession == null || !_objectiveSession.IsActiveAndRunning)
 			{
 				return;
 			}

@@ -34,9 +34,14 @@ namespace Valdaro.Host
 
 		/// <summary>
 		/// Registered under the names the content data uses; the ones that need content read it after the prefabs it names.
+		/// Once per process: the loaded content keeps pointing at these prefabs.
 		/// </summary>
 		public static void RegisterAll()
 		{
+			if (Level != null)
+			{
+				return;
+			}
 			Level = Make("Level", false, go => On<Platform>(go));
 			var models = new Dictionary<string, GameObject>();
 			foreach (var color in new[] { PassengerProfile.Blue, PassengerProfile.Green, PassengerProfile.Yellow, PassengerProfile.Orange, PassengerProfile.Red, PassengerProfile.Purple })

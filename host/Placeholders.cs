@@ -265,6 +265,11 @@ namespace Valdaro.Host
 				}
 				var go = Create(name, owner);
 				var component = concrete == typeof(Transform) || concrete == typeof(RectTransform) ? go.transform : go.AddComponent(concrete);
+				if (component is Button)
+				{
+					// A button as the editor makes one: its graphic is an image on the same object.
+					go.AddComponent<Image>();
+				}
 				Fill(component, depth + 1);
 				return component;
 			}

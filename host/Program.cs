@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Fox.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -52,28 +51,13 @@ namespace Valdaro.Host
 			for (var frame = 0; frame < frames && !Application.HasQuit; frame++)
 			{
 				PlayerLoop.Step();
-				if (Scenes.WithBot && frame % 60 == 59)
+				if (Scenes.WithBot)
 				{
-					ClosePopup();
+					Autopilot.Step(frame);
 				}
 			}
 			Console.WriteLine($"Ran {Time.frameCount} frames, {Time.time:0.0} s of game time{(Application.HasQuit ? ", the game quit" : "")}.");
 			return 0;
-		}
-
-		/// <summary>
-		/// The bot plays the lift only; a popup still open after a while is closed as a player would, with its back button.
-		/// </summary>
-		private static void ClosePopup()
-		{
-			foreach (var popup in UnityEngine.Object.FindObjectsOfType<PopupBase>())
-			{
-				if (popup.BackButton != null && popup.BackButton.gameObject.activeInHierarchy && popup.BackButton.interactable)
-				{
-					popup.BackButton.onClick.Invoke();
-					return;
-				}
-			}
 		}
 	}
 }

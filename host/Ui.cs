@@ -222,9 +222,18 @@ namespace Valdaro.Host
 			});
 		}
 
+		private static readonly Dictionary<string, GameObject> Made = new Dictionary<string, GameObject>();
+
+		/// <summary>
+		/// A UI prefab, made once: several screens point at the same one.
+		/// </summary>
 		public static GameObject Prefab(string path, Action<GameObject> build)
 		{
-			return Prefabs.Make(path, true, build);
+			if (!Made.TryGetValue(path, out var prefab) || prefab == null)
+			{
+				Made[path] = prefab = Prefabs.Make(path, true, build);
+			}
+			return prefab;
 		}
 	}
 }

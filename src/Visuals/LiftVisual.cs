@@ -909,8 +909,8 @@ namespace Valdaro.Visuals
         public void HandleDocking(float duration, ILevel level)
         {
             // The arrival clip is skipped within the first half second of an objective, so a lift
-            // that starts docked stays silent.
-            if (_session.ElapsedTime > 0.5f)
+            // that starts docked stays silent (it may dock before StartObjective hands it the session).
+            if (_session?.ElapsedTime > 0.5f)
             {
                 _clips.SafePlayClip("Arrive");
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Fox;
+using Fox.Helpers;
 using Fox.Services;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -127,6 +128,7 @@ namespace Valdaro.Host
 			Set(gameManager, "_gameCamera", gameCamera);
 			Set(gameManager, "_levelPrefab", Prefabs.Level);
 			Set(gameManager, "_gameBounds", new Rect(-2.43f, 0.5f, 4.86f, 8f));
+			Set(gameManager, "_showProgressNotifications", Queued("ShowProgress", 10, 25, 50, 100));
 			Set(gameManager, "_logger", LogHelper.CreateDefaults("GameManager"));
 			Set(gameManager, "_generalLogger", LogHelper.CreateDefaults("General"));
 			Fill(gameManager);
@@ -139,6 +141,7 @@ namespace Valdaro.Host
 			// Fixed keys, as they would sit in the scene file, so saves stay readable from run to run.
 			appServices.EncryptionKeys = Enumerable.Range(0, 32).Select(i => (byte)(i * 7 + 3)).ToArray();
 			appServices.EncryptionVector = Enumerable.Range(0, 16).Select(i => (byte)(i * 11 + 5)).ToArray();
+			Set(appServices, "_rateAppNotifications", Queued("RateApp", 3, 8, 20));
 			Fill(appServices);
 			On<CoinManager>(root("CoinManager"));
 			var iap = root("IAPManager").AddComponent<IAPManager>();
@@ -164,7 +167,9 @@ namespace Valdaro.Host
 			Set(tutorial, "_infoSteps", TutorialSteps());
 			Fill(tutorial);
 
-			On<NotificationManager>(root("NotificationManager"));
+			var notifications = root("NotificationManager").AddComponent<NotificationManager>();
+			Set(notifications, "_prePermissionRequests", Notifications(1, 2, 3));
+			Fill(notifications);
 			On<LocalNotificationsHandler>(root("LocalNotificationsHandler"));
 			On<LogglyHandler>(root("LogglyHandler"));
 			On<TestLoopHandler>(root("TestLoopHandler"));
@@ -198,6 +203,27 @@ namespace Valdaro.Host
 			Set(step, "_triggers", new List<TriggerAnimationData>());
 			Set(step, "_tutorialEventTypes", events.ToList());
 			return step;
+		}
+
+		/// <summary>
+		/// When the game asks something of the player: at these floors, app sessions or steps.
+		/// </summary>
+		private static QueuedNotificationCollection Queued(string name, params int[] triggers)
+		{
+			var collection = ScriptableObject.CreateInstance<QueuedNotificationCollection>();
+			collection.name = name;
+			Set(collection, "_notifications", Notifications(triggers));
+			return collection;
+		}
+
+		private static List<QueuedNotification> Notifications(params int[] triggers)
+		{
+			return triggers.Select(trigger =>
+			{
+				var notification = new QueuedNotification();
+				Set(notification, "_triggerValue", trigger);
+				return notification;
+			}).ToList();
 		}
 
 		private static TutorialEventData TutorialEvent(TutorialEventType type, float delay)

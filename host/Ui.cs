@@ -83,7 +83,10 @@ namespace Valdaro.Host
 					Create("Shine", gift.transform);
 					On<DailyGiftCoin>(gift);
 				}));
-				Selector(Get<LiftSelectorConfiguration>(selection, "_selectorConfig"));
+				var config = Get<LiftSelectorConfiguration>(selection, "_selectorConfig");
+				Selector(config);
+				// The menu's coin tally, which the daily gift's coins fly to.
+				On<CoinTally>(Get<CanvasGroup>(config, "_coinTallyCanvasGroup").gameObject);
 			});
 			Design<StageCompletedPanel>(completed =>
 			{
@@ -167,6 +170,7 @@ namespace Valdaro.Host
 			Add<TextMeshProUGUI>(Get<Button>(config, "_upgradeCapacityButton").transform, "Cost");
 			Add<TextMeshProUGUI>(Get<Button>(config, "_upgradeSpeedButton").transform, "Cost");
 			Add<Button>(Get<GameObject>(config, "_buyButton").transform, "Button");
+			Also<Image>(Get<UnityEngine.Animation>(config, "_logoAnimation").gameObject);
 			var bottom = Get<RectTransform>(config, "_bottomButtonsRect");
 			for (var i = 0; i < 3; i++)
 			{

@@ -1820,7 +1820,7 @@ namespace Valdaro.Services
 			_userStats.UnlockPassengerVariations(ContentManager.Stages.First().PassengerVariationsToUnlock.ToArray());
 			_userStats.CheckpointStage = "Gold Mine";
 			var tutorialGift = ContentManager.Gifts.GetItemById(ContentManager.Stages.First().GiftId);
-			var newLift = ContentManager.Lifts.GetItemById(tutorialGift.AwardedLiftIds[0]);
+			var newLift = _profile.CollectGift(tutorialGift);
 			if (newLift != null)
 			{
 				SetCurrentLift(newLift, true);

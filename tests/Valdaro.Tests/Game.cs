@@ -46,6 +46,34 @@ namespace Valdaro.Tests
 			return condition();
 		}
 
+		/// <summary>
+		/// Closes the game and starts it again on the same save folder, as a player reopening the app.
+		/// </summary>
+		public void Restart()
+		{
+			PlayerLoop.Reset();
+			Application.SetPersistentDataPath(DataPath);
+			Scenes.RegisterAll();
+			SceneManager.LoadScene("MFLogo");
+		}
+
+		/// <summary>
+		/// Reaches the selection panel with its lifts in; a new player skips the tutorial with the debug build's start
+		/// gesture (three touches while the start overlay tints).
+		/// </summary>
+		public SelectionPanel ToSelection()
+		{
+			Input.SetTouches(new Touch(), new Touch(), new Touch());
+			var shown = StepUntil(() => ScreenManager != null && ScreenManager.IsShowingScreen<SelectionPanel>(), 20f);
+			Input.SetTouches();
+			if (!shown)
+			{
+				throw new TimeoutException("no selection panel");
+			}
+			StepSeconds(2f);
+			return UnityEngine.Object.FindObjectOfType<SelectionPanel>();
+		}
+
 		public void StepSeconds(float seconds)
 		{
 			var frames = (int)Math.Round(seconds / PlayerLoop.FrameTime);

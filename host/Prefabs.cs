@@ -24,12 +24,6 @@ namespace Valdaro.Host
 		/// </summary>
 		public static GameObject Make(string path, bool ui, Action<GameObject> build)
 		{
-			// Made once: the content (loaded once per process) and the other users keep pointing at it.
-			var made = Resources.Load<GameObject>(path);
-			if (made != null)
-			{
-				return made;
-			}
 			var go = Create(path.Substring(path.LastIndexOf('/') + 1), null, ui);
 			go.SetActive(false);
 			build(go);

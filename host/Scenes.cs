@@ -27,6 +27,11 @@ namespace Valdaro.Host
 		/// </summary>
 		public static bool WithBot { get; set; }
 
+		/// <summary>
+		/// The designer's settings (a test's) on each root of a scene, made before its objects wake.
+		/// </summary>
+		public static Action<GameObject> Configure { get; set; }
+
 		public static void RegisterAll()
 		{
 			Ui.RegisterDesigns();
@@ -52,6 +57,7 @@ namespace Valdaro.Host
 			});
 			foreach (var root in roots)
 			{
+				Configure?.Invoke(root);
 				root.SetActive(true);
 			}
 		}

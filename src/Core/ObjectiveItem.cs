@@ -165,15 +165,14 @@ namespace Valdaro.Core
         }
 
         /// <summary>
-        /// Reads text such as "3 (2)" as Count 3 with 2 platforms. The count group is a single
-        /// digit, so only 1 to 9 pass, and "0 (1)" returns null. A non-number inside the
+        /// Reads text such as "3 (2)" as Count 3 with 2 platforms; "0 (1)" returns null. A non-number inside the
         /// parentheses makes int.Parse throw. Only the literal type id "Large" gets the
         /// one-instance cap.
         /// </summary>
         public static ObjectiveItem Parse(string value, string color, string type)
         {
             var item = new ObjectiveItem();
-            var pattern = @"([0-9])\s?\(([^\)]*)\)";
+            var pattern = @"([0-9]+)\s?\(([^\)]*)\)";
             var match = Regex.Match(value, pattern);
             if (!match.Success || match.Groups.Count < 3)
             {

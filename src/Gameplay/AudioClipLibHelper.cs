@@ -34,9 +34,7 @@ namespace Valdaro.Gameplay
             if (path.Contains("/"))
             {
                 string root = path.Split('/').First();
-                // Replace removes every occurrence of "root/", not just the prefix, so a repeated
-                // segment name deeper in the path is also stripped.
-                string child = path.Replace(root + "/", string.Empty);
+                string child = path.Substring(root.Length + 1);
                 if (!_subClasses.ContainsKey(root))
                 {
                     _subClasses[root] = new AudioClipLibHelper(root);

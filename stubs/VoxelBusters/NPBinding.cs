@@ -31,6 +31,7 @@ public static class NPBinding
         _sharing = null;
         _gameServices = null;
         _ui = null;
+        NotificationService.ClearEvents();
     }
 }
 

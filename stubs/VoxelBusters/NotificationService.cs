@@ -58,6 +58,13 @@ namespace VoxelBusters.NativePlugins
         /// <summary>Raised when a notification is tapped while the app runs.</summary>
         public static event Action<CrossPlatformNotification> DidReceiveLocalNotificationEvent;
 
+        /// <summary>A fresh device: nothing listens any more.</summary>
+        internal static void ClearEvents()
+        {
+            DidLaunchWithLocalNotificationEvent = null;
+            DidReceiveLocalNotificationEvent = null;
+        }
+
         /// <summary>The notifications waiting on the device.</summary>
         public IReadOnlyList<CrossPlatformNotification> ScheduledNotifications => _scheduled;
 

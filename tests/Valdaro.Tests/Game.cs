@@ -17,6 +17,7 @@ namespace Valdaro.Tests
 		public Game(bool withBot = false)
 		{
 			PlayerLoop.Reset();
+			NPBinding.Reset();
 			DataPath = Path.Combine(Path.GetTempPath(), "valdaro-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(DataPath);
 			Application.SetPersistentDataPath(DataPath);
@@ -74,6 +75,20 @@ namespace Valdaro.Tests
 			return UnityEngine.Object.FindObjectOfType<SelectionPanel>();
 		}
 
+		/// <summary>
+		/// Sets the scenes' components of type T up (as the designer did in the inspector) before they wake.
+		/// </summary>
+		public void Setup<T>(Action<T> setup) where T : Component
+		{
+			Scenes.Configure += root =>
+			{
+				foreach (var component in root.GetComponentsInChildren<T>(true))
+				{
+					setup(component);
+				}
+			};
+		}
+
 		public void StepSeconds(float seconds)
 		{
 			var frames = (int)Math.Round(seconds / PlayerLoop.FrameTime);
@@ -96,6 +111,7 @@ namespace Valdaro.Tests
 		{
 			PlayerLoop.Reset();
 			Scenes.WithBot = false;
+			Scenes.Configure = null;
 			try
 			{
 				Directory.Delete(DataPath, true);

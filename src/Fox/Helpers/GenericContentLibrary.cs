@@ -47,6 +47,7 @@ namespace Fox.Helpers
             {
                 var source = local.FirstOrDefault(i => i.Id == item.Id);
                 source = source == null ? item : source.Clone();
+                source.ReadValues(item);
                 ReadItem(source, item);
                 content.Add(source);
             }
@@ -59,9 +60,11 @@ namespace Fox.Helpers
             HasReadExternal = true;
         }
 
+        /// <summary>
+        /// What a library resolves itself on each item read (such as its art).
+        /// </summary>
         protected virtual void ReadItem(TItem source, TItem external)
         {
-            source.ReadValues(external);
         }
 
         public IEnumerator<TItem> GetEnumerator()

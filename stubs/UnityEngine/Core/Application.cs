@@ -40,7 +40,8 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
 
-        public static bool isEditor => false;
+        /// <summary>Settable (not in Unity): a test runs the game as in the editor; false again after a reset.</summary>
+        public static bool isEditor { get; set; }
 
         public static bool isPlaying => true;
 
@@ -69,7 +70,10 @@ namespace UnityEngine
             PlayerPrefs.ClearCache();
         }
 
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+        /// <summary>Settable (not in Unity): the project's Assets folder when a test runs the game as in the editor.</summary>
+        public static string dataPath { get; set; } = DefaultDataPath;
+
+        private static string DefaultDataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
 
         public static string identifier { get; set; } = "com.valdaro.game";
 
@@ -97,6 +101,8 @@ namespace UnityEngine
         {
             HasQuit = false;
             OpenedUrls.Clear();
+            isEditor = false;
+            dataPath = DefaultDataPath;
         }
     }
 }

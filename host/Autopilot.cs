@@ -62,13 +62,12 @@ namespace Valdaro.Host
 				Press(popup.BackButton);
 				return;
 			}
-			foreach (var screen in UnityEngine.Object.FindObjectsOfType<ScreenBase>())
+			var screenManager = UnityEngine.Object.FindObjectOfType<ScreenManager>();
+			var screen = screenManager != null ? Placeholders.Get<ScreenBase>(screenManager, "_currentScreen") : null;
+			if (screen != null && screen.PanelCanvas.interactable && NextButtons.TryGetValue(screen.GetType(), out var field)
+			    && IsPressable(Placeholders.Get<Button>(screen, field)))
 			{
-				if (NextButtons.TryGetValue(screen.GetType(), out var field) && IsPressable(Placeholders.Get<Button>(screen, field)))
-				{
-					Press(Placeholders.Get<Button>(screen, field));
-					return;
-				}
+				Press(Placeholders.Get<Button>(screen, field));
 			}
 		}
 

@@ -1,0 +1,141 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Valdaro.Core;
+using Valdaro.Services;
+using Valdaro.UI;
+using Xunit;
+using static Valdaro.Host.Placeholders;
+
+namespace Valdaro.Tests
+{
+	public class GarageTests
+	{
+		private static GameManager Manager => GameManager.Instance;
+
+		private static Valdaro.User.UserLift Lift(string id) => Manager.AvailableLifts.First(l => l.LiftId == id);
+
+		private static LiftSelectorConfiguration Config(SelectionPanel selection) => Get<LiftSelectorConfiguration>(selection, "_selectorConfig");
+
+		/// <summary>
+		/// Drags the lift carousel with the mouse by the given pixels (right shows the lifts on the left) and lets it settle.
+		/// </summary>
+		private static void Swipe(Game game, float pixels)
+		{
+			var position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+			Input.SetMousePosition(position);
+			Input.SetMouseButton(0, true);
+			PlayerLoop.Step();
+			for (var i = 0; i < 10; i++)
+			{
+				position.x += pixels / 10f;
+				Input.SetMousePosition(position);
+				PlayerLoop.Step();
+			}
+			Input.SetMouseButton(0, false);
+			game.StepSeconds(2f);
+		}
+
+		private static void Play(Game game, SelectionPanel selection)
+		{
+			game.Click(Get<Button>(selection, "_startGameButton"));
+			Assert.True(game.StepUntil(() => Manager.StageSession != null && Manager.StageSession.Lift != null, 5f), "no run");
+		}
+
+		[Fact]
+		public void SelectedLiftIsKeptAndUsedInTheNextRun()
+		{
+			using (var game = new Game())
+			{
+				var selection = game.ToSelection();
+				var first = ContentManager.Lifts.GetItemById("1");
+				Assert.NotEqual(first, Manager.CurrentLiftProfile);
+				Assert.True(Manager.OwnedLifts.Count >= 2, "the tutorial's lift is owned");
+
+				Swipe(game, 200f);
+				Assert.Equal(first, Manager.CurrentLiftProfile);
+				Assert.Equal(I2.Loc.LocalizationManager.GetTranslation("Lifts/Lift1Name"), Config(selection).NameLabel.text);
+
+				game.Restart();
+				selection = game.ToSelection();
+				Assert.Equal(first, Manager.CurrentLiftProfile);
+				Play(game, selection);
+				Assert.Equal(first.Capacity, Manager.StageSession.Lift.Capacity);
+			}
+		}
+
+		[Fact]
+		public void UpgradeIsPaidAndAppliedOrRefusedForWantOfCoins()
+		{
+			using (var game = new Game())
+			{
+				var selection = game.ToSelection();
+				var coins = CoinManager.Instance;
+				var config = Config(selection);
+				var lift = Lift(Manager.CurrentLiftProfile.Id);
+				var start = coins.CurrentBalance;
+				var cost = ContentManager.Lifts.Constants.GetCapacityUpgradeCost(lift);
+				Assert.True(cost > start, "the tutorial's lift costs more to upgrade than a new wallet holds");
+				Assert.Equal(cost.ToString(), config.UpgradeCapacityButton.GetComponentInChildren<TextMeshProUGUI>().text);
+
+				game.Click(config.UpgradeCapacityButton);
+				Assert.Equal(start, coins.CurrentBalance);
+				Assert.Equal(lift.Profile.Capacity, lift.TotalCapacity);
+				Assert.True(game.ScreenManager.IsShowingScreen<CoinStorePanel>(), "no coin store");
+
+				game.ScreenManager.NavigateBack();
+				game.StepSeconds(2f);
+				Assert.True(game.ScreenManager.IsShowingScreen<SelectionPanel>());
+				Swipe(game, 200f);
+				lift = Lift(Manager.CurrentLiftProfile.Id);
+				Assert.Equal("1", lift.LiftId);
+				cost = ContentManager.Lifts.Constants.GetCapacityUpgradeCost(lift);
+				game.Click(config.UpgradeCapacityButton);
+				Assert.Equal(start - cost, coins.CurrentBalance);
+				Assert.Equal(lift.Profile.Capacity + 1, lift.TotalCapacity);
+
+				Play(game, selection);
+				Assert.Equal(lift.Profile.Capacity + 1, Manager.StageSession.Lift.Capacity);
+			}
+		}
+
+		[Fact]
+		public void UnpaidPurchaseLeavesTheLiftLocked()
+		{
+			TestStore.Reset();
+			TestStore.SetPrice("com.calteren.valdaro.lift03", 2.99m);
+			try
+			{
+				using (var game = new Game())
+				{
+					var selection = game.ToSelection();
+					var config = Config(selection);
+					var current = Manager.CurrentLiftProfile;
+					Swipe(game, -200f);
+					var freighter = Lift("3");
+					Assert.False(freighter.IsOwned);
+					Assert.Equal(current, Manager.CurrentLiftProfile);
+					Assert.True(config.BuyButton.activeSelf, "no buy button");
+					Assert.Equal("$2.99", config.LiftPriceLabel.text);
+
+					game.Click(config.BuyButton.GetComponentInChildren<Button>());
+					game.StepSeconds(1f);
+					Assert.False(freighter.IsOwned);
+					Assert.Equal(current, Manager.CurrentLiftProfile);
+
+					TestStore.ApproveNextPurchase();
+					game.Click(config.BuyButton.GetComponentInChildren<Button>());
+					game.StepSeconds(1f);
+					Assert.True(Lift("3").IsOwned);
+					Assert.Equal("3", Manager.CurrentLiftProfile.Id);
+				}
+			}
+			finally
+			{
+				TestStore.Reset();
+			}
+		}
+	}
+}

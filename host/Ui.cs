@@ -151,6 +151,21 @@ namespace Valdaro.Host
 				var levels = ContentManager.Stages.Stages.Where(s => s.IsTutorial).SelectMany(s => s.Objectives).Select(o => o.LevelNumber).DefaultIfEmpty(1).Max();
 				Set(popup, "_objectiveGameObjects", Enumerable.Range(1, levels).Select(level => Create("Step" + level, popup.transform)).ToList());
 			});
+			Design<PickupPopup>(popup =>
+			{
+				// A picture and a description per pickup, shown the first time one appears.
+				var setupType = typeof(PickupPopup).GetNestedType("PickupPopupSetup", System.Reflection.BindingFlags.NonPublic);
+				var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(setupType));
+				foreach (var pickup in ContentManager.Pickups)
+				{
+					var setup = Activator.CreateInstance(setupType, true);
+					Set(setup, "_pickup", pickup.Id);
+					Set(setup, "_popUpDescriptionKey", new I2.Loc.LocalizedString { mTerm = "Pickups/" + pickup.Id + "Description" });
+					Set(setup, "_sprite", Art<Sprite>(pickup.Id));
+					list.Add(setup);
+				}
+				Set(popup, "_pickupPopups", list);
+			});
 			Design<CoinStorePanel>(store => Set(store, "_coinButtons", Enum.GetValues(typeof(Valdaro.Services.CoinPurchaseGroup)).Cast<Valdaro.Services.CoinPurchaseGroup>().Select(group =>
 			{
 				var button = new CoinStorePanel.CoinStoreButton();

@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Fox.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Valdaro.Gameplay;
+using Valdaro.Host;
+using Valdaro.Services;
+using Valdaro.UI;
+using Xunit;
+
+namespace Valdaro.Tests
+{
+	/// <summary>
+	/// A player's part in a run: a returning player presses Play, closes the popups and steers the lift with the HUD's
+	/// calls (RequestUpMove, RequestDownMove, ResetMove).
+	/// </summary>
+	internal static class Player
+	{
+		/// <summary>
+		/// A player who has done the tutorial (the save says so) presses Play on the selection panel; returns once the
+		/// first objective runs.
+		/// </summary>
+		public static GameManager StartRun(Game game)
+		{
+			Directory.CreateDirectory(Path.Combine(game.DataPath, "Debug"));
+			File.WriteAllText(Path.Combine(game.DataPath, "Debug", "stats.ld"),
+				"{\"HasCompletedTutorial\":true,\"CheckpointStage\":\"Gold Mine\",\"UnlockedPassengerTypes\":[" +
+				"{\"ColorId\":\"Blue\",\"TypeId\":\"Normal\"},{\"ColorId\":\"Green\",\"TypeId\":\"Normal\"},{\"ColorId\":\"Yellow\",\"TypeId\":\"Normal\"}]}");
+			Assert.True(game.StepUntil(() => game.ScreenManager != null && game.ScreenManager.IsShowingScreen<SelectionPanel>(), 20f), "no selection panel");
+			game.StepSeconds(2f);
+			game.Click(Placeholders.Get<Button>(Object.FindObjectOfType<SelectionPanel>(), "_startGameButton"));
+			var gameManager = GameManager.Instance;
+			Assert.True(game.StepUntil(() => gameManager.StageSession != null && gameManager.StageSession.IsRunning, 20f), "the run doesn't start");
+			return gameManager;
+		}
+
+		/// <summary>
+		/// Plays frames, steering the lift as a player would, until the condition holds (false if it doesn't in time).
+		/// </summary>
+		public static bool PlayUntil(Game game, System.Func<bool> condition, float maxSeconds)
+		{
+			var gameManager = GameManager.Instance;
+			var frame = 0;
+			return game.StepUntil(() =>
+			{
+				if (condition())
+				{
+					return true;
+				}
+				if (frame++ % 3 == 0)
+				{
+					ClosePopup();
+					Steer(gameManager);
+				}
+				return false;
+			}, maxSeconds);
+		}
+
+		/// <summary>
+		/// A popup open over the game (a new pickup explained, a new floor record) is closed with its back button.
+		/// </summary>
+		public static void ClosePopup()
+		{
+			var popup = Object.FindObjectsOfType<PopupBase>().FirstOrDefault(p => p.BackButton != null && p.BackButton.gameObject.activeInHierarchy && p.BackButton.interactable);
+			popup?.BackButton.onClick.Invoke();
+		}
+
+		/// <summary>
+		/// Waits at a floor while its passengers board, takes riders to a floor of their colour, else fetches waiting ones.
+		/// </summary>
+		public static void Steer(GameManager gameManager)
+		{
+			var session = gameManager.StageSession;
+			if (session == null || !session.IsRunning || session.CurrentObjective == null)
+			{
+				return;
+			}
+			var lift = session.Lift;
+			var room = lift.Capacity - lift.CurrentLoad;
+			var levels = session.CurrentObjective.Levels;
+			ILevel target = null;
+			if (lift.IsDocked && (lift.Passengers.Any(p => p.IsLoading) || lift.DockedLevel.Passengers.Any(p => p.Type.Weight <= room && p.IsInActiveState)))
+			{
+				target = lift.DockedLevel;
+			}
+			else if (lift.Passengers.Any())
+			{
+				target = levels.Where(l => l.HasColorPresent(lift.Passengers[0].Profile)).OrderBy(l => Mathf.Abs(l.YPosition - lift.YPosition)).FirstOrDefault();
+			}
+			else
+			{
+				target = levels.Where(l => l.Passengers.Any(p => p.IsInActiveState)).OrderBy(l => Mathf.Abs(l.YPosition - lift.YPosition)).FirstOrDefault();
+			}
+			var distance = target == null ? 0 : target.YPosition - lift.YPosition;
+			if (Mathf.Abs(distance) < 0.25f)
+			{
+				gameManager.ResetMove();
+			}
+			else if (distance > 0)
+			{
+				gameManager.RequestUpMove();
+			}
+			else
+			{
+				gameManager.RequestDownMove();
+			}
+		}
+	}
+
+	public class RunTests
+	{
+		/// <summary>
+		/// The HUD's requirement counters: passengers still to deliver per colour.
+		/// </summary>
+		private static Dictionary<string, int> Counters()
+		{
+			return Object.FindObjectsOfType<UIPassenger>().Where(p => p.gameObject.activeInHierarchy).ToDictionary(p => p.Profile.Id, p => p.Count);
+		}
+
+		[Fact]
+		public void DeliveringEveryRequiredPassengerCompletesTheObjectiveAndLoadsTheNext()
+		{
+			var errors = new List<string>();
+			Application.LogCallback log = (condition, stackTrace, type) =>
+			{
+				if (type == LogType.Exception || type == LogType.Error)
+				{
+					errors.Add(condition + "\n" + stackTrace);
+				}
+			};
+			Application.logMessageReceived += log;
+			try
+			{
+				Deliver(errors);
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+		}
+
+		private static void Deliver(List<string> errors)
+		{
+			using (var game = new Game())
+			{
+				var gameManager = Player.StartRun(game);
+				var stage = gameManager.StageSession;
+				var first = stage.CurrentObjective;
+				var saved = new List<PassengerSavedData>();
+				gameManager.PassengersSaved += saved.Add;
+				Assert.Equal(first.Requirements.ToDictionary(r => r.PassengerColorId, r => r.Count), Counters());
+
+				Assert.True(Player.PlayUntil(game, () => stage.CurrentObjective != first, 150f), "the objective isn't completed");
+
+				Assert.True(first.HasAllRequirementsFulfilled);
+				var delivered = saved.SelectMany(s => s.CorrectArrivers).ToList();
+				Assert.Equal(delivered.Count, stage.PassengersDelivered);
+				foreach (var requirement in first.Requirements)
+				{
+					var ofColour = delivered.Count(p => p.Profile.Id == requirement.PassengerColorId);
+					Assert.True(ofColour >= requirement.Count, requirement.PassengerColorId);
+					Assert.Equal(requirement.Count - ofColour, first.RemainingRequirements[requirement]);
+				}
+				Assert.True(saved.Sum(s => s.Score) > 0);
+				Assert.Equal(saved.Sum(s => s.Score), stage.DeliveredPassengersBonus);
+
+				// The next objective loads, runs, and its requirements show on the HUD's counters.
+				var next = stage.CurrentObjective;
+				Assert.NotEqual(first.Objective.Id, next.Objective.Id);
+				var required = next.Requirements.ToDictionary(r => r.PassengerColorId, r => r.Count);
+				Assert.True(game.StepUntil(() => next.IsActiveAndRunning && stage.IsRunning && Counters().OrderBy(c => c.Key).SequenceEqual(required.OrderBy(c => c.Key)), 20f), "the next objective doesn't run");
+				Assert.Empty(errors);
+			}
+		}
+	}
+}

@@ -166,6 +166,7 @@ namespace Valdaro.Host
 				}
 				Set(popup, "_pickupPopups", list);
 			});
+			Design<LeaderboardPanel>(leaderboard => Set(leaderboard, "_itemPrefab", Prefab<LeaderboardItem>("UI/LeaderboardItem").GetComponent<LeaderboardItem>()));
 			Design<CoinStorePanel>(store => Set(store, "_coinButtons", Enum.GetValues(typeof(Valdaro.Services.CoinPurchaseGroup)).Cast<Valdaro.Services.CoinPurchaseGroup>().Select(group =>
 			{
 				var button = new CoinStorePanel.CoinStoreButton();

@@ -41,6 +41,7 @@ namespace Valdaro.Gameplay
 
 		private readonly List<IPassenger> _passengers = new List<IPassenger>();
 		private readonly List<IPassenger> _arrivers = new List<IPassenger>();
+		private readonly HashSet<IPassenger> _confusedArrivers = new HashSet<IPassenger>();
 		private IStageSession _session;
 		private Objective _objective;
 		private IObjectiveSession _objectiveSession;
@@ -125,6 +126,7 @@ namespace Valdaro.Gameplay
 		{
 			_passengers.RemoveAll(p => p.Visual.IsDestroyed);
 			_arrivers.RemoveAll(p => p.Visual.IsDestroyed);
+			_confusedArrivers.RemoveWhere(p => p.Visual.IsDestroyed);
 
 			// Arrivers walk off even on a floor that is no longer played.
 			foreach (var arriver in _arrivers.ToArray())
@@ -176,12 +178,13 @@ namespace Valdaro.Gameplay
 				}
 			}
 
-			foreach (var arriver in _arrivers.ToArray())
+			foreach (var arriver in _confusedArrivers.ToArray())
 			{
-				if (arriver.IsConfused && arriver.State == PassengerState.WalkingAway
+				if (arriver.State == PassengerState.WalkingAway
 				    && Mathf.Abs(arriver.XPosition) >= SafeEndOfPlatform + ConfusedTurnDistance)
 				{
 					_arrivers.Remove(arriver);
+					_confusedArrivers.Remove(arriver);
 					_passengers.Add(arriver);
 					arriver.TurnAndEnqueue(this);
 				}
@@ -221,6 +224,7 @@ namespace Valdaro.Gameplay
 			_arrivers.Add(passenger);
 			if (passenger.IsConfused)
 			{
+				_confusedArrivers.Add(passenger);
 				Visual.ConfusedPassengerArrived(passenger);
 			}
 			else
@@ -314,6 +318,7 @@ namespace Valdaro.Gameplay
 			}
 			_passengers.Clear();
 			_arrivers.Clear();
+			_confusedArrivers.Clear();
 		}
 
 		public void FinishObjective(IObjectiveCompletedData data)
@@ -351,6 +356,7 @@ namespace Valdaro.Gameplay
 			}
 			_passengers.Clear();
 			_arrivers.Clear();
+			_confusedArrivers.Clear();
 			Visual.Destroy();
 		}
 	}

@@ -1,11 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Firebase.TestLab;
 using Fox.Helpers;
 using Fox.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using Valdaro.Core;
+using Valdaro.Host;
 using Valdaro.Services;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -95,6 +104,169 @@ namespace Valdaro.Tests
 				}
 				var id = Application.identifier;
 				Assert.Equal(new[] { "market://details?id=" + id, "itms-apps://itunes.apple.com/app/" + id, "https://play.google.com/store/apps/details?id=" + id }, Application.OpenedUrls);
+			}
+		}
+
+		[Fact]
+		public void ExternalLibrariesDownloadAndApplyOnlyANewerVersion()
+		{
+			var externalLifts = Path.Combine(Resources.Root, "External", "lifts.json");
+			// A stage file of the version the game already has: it must be ignored.
+			var sameVersionStages = Encoding.UTF8.GetBytes("{\"Version\": " + ContentManager.Stages.Version + ", \"Items\": [{\"Id\": \"Gold Mine\", \"ThrustAllowance\": 77}]}");
+			var thrust = ContentManager.Stages.GetItemById("Gold Mine").ThrustAllowance;
+			using (var server = new LoopbackServer(path => path == "/valdaro/lifts.json" ? File.ReadAllBytes(externalLifts) : path == "/valdaro/stages.json" ? sameVersionStages : null))
+			using (var game = new Game())
+			{
+				try
+				{
+					var log = new List<string>();
+					Application.LogCallback keep = (condition, stackTrace, type) => log.Add(condition);
+					Application.logMessageReceived += keep;
+					game.Setup<GameManager>(gm =>
+					{
+						Placeholders.Set(gm, "_loadExternalLibraries", true);
+						Placeholders.Set(ContentManager.Lifts, "_externalLibUrl", server.Url + "valdaro/lifts.json");
+						Placeholders.Set(ContentManager.Stages, "_externalLibUrl", server.Url + "valdaro/stages.json");
+					});
+					Assert.True(SpinWait.SpinUntil(() => game.StepUntil(() => Ready() && log.Any(l => l.Contains("StageLibrary")), 1f), 10000), "not downloaded");
+					Application.logMessageReceived -= keep;
+
+					var lifts = JObject.Parse(File.ReadAllText(externalLifts));
+					Assert.Equal((int)lifts["Version"], ContentManager.Lifts.Version);
+					Assert.Equal(lifts["Items"].Select(i => (string)i["Id"] + ":" + (int)i["Capacity"]), ContentManager.Lifts.Select(l => l.Id + ":" + l.Capacity));
+					Assert.Equal(3, ContentManager.Stages.Count());
+					Assert.Equal(thrust, ContentManager.Stages.GetItemById("Gold Mine").ThrustAllowance);
+					Assert.Equal(new[] { "/valdaro/lifts.json", "/valdaro/stages.json" }, server.Requests.Select(r => r.Path).OrderBy(p => p));
+				}
+				finally
+				{
+					Object.DestroyImmediate(ContentManager.Lifts);
+					Object.DestroyImmediate(ContentManager.Stages);
+				}
+			}
+		}
+
+		[Fact]
+		public void ExceptionsPublishTheLogsAtMostOnceAMinute()
+		{
+			var proxy = WWW.Proxy;
+			using (var server = new LoopbackServer(path => new byte[0]))
+			using (var game = new Game())
+			{
+				WWW.Proxy = server.Url;
+				try
+				{
+					Assert.True(game.StepUntil(Ready, 20f), "no game manager");
+					// Frames run while the post travels (in real time), about three game seconds at most.
+					Func<string, bool> published = text =>
+					{
+						for (var i = 0; i < 100; i++)
+						{
+							PlayerLoop.Step();
+							if (server.Requests.Any(r => r.Body.Contains(text)))
+							{
+								return true;
+							}
+							Thread.Sleep(20);
+						}
+						return false;
+					};
+
+					Debug.LogException(new InvalidOperationException("first fault"));
+					Assert.True(published("first fault"), "the first exception was not published");
+					Assert.All(server.Requests, r => Assert.StartsWith("http://logs-01.loggly.com/inputs/", r.Path));
+
+					game.StepSeconds(50f);
+					Debug.LogException(new InvalidOperationException("second fault"));
+					Assert.False(published("second fault"), "published twice within a minute");
+
+					game.StepSeconds(6f);
+					Debug.LogException(new InvalidOperationException("third fault"));
+					Assert.True(published("third fault"), "not published again after a minute");
+				}
+				finally
+				{
+					WWW.Proxy = proxy;
+				}
+			}
+		}
+
+		/// <summary>
+		/// A web server on the loopback address: answers each GET with the bytes for its path (404 for null) and keeps
+		/// every request; as a proxy it sees the full address in the request line.
+		/// </summary>
+		private sealed class LoopbackServer : IDisposable
+		{
+			private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+			private readonly Func<string, byte[]> _content;
+			private readonly List<(string Path, string Body)> _requests = new List<(string Path, string Body)>();
+
+			public LoopbackServer(Func<string, byte[]> content)
+			{
+				_content = content;
+				_listener.Start();
+				Task.Run(Serve);
+			}
+
+			public string Url => $"http://127.0.0.1:{((IPEndPoint)_listener.LocalEndpoint).Port}/";
+
+			public List<(string Path, string Body)> Requests
+			{
+				get
+				{
+					lock (_requests)
+					{
+						return _requests.ToList();
+					}
+				}
+			}
+
+			private async Task Serve()
+			{
+				while (true)
+				{
+					TcpClient client;
+					try
+					{
+						client = await _listener.AcceptTcpClientAsync();
+					}
+					catch (Exception)
+					{
+						return;
+					}
+					using (client)
+					using (var stream = client.GetStream())
+					{
+						var head = new StringBuilder();
+						while (!head.ToString().EndsWith("\r\n\r\n"))
+						{
+							head.Append((char)stream.ReadByte());
+						}
+						var lines = head.ToString().Split("\r\n");
+						var length = lines.Where(l => l.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)).Select(l => int.Parse(l.Substring(15))).FirstOrDefault();
+						var body = new byte[length];
+						for (var read = 0; read < length;)
+						{
+							read += stream.Read(body, read, length - read);
+						}
+						var path = lines[0].Split(' ')[1];
+						lock (_requests)
+						{
+							_requests.Add((path, WebUtility.UrlDecode(Encoding.UTF8.GetString(body))));
+						}
+						var answer = _content(path);
+						var status = answer == null ? "404 Not Found" : "200 OK";
+						answer = answer ?? new byte[0];
+						var header = Encoding.ASCII.GetBytes($"HTTP/1.1 {status}\r\nContent-Length: {answer.Length}\r\nConnection: close\r\n\r\n");
+						stream.Write(header, 0, header.Length);
+						stream.Write(answer, 0, answer.Length);
+					}
+				}
+			}
+
+			public void Dispose()
+			{
+				_listener.Stop();
 			}
 		}
 	}

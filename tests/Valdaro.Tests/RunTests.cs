@@ -59,11 +59,11 @@ namespace Valdaro.Tests
 		}
 
 		/// <summary>
-		/// A popup open over the game (a new pickup explained, a new floor record) is closed with its back button.
+		/// A popup open over the game (a new pickup explained) is closed with its back button, once (a hiding one takes no taps).
 		/// </summary>
 		public static void ClosePopup()
 		{
-			var popup = Object.FindObjectsOfType<PopupBase>().FirstOrDefault(p => p.BackButton != null && p.BackButton.gameObject.activeInHierarchy && p.BackButton.interactable);
+			var popup = Object.FindObjectsOfType<PopupBase>().FirstOrDefault(p => p.PanelCanvas.interactable && p.BackButton != null && p.BackButton.gameObject.activeInHierarchy && p.BackButton.interactable);
 			popup?.BackButton.onClick.Invoke();
 		}
 

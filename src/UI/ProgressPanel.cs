@@ -129,7 +129,7 @@ namespace Valdaro.UI
 
         public override void Hide(bool isBackNav = false)
         {
-            base.Shown(isBackNav);
+            base.Hide(isBackNav);
             _screenManager.RemoveBlackbackground();
         }
 

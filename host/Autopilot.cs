@@ -32,6 +32,8 @@ namespace Valdaro.Host
 		};
 
 		private static bool _tapping;
+		private static PopupBase _popup;
+		private static int _popupSince;
 
 		/// <summary>
 		/// Called every frame after the player loop's step.
@@ -56,10 +58,19 @@ namespace Valdaro.Host
 				Input.SetMouseButton(0, true);
 				_tapping = true;
 			}
+			// A popup is read for two seconds before it is closed, as a player would.
 			var popup = UnityEngine.Object.FindObjectsOfType<PopupBase>().FirstOrDefault(p => IsPressable(p.BackButton));
+			if (popup != _popup)
+			{
+				_popup = popup;
+				_popupSince = frame;
+			}
 			if (popup != null)
 			{
-				Press(popup.BackButton);
+				if (frame - _popupSince >= 60)
+				{
+					Press(popup.BackButton);
+				}
 				return;
 			}
 			var screenManager = UnityEngine.Object.FindObjectOfType<ScreenManager>();

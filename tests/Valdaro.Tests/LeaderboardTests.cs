@@ -56,6 +56,40 @@ namespace Valdaro.Tests
 		}
 
 		[Fact]
+		public void ASignedInPlayersStageScoreIsPostedAndRanksOnTheBoard()
+		{
+			Server.ClearServer();
+			Server.PostToServer("TOP_PLAYERS", "ana", "Ana", 90000);
+			Server.PostToServer("TOP_PLAYERS", "cy", "Cy", 10);
+			using (var game = new Game())
+			{
+				game.Click(Get<Button>(OpenBoard(game), "_connectToGameServicesButton"));
+				// The next start signs in again by itself; the player completes a stage.
+				game.Restart();
+				var gameManager = Player.StartRun(game);
+				Assert.True(Player.PlayUntil(game, () =>
+				{
+					if (game.ScreenManager.IsShowingScreen<NewFloorRecordPanel>())
+					{
+						Get<Button>(Object.FindObjectOfType<NewFloorRecordPanel>(), "_cancelButton").onClick.Invoke();
+					}
+					return gameManager.StageSession.IsCompleted;
+				}, 300f), "the stage isn't completed");
+				var score = gameManager.UserStats.HighestScore;
+				Assert.True(score > 10);
+
+				game.Restart();
+				var panel = OpenBoard(game);
+				Assert.False(Get<GameObject>(panel, "_notConnectedToGameCenterGO").activeSelf);
+				var mine = Get<LeaderboardItem>(panel, "_myPlayerItem");
+				Assert.True(game.StepUntil(() => mine.gameObject.activeSelf, 5f), "no board");
+				Assert.Equal(new[] { score.ToString("N0"), "2" }, new[] { Label(mine, "_scoreLabel"), Label(mine, "_placementLabel") });
+				Assert.True(Get<GameObject>(panel, "_localPlayerBottomImageTop3GO").activeSelf);
+				Assert.Equal("2", Label(panel, "_localPlayerBottomImageTop3Label"));
+			}
+		}
+
+		[Fact]
 		public void RefusedSignInShowsTheFailPopupAndPostsNothing()
 		{
 			Server.ClearServer();

@@ -6,6 +6,7 @@ using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Valdaro.Core;
+using Valdaro.Gameplay;
 using Valdaro.Services;
 using Valdaro.UI;
 using Xunit;
@@ -21,6 +22,44 @@ namespace Valdaro.Tests
 		{
 			var store = Object.FindObjectOfType<CoinStorePanel>();
 			return Get<List<CoinStorePanel.CoinStoreButton>>(store, "_coinButtons").First(b => b.Group == group);
+		}
+
+		private static GameManager Manager => GameManager.Instance;
+
+		/// <summary>
+		/// Plays the first stage from the selection panel with the debug build's objective completion (S key), flies
+		/// the lift up to the gift, opens and claims it, and waits for the progress panel.
+		/// </summary>
+		private static ProgressPanel FinishFirstStage(Game game, SelectionPanel selection)
+		{
+			Manager.EnableDebug();
+			game.Click(Get<Button>(selection, "_startGameButton"));
+			while (true)
+			{
+				Assert.True(game.StepUntil(() => Manager.StageSession != null && Manager.StageSession.State is SessionState.Running or SessionState.Completed, 15f), "the run stopped");
+				if (Manager.StageSession.State == SessionState.Completed)
+				{
+					break;
+				}
+				Input.SetKey(KeyCode.S, true);
+				PlayerLoop.Step();
+				Input.SetKey(KeyCode.S, false);
+				game.StepSeconds(4.2f);
+			}
+			var hud = Object.FindObjectOfType<HUDPanel>();
+			var claim = Get<CanvasGroup>(hud, "_claimGiftCanvasGroup").gameObject;
+			for (var frame = 0; frame < 900 && !claim.activeInHierarchy; frame++)
+			{
+				Manager.RequestUpMove();
+				Input.SetMouseButton(0, frame % 30 == 0);
+				PlayerLoop.Step();
+			}
+			Input.SetMouseButton(0, false);
+			Manager.ResetMove();
+			game.StepSeconds(1.6f);
+			game.Click(Get<Button>(hud, "_claimGiftButton"));
+			Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<ProgressPanel>(), 20f), "no progress panel");
+			return Object.FindObjectOfType<ProgressPanel>();
 		}
 
 		private static void OpenStore(Game game, SelectionPanel selection)
@@ -157,6 +196,77 @@ namespace Valdaro.Tests
 				Assert.Equal(afterAd + Coins.GetCoinsForGroup(CoinPurchaseGroup.InstagramFollow).Coins, Coins.CurrentBalance);
 				Assert.False(follow.Button.interactable);
 				Assert.True(Coins.HasClaimedAdsBonus && Coins.HasClaimedInstagramFollowBonus);
+			}
+		}
+
+		[Fact]
+		public void CheckpointIsRefusedWhenShortPaidAfterwardsAndPlayResumesFromIt()
+		{
+			using (var game = new Game())
+			{
+				var progress = FinishFirstStage(game, game.ToSelection());
+				var next = Manager.StageSession.Stage;
+				var saved = Manager.UserStats.CheckpointStage;
+				Assert.NotEqual(next.Id, saved);
+				// The first offer explains checkpoints in a popup; closing it brings the button in.
+				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingAnyPopup(), 5f), "no checkpoint explanation");
+				game.Click(Object.FindObjectOfType<SaveCheckpointInfoPopup>().BackButton);
+				var save = Get<Button>(progress, "_saveCheckpointButton");
+				Assert.True(game.StepUntil(() => save.gameObject.activeInHierarchy && save.interactable, 2f), "no checkpoint offer");
+
+				Coins.TryConsumeCost(Coins.CurrentBalance);
+				game.Click(save);
+				Assert.True(game.ScreenManager.IsShowingScreen<CoinStorePanel>(), "no coin store");
+				Assert.Equal(saved, Manager.UserStats.CheckpointStage);
+
+				game.StepSeconds(1f);
+				game.Click(StoreButton(game, CoinPurchaseGroup.WatchAd).Button);
+				game.StepSeconds(0.5f);
+				var balance = Coins.CurrentBalance;
+				Assert.True(balance >= next.CheckpointCost, "the ad pack pays for the checkpoint");
+				game.ScreenManager.NavigateBack();
+				Assert.True(game.ScreenManager.IsShowingScreen<ProgressPanel>());
+				game.Click(save);
+				Assert.Equal(next.Id, Manager.UserStats.CheckpointStage);
+				Assert.Equal(balance - next.CheckpointCost, Coins.CurrentBalance);
+
+				game.Restart();
+				var selection = game.ToSelection();
+				game.Click(Get<Button>(selection, "_startGameButton"));
+				var popup = Object.FindObjectOfType<CheckpointPopup>();
+				Assert.True(popup != null && game.ScreenManager.IsShowingAnyPopup(), "no checkpoint choice");
+				game.Click(Get<Button>(popup, "_resumeButton"));
+				Assert.True(game.ScreenManager.IsShowingScreen<HUDPanel>());
+				Assert.Equal(next, Manager.StageSession.Stage);
+			}
+		}
+
+		[Fact]
+		public void SkippingAnObjectiveIsPaidOrOpensTheStoreWhenShort()
+		{
+			using (var game = new Game())
+			{
+				// Skips are offered on a stage the player has completed once.
+				FinishFirstStage(game, game.ToSelection());
+				game.Restart();
+				var selection = game.ToSelection();
+				game.Click(Get<Button>(selection, "_startGameButton"));
+				var hud = Object.FindObjectOfType<HUDPanel>();
+				var skip = Get<Button>(hud, "_skipObjectiveButton");
+				Assert.True(game.StepUntil(() => skip.gameObject.activeInHierarchy && skip.interactable, 5f), "no skip offer");
+				var objective = Manager.StageSession.CurrentObjective.Objective;
+				var balance = Coins.CurrentBalance;
+
+				game.Click(skip);
+				Assert.Equal(balance - objective.SkipCost, Coins.CurrentBalance);
+				Assert.True(game.StepUntil(() => Manager.StageSession.CurrentObjective.Objective != objective, 5f), "not skipped");
+
+				objective = Manager.StageSession.CurrentObjective.Objective;
+				Assert.True(game.StepUntil(() => skip.gameObject.activeInHierarchy && skip.interactable, 5f), "no skip offer on the next objective");
+				Coins.TryConsumeCost(Coins.CurrentBalance);
+				game.Click(skip);
+				Assert.True(game.ScreenManager.IsShowingScreen<CoinStorePanel>(), "no coin store");
+				Assert.Equal(objective, Manager.StageSession.CurrentObjective.Objective);
 			}
 		}
 	}

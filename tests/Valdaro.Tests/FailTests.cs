@@ -11,6 +11,7 @@ using Valdaro.Gameplay;
 using Valdaro.Host;
 using Valdaro.Services;
 using Valdaro.UI;
+using Valdaro.Visuals;
 using Xunit;
 
 namespace Valdaro.Tests
@@ -50,27 +51,6 @@ namespace Valdaro.Tests
 			return Placeholders.Get<Button>(Panel, button).gameObject.activeSelf;
 		}
 
-		/// <summary>
-		/// The stage's first objective and the stage, as the designer may set them, put back after the test.
-		/// </summary>
-		private static void WithLimits(int maxTime, int thrust, Action test)
-		{
-			var stage = ContentManager.Stages.Stages.First(s => !s.IsTutorial);
-			var objective = stage.Objectives[0];
-			var (oldTime, oldThrust) = (objective.MaxTime, stage.ThrustAllowance);
-			objective.MaxTime = maxTime;
-			stage.ThrustAllowance = thrust;
-			try
-			{
-				test();
-			}
-			finally
-			{
-				objective.MaxTime = oldTime;
-				stage.ThrustAllowance = oldThrust;
-			}
-		}
-
 		[Fact]
 		public void PassengersDyingOfImpatienceEndTheRunOnTheGameOverPanel()
 		{
@@ -96,7 +76,11 @@ namespace Valdaro.Tests
 		[Fact]
 		public void RunningOutOfTimeOrThrustEndsTheRun()
 		{
-			WithLimits(6, 0, () =>
+			Player.WithStage(stage =>
+			{
+				stage.Objectives[0].MaxTime = 6;
+				stage.ThrustAllowance = 0;
+			}, () =>
 			{
 				using (var game = new Game())
 				{
@@ -110,7 +94,7 @@ namespace Valdaro.Tests
 					Assert.True(Shown("_coinTimeButton") && Shown("_adTimeButton"), "no revive offers");
 				}
 			});
-			WithLimits(0, 3, () =>
+			Player.WithStage(stage => stage.ThrustAllowance = 3, () =>
 			{
 				using (var game = new Game())
 				{
@@ -120,6 +104,103 @@ namespace Valdaro.Tests
 					Assert.Equal(0f, gameManager.StageSession.RemainingThrust);
 					Assert.True(gameManager.StageSession.CurrentObjective.RemainingLives > 0);
 					Assert.InRange(gameManager.StageSession.CurrentObjective.ElapsedTime, 2.9f, 10f);
+				}
+			});
+		}
+
+		[Fact]
+		public void RevivingByAdThenWithCoinsGivesLivesAndPlayGoesOn()
+		{
+			using (var game = new Game())
+			{
+				var gameManager = Player.StartRun(game, 500);
+				var objective = gameManager.StageSession.CurrentObjective;
+				var constants = ContentManager.GameConstants;
+				Assert.True(HoldUpUntilGameOver(game, gameManager), "no game over");
+
+				Press(game, "_adLivesButton");
+				Assert.True(game.StepUntil(() => gameManager.StageSession.IsRunning && game.ScreenManager.IsShowingScreen<HUDPanel>(), 10f), "play doesn't resume after the ad");
+				Assert.Equal(constants.GetLivesForReviveMethod(ReviveMethod.WatchedAd, objective.Objective), objective.RemainingLives);
+				Assert.Same(objective, gameManager.StageSession.CurrentObjective);
+
+				// The ad is offered once per reason; the next failure offers coins only, at the cost the panel shows.
+				Assert.True(HoldUpUntilGameOver(game, gameManager), "no second game over");
+				Assert.False(Shown("_adLivesButton"), "a second ad revive offered");
+				var coins = UnityEngine.Object.FindObjectOfType<CoinManager>();
+				var balance = coins.CurrentBalance;
+				var cost = gameManager.Session.CurrentReviveCost;
+				Assert.Equal(cost.ToString("n0"), Placeholders.Get<TextMeshProUGUI>(Panel, "_coinLivesLabel").text);
+				Press(game, "_coinLivesButton");
+				Assert.Equal(balance - cost, coins.CurrentBalance);
+				Assert.True(game.StepUntil(() => gameManager.StageSession.IsRunning && game.ScreenManager.IsShowingScreen<HUDPanel>(), 10f), "play doesn't resume after paying");
+				Assert.Equal(constants.GetLivesForReviveMethod(ReviveMethod.UseCoins, objective.Objective), objective.RemainingLives);
+				Assert.True(cost > 0 && gameManager.Session.CurrentReviveCost > cost, "the next revive costs no more");
+			}
+		}
+
+		[Fact]
+		public void WithTooFewCoinsTheCoinReviveOpensTheStore()
+		{
+			using (var game = new Game())
+			{
+				var gameManager = Player.StartRun(game);
+				Assert.True(HoldUpUntilGameOver(game, gameManager), "no game over");
+				var balance = UnityEngine.Object.FindObjectOfType<CoinManager>().CurrentBalance;
+				Assert.True(balance < gameManager.Session.CurrentReviveCost);
+
+				Press(game, "_coinLivesButton");
+				Assert.True(game.ScreenManager.IsShowingScreen<CoinStorePanel>());
+				Assert.Equal(SessionState.GameOver, gameManager.StageSession.State);
+				Assert.Equal(balance, UnityEngine.Object.FindObjectOfType<CoinManager>().CurrentBalance);
+			}
+		}
+
+		[Fact]
+		public void RestartStartsTheStageOverAndQuitGoesBackToTheMenu()
+		{
+			using (var game = new Game())
+			{
+				var gameManager = Player.StartRun(game);
+				var failed = gameManager.StageSession;
+				Assert.True(HoldUpUntilGameOver(game, gameManager), "no game over");
+
+				Press(game, "_restartButton");
+				Assert.True(game.StepUntil(() => gameManager.StageSession != failed && gameManager.StageSession.IsRunning, 20f), "no new run");
+				var objective = gameManager.StageSession.CurrentObjective;
+				Assert.Equal(failed.Stage.Objectives[0].Id, objective.Objective.Id);
+				Assert.Equal(objective.Objective.MaximumDeathCount, objective.RemainingLives);
+				Assert.Equal(0, gameManager.StageSession.PassengersDelivered);
+				Assert.True(game.ScreenManager.IsShowingScreen<HUDPanel>());
+
+				Assert.True(HoldUpUntilGameOver(game, gameManager), "no game over after the restart");
+				Press(game, "_menuButton");
+				var popup = UnityEngine.Object.FindObjectOfType<GenericPopup>();
+				game.Click(popup.BackButton);
+				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<SelectionPanel>(), 5f), "not back at the menu");
+				Assert.Null(gameManager.Session);
+				Assert.Empty(UnityEngine.Object.FindObjectsOfType<PassengerVisual>());
+			}
+		}
+
+		[Fact]
+		public void LivesLeftCarryIntoTheNextObjective()
+		{
+			// No life pickups to make up for the lost lives.
+			Player.WithStage(stage => stage.AvailablePickups = new string[0], () =>
+			{
+				using (var game = new Game())
+				{
+					var gameManager = Player.StartRun(game, 500);
+					var first = gameManager.StageSession.CurrentObjective;
+					Assert.True(HoldUpUntilGameOver(game, gameManager), "no game over");
+					Press(game, "_coinLivesButton");
+					Assert.True(game.StepUntil(() => gameManager.StageSession.IsRunning, 10f), "play doesn't resume");
+
+					Assert.True(Player.PlayUntil(game, () => gameManager.StageSession.CurrentObjective != first, 150f), "the objective isn't completed");
+
+					var next = gameManager.StageSession.CurrentObjective;
+					Assert.InRange(first.RemainingLives, 1, first.Objective.MaximumDeathCount - 1);
+					Assert.Equal(first.RemainingLives, next.RemainingLives);
 				}
 			});
 		}

@@ -4,6 +4,7 @@ using System.Linq;
 using Fox.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using Valdaro.Core;
 using Valdaro.Gameplay;
 using Valdaro.Host;
 using Valdaro.Services;
@@ -19,12 +20,13 @@ namespace Valdaro.Tests
 	internal static class Player
 	{
 		/// <summary>
-		/// A player who has done the tutorial (the save says so) presses Play on the selection panel; returns once the
-		/// first objective runs.
+		/// A player who has done the tutorial and has the coins (the save says so) presses Play on the selection panel;
+		/// returns once the first objective runs.
 		/// </summary>
-		public static GameManager StartRun(Game game)
+		public static GameManager StartRun(Game game, int coins = 0)
 		{
 			Directory.CreateDirectory(Path.Combine(game.DataPath, "Debug"));
+			File.WriteAllText(Path.Combine(game.DataPath, "Debug", "ucs.ld"), "{\"Balance\":" + coins + "}");
 			File.WriteAllText(Path.Combine(game.DataPath, "Debug", "stats.ld"),
 				"{\"HasCompletedTutorial\":true,\"CheckpointStage\":\"Gold Mine\",\"UnlockedPassengerTypes\":[" +
 				"{\"ColorId\":\"Blue\",\"TypeId\":\"Normal\"},{\"ColorId\":\"Green\",\"TypeId\":\"Normal\"},{\"ColorId\":\"Yellow\",\"TypeId\":\"Normal\"}]}");
@@ -34,6 +36,28 @@ namespace Valdaro.Tests
 			var gameManager = GameManager.Instance;
 			Assert.True(game.StepUntil(() => gameManager.StageSession != null && gameManager.StageSession.IsRunning, 20f), "the run doesn't start");
 			return gameManager;
+		}
+
+		/// <summary>
+		/// The first stage after the tutorial as the designer may set it (its first objective's time limit, the thrust
+		/// allowance, the pickups), put back after the test.
+		/// </summary>
+		public static void WithStage(System.Action<Stage> change, System.Action test)
+		{
+			var stage = ContentManager.Stages.Stages.First(s => !s.IsTutorial);
+			var objective = stage.Objectives[0];
+			var (time, thrust, pickups) = (objective.MaxTime, stage.ThrustAllowance, stage.AvailablePickups);
+			change(stage);
+			try
+			{
+				test();
+			}
+			finally
+			{
+				objective.MaxTime = time;
+				stage.ThrustAllowance = thrust;
+				stage.AvailablePickups = pickups;
+			}
 		}
 
 		/// <summary>
@@ -68,7 +92,8 @@ namespace Valdaro.Tests
 		}
 
 		/// <summary>
-		/// Waits at a floor while its passengers board, takes riders to a floor of their colour, else fetches waiting ones.
+		/// Waits at a floor while its passengers board, takes riders to a floor of their colour, else fetches the passenger
+		/// still needed who has waited longest.
 		/// </summary>
 		public static void Steer(GameManager gameManager)
 		{
@@ -78,20 +103,22 @@ namespace Valdaro.Tests
 				return;
 			}
 			var lift = session.Lift;
+			var objective = session.CurrentObjective;
 			var room = lift.Capacity - lift.CurrentLoad;
-			var levels = session.CurrentObjective.Levels;
-			ILevel target = null;
-			if (lift.IsDocked && (lift.Passengers.Any(p => p.IsLoading) || lift.DockedLevel.Passengers.Any(p => p.Type.Weight <= room && p.IsInActiveState)))
+			System.Func<IPassenger, bool> wanted = p => p.IsInActiveState && p.Type.Weight <= room && !objective.HasRequirementFulfilledForPassenger(p, lift.Passengers.ToArray());
+			ILevel target;
+			if (lift.IsDocked && (lift.Passengers.Any(p => p.IsLoading) || lift.DockedLevel.Passengers.Any(wanted)))
 			{
 				target = lift.DockedLevel;
 			}
 			else if (lift.Passengers.Any())
 			{
-				target = levels.Where(l => l.HasColorPresent(lift.Passengers[0].Profile)).OrderBy(l => Mathf.Abs(l.YPosition - lift.YPosition)).FirstOrDefault();
+				target = objective.Levels.Where(l => l.HasColorPresent(lift.Passengers[0].Profile)).OrderBy(l => Mathf.Abs(l.YPosition - lift.YPosition)).FirstOrDefault();
 			}
 			else
 			{
-				target = levels.Where(l => l.Passengers.Any(p => p.IsInActiveState)).OrderBy(l => Mathf.Abs(l.YPosition - lift.YPosition)).FirstOrDefault();
+				// The passenger who has waited longest of those still needed.
+				target = objective.Levels.SelectMany(l => l.Passengers).Where(wanted).OrderByDescending(p => p.ElapsedWaitPercent).Select(p => p.Platform.ParentLevel).FirstOrDefault();
 			}
 			var distance = target == null ? 0 : target.YPosition - lift.YPosition;
 			if (Mathf.Abs(distance) < 0.25f)

@@ -89,6 +89,25 @@ namespace Valdaro.Tests
 			};
 		}
 
+		/// <summary>
+		/// Drags the lift carousel with the mouse by the given pixels (right shows the lifts on the left) and lets it settle.
+		/// </summary>
+		public void SwipeLifts(float pixels)
+		{
+			var position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+			Input.SetMousePosition(position);
+			Input.SetMouseButton(0, true);
+			PlayerLoop.Step();
+			for (var i = 0; i < 10; i++)
+			{
+				position.x += pixels / 10f;
+				Input.SetMousePosition(position);
+				PlayerLoop.Step();
+			}
+			Input.SetMouseButton(0, false);
+			StepSeconds(2f);
+		}
+
 		public void StepSeconds(float seconds)
 		{
 			var frames = (int)Math.Round(seconds / PlayerLoop.FrameTime);

@@ -19,25 +19,6 @@ namespace Valdaro.Tests
 
 		private static LiftSelectorConfiguration Config(SelectionPanel selection) => Get<LiftSelectorConfiguration>(selection, "_selectorConfig");
 
-		/// <summary>
-		/// Drags the lift carousel with the mouse by the given pixels (right shows the lifts on the left) and lets it settle.
-		/// </summary>
-		private static void Swipe(Game game, float pixels)
-		{
-			var position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
-			Input.SetMousePosition(position);
-			Input.SetMouseButton(0, true);
-			PlayerLoop.Step();
-			for (var i = 0; i < 10; i++)
-			{
-				position.x += pixels / 10f;
-				Input.SetMousePosition(position);
-				PlayerLoop.Step();
-			}
-			Input.SetMouseButton(0, false);
-			game.StepSeconds(2f);
-		}
-
 		private static void Play(Game game, SelectionPanel selection)
 		{
 			game.Click(Get<Button>(selection, "_startGameButton"));
@@ -54,7 +35,7 @@ namespace Valdaro.Tests
 				Assert.NotEqual(first, Manager.CurrentLiftProfile);
 				Assert.True(Manager.OwnedLifts.Count >= 2, "the tutorial's lift is owned");
 
-				Swipe(game, 200f);
+				game.SwipeLifts(200f);
 				Assert.Equal(first, Manager.CurrentLiftProfile);
 				Assert.Equal(I2.Loc.LocalizationManager.GetTranslation("Lifts/Lift1Name"), Config(selection).NameLabel.text);
 
@@ -88,7 +69,7 @@ namespace Valdaro.Tests
 				game.ScreenManager.NavigateBack();
 				game.StepSeconds(2f);
 				Assert.True(game.ScreenManager.IsShowingScreen<SelectionPanel>());
-				Swipe(game, 200f);
+				game.SwipeLifts(200f);
 				lift = Lift(Manager.CurrentLiftProfile.Id);
 				Assert.Equal("1", lift.LiftId);
 				cost = ContentManager.Lifts.Constants.GetCapacityUpgradeCost(lift);
@@ -113,7 +94,7 @@ namespace Valdaro.Tests
 					var selection = game.ToSelection();
 					var config = Config(selection);
 					var current = Manager.CurrentLiftProfile;
-					Swipe(game, -200f);
+					game.SwipeLifts(-200f);
 					var freighter = Lift("3");
 					Assert.False(freighter.IsOwned);
 					Assert.Equal(current, Manager.CurrentLiftProfile);

@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using I2.Loc;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Valdaro.Core;
 using Valdaro.Services;
@@ -60,6 +61,56 @@ namespace Valdaro.Tests
 		}
 
 		[Fact]
+		public void HandednessAndVibrationTogglesTakeEffect()
+		{
+			// Vibration is offered where the device has haptics.
+			Application.platform = RuntimePlatform.IPhonePlayer;
+			try
+			{
+				using (var game = new Game())
+				{
+					var selection = game.ToSelection();
+					var triggered = iOSHapticFeedback.Triggered.Count;
+					game.SwipeLifts(200f);
+					Assert.True(iOSHapticFeedback.Triggered.Count > triggered, "no haptics while swiping");
+
+					var settings = OpenSettings(game, selection);
+					var section = Get<SettingsSection>(settings, "_settingsSection");
+					var vibration = Get<Toggle>(section, "_vibroToggle");
+					Assert.True(vibration.gameObject.activeInHierarchy && vibration.isOn);
+					vibration.isOn = false;
+					Get<Toggle>(section, "_leftHandToggle").isOn = true;
+					game.Click(Get<Button>(settings, "_cancelButton"));
+					game.StepSeconds(2f);
+					triggered = iOSHapticFeedback.Triggered.Count;
+					game.SwipeLifts(-200f);
+					Assert.Equal(triggered, iOSHapticFeedback.Triggered.Count);
+
+					game.Click(Get<Button>(selection, "_startGameButton"));
+					var hud = UnityEngine.Object.FindObjectOfType<HUDPanel>();
+					Assert.Equal(TextAnchor.LowerLeft, Get<RectTransform>(hud, "_steeringButtonsRect").GetComponent<HorizontalLayoutGroup>().childAlignment);
+				}
+			}
+			finally
+			{
+				Application.platform = RuntimePlatform.Android;
+			}
+		}
+
+		[Fact]
+		public void CreditsOpenThePrivacyPageAndTheVersionIsShown()
+		{
+			using (var game = new Game())
+			{
+				var settings = OpenSettings(game, game.ToSelection());
+				Assert.Equal(Manager.VersionInfo, Get<TMPro.TextMeshProUGUI>(settings, "_versionInfoLabel").text);
+				game.Click(Get<Button>(settings, "_creditsButton"));
+				game.Click(Get<Button>(UnityEngine.Object.FindObjectOfType<CreditsPopup>(), "_privacyPolicyButton"));
+				Assert.Contains(ScriptLocalization.Popups.CreditsPrivacyURL, Application.OpenedUrls);
+			}
+		}
+
+		[Fact]
 		public void LanguageSwitchChangesTheLiftName()
 		{
 			using (var game = new Game())
@@ -110,6 +161,40 @@ namespace Valdaro.Tests
 
 				game.Restart();
 				Assert.True(game.StepUntil(() => game.ScreenManager != null && game.ScreenManager.IsShowingScreen<HUDPanel>(), 20f), "a wiped player starts in the tutorial");
+			}
+		}
+
+		[Fact]
+		public void RestorePurchasesGivesBackABoughtLiftAfterAReset()
+		{
+			TestStore.Reset();
+			try
+			{
+				using (var game = new Game())
+				{
+					var settings = OpenSettings(game, game.ToSelection());
+					var freighter = ContentManager.Lifts.GetItemById("3");
+					TestStore.ApproveNextPurchase();
+					Manager.BuyLiftForMoney(freighter, null);
+					Assert.Contains(Manager.OwnedLifts, l => l.LiftId == freighter.Id);
+
+					game.Click(Get<Button>(settings, "_resetUserButton"));
+					game.Click(UnityEngine.Object.FindObjectOfType<GenericPopup>().SubmitButton);
+					Assert.DoesNotContain(Manager.OwnedLifts, l => l.LiftId == freighter.Id);
+
+					// On the next start (as on a new device) the store account still holds the purchase.
+					game.Restart();
+					settings = OpenSettings(game, game.ToSelection());
+					Assert.DoesNotContain(Manager.OwnedLifts, l => l.LiftId == freighter.Id);
+					game.Click(Get<Button>(settings, "_resetIapButton"));
+					Assert.Contains(Manager.OwnedLifts, l => l.LiftId == freighter.Id);
+					var result = UnityEngine.Object.FindObjectOfType<GenericPopup>();
+					Assert.Equal(ScriptLocalization.Popups.IAPSuccessHead, Get<TMPro.TextMeshProUGUI>(result, "_headlineLabel").text);
+				}
+			}
+			finally
+			{
+				TestStore.Reset();
 			}
 		}
 

@@ -111,6 +111,38 @@ namespace Valdaro.Tests
 		}
 
 		[Fact]
+		public void DebugSectionUnlocksLocksAndIgnoresStages()
+		{
+			using (var game = new Game())
+			{
+				var selection = game.ToSelection();
+				var settings = OpenSettings(game, selection);
+				var balance = CoinManager.Instance.CurrentBalance;
+				game.Click(Get<Button>(settings, "_addCoinsButton"));
+				Assert.True(CoinManager.Instance.CurrentBalance > balance);
+
+				game.Click(Get<Button>(settings, "_unlockLiftsButton"));
+				Assert.All(Manager.AvailableLifts, l => Assert.True(l.IsOwned));
+				Assert.True(Get<GameObject>(settings, "_lockPanel").activeSelf);
+				game.Click(Get<Button>(settings, "_lockLiftsButton"));
+				Assert.Single(Manager.OwnedLifts);
+				Assert.True(Get<GameObject>(settings, "_unlockPanel").activeSelf);
+
+				// An ignored stage is left out of the next run.
+				var first = ContentManager.Stages.Stages.First(s => !s.IsTutorial);
+				var toggle = Get<GameObject>(settings, "_settingsLevelsPanel").GetComponentsInChildren<Toggle>(true)
+					.First(t => t.transform.parent.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text == first.Id);
+				toggle.isOn = true;
+				Assert.Contains(first.Id, Manager.Settings.IgnoredStages);
+				game.Click(Get<Button>(settings, "_cancelButton"));
+				game.StepSeconds(2f);
+				game.Click(Get<Button>(selection, "_startGameButton"));
+				Assert.True(game.ScreenManager.IsShowingScreen<HUDPanel>());
+				Assert.NotEqual(first, Manager.StageSession.Stage);
+			}
+		}
+
+		[Fact]
 		public void LanguageSwitchChangesTheLiftName()
 		{
 			using (var game = new Game())

@@ -18,7 +18,7 @@ namespace Valdaro.Tests
 	{
 		private static CoinManager Coins => CoinManager.Instance;
 
-		private static CoinStorePanel.CoinStoreButton StoreButton(Game game, CoinPurchaseGroup group)
+		private static CoinStorePanel.CoinStoreButton StoreButton(CoinPurchaseGroup group)
 		{
 			var store = Object.FindObjectOfType<CoinStorePanel>();
 			return Get<List<CoinStorePanel.CoinStoreButton>>(store, "_coinButtons").First(b => b.Group == group);
@@ -150,7 +150,7 @@ namespace Valdaro.Tests
 				{
 					var selection = game.ToSelection();
 					OpenStore(game, selection);
-					var small = StoreButton(game, CoinPurchaseGroup.Small);
+					var small = StoreButton(CoinPurchaseGroup.Small);
 					Assert.Equal("$1.49", small.PriceLabel.text);
 					var start = Coins.CurrentBalance;
 
@@ -180,8 +180,8 @@ namespace Valdaro.Tests
 			{
 				var selection = game.ToSelection();
 				OpenStore(game, selection);
-				var ad = StoreButton(game, CoinPurchaseGroup.WatchAd);
-				var follow = StoreButton(game, CoinPurchaseGroup.InstagramFollow);
+				var ad = StoreButton(CoinPurchaseGroup.WatchAd);
+				var follow = StoreButton(CoinPurchaseGroup.InstagramFollow);
 				var start = Coins.CurrentBalance;
 
 				game.Click(ad.Button);
@@ -220,7 +220,7 @@ namespace Valdaro.Tests
 				Assert.Equal(saved, Manager.UserStats.CheckpointStage);
 
 				game.StepSeconds(1f);
-				game.Click(StoreButton(game, CoinPurchaseGroup.WatchAd).Button);
+				game.Click(StoreButton(CoinPurchaseGroup.WatchAd).Button);
 				game.StepSeconds(0.5f);
 				var balance = Coins.CurrentBalance;
 				Assert.True(balance >= next.CheckpointCost, "the ad pack pays for the checkpoint");

@@ -57,6 +57,7 @@ namespace Valdaro.Tests
 				settings = OpenSettings(game, game.ToSelection());
 				Assert.False(MusicToggle(settings).isOn);
 				Assert.Equal(-80f, Volume("MusicVolume"));
+				Valdaro.Host.Audio.Mixer.SetFloat("MusicVolume", 0f);
 			}
 		}
 

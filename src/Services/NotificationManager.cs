@@ -215,7 +215,7 @@ namespace Valdaro.Services
 		{
 			get
 			{
-				return false;
+				return !_remotePushService.HasAcceptedNotifications && GetPrePermissionRequest() != null;
 			}
 		}
 

@@ -12,10 +12,17 @@ using Fox.Helpers;
 using Fox.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using GameAnalyticsSDK;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Analytics;
+using UnityEngine.UI;
 using Valdaro.Core;
+using Valdaro.GameServices;
 using Valdaro.Host;
 using Valdaro.Services;
+using Valdaro.UI;
+using VoxelBusters.NativePlugins;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -104,6 +111,68 @@ namespace Valdaro.Tests
 				}
 				var id = Application.identifier;
 				Assert.Equal(new[] { "market://details?id=" + id, "itms-apps://itunes.apple.com/app/" + id, "https://play.google.com/store/apps/details?id=" + id }, Application.OpenedUrls);
+			}
+		}
+
+		[Fact]
+		public void PushPermissionIsAskedOnTheSelectionScreenAndTagsFollowTheProgress()
+		{
+			Analytics.SentEvents.Clear();
+			GameAnalytics.SentEvents.Clear();
+			using (var game = new Game())
+			{
+				var selection = game.ToSelection();
+				var push = Object.FindObjectOfType<PushService>();
+				GenericPopup popup = null;
+				Assert.True(game.StepUntil(() => (popup = Object.FindObjectOfType<GenericPopup>()) != null && popup.gameObject.activeInHierarchy, 10f), "no permission popup");
+				Assert.Equal("Stay in the loop", Placeholders.Get<TextMeshProUGUI>(popup, "_headlineLabel").text);
+				game.Click(popup.SubmitButton);
+				game.StepSeconds(1f);
+				Assert.True(push.HasAcceptedNotifications);
+				Assert.Equal(new[] { NotificationManager.AnalyticsEvents.PrePermissionDialogDisplayed, NotificationManager.AnalyticsEvents.PrePermissionDialogAccepted },
+					Analytics.SentEvents.Select(e => e.Key).Where(k => k.StartsWith("PrePermission")));
+				Assert.True(push.Tags.ContainsKey(NotificationManager.PushTags.TutorialDone), "no tutorial tag");
+
+				// The daily gift: the share of sessions with a claimed bonus, and its analytics.
+				game.Click(Placeholders.Get<Button>(selection, "_coinGiftButton"));
+				game.StepSeconds(1.6f);
+				game.Click(Placeholders.Get<Button>(selection, "_claimGiftButton"));
+				game.StepSeconds(2.5f);
+				Assert.Equal(100, push.Tags[NotificationManager.PushTags.DailyBonusClaimPercentage]);
+				var bonus = ContentManager.GameConstants.DailyBonusCoins;
+				Assert.Contains(Analytics.SentEvents, e => e.Key == "CoinGift" && (int)e.Value["CoinsAmount"] == bonus && (string)e.Value["Stage"] == "DailyGift");
+				Assert.Contains("resource:Source:Coin:Reward:DailyGift=" + bonus, GameAnalytics.SentEvents);
+
+				var store = JObject.Parse(File.ReadAllText(Path.Combine(game.DataPath, "Debug", "uns.ld")));
+				Assert.Equal(new[] { true, false, false }, store["PrePermissionRequests"].Select(r => (bool)r["_hasBeenConsumed"]));
+				Assert.Equal("100", (string)store["Tags"][NotificationManager.PushTags.DailyBonusClaimPercentage]);
+				Assert.Equal(1, (int)store["BonusesCollected"]);
+			}
+		}
+
+		[Fact]
+		public void LocalNotificationsAreScheduledCancelledAndTheirOpeningsCounted()
+		{
+			using (var game = new Game())
+			{
+				Assert.True(game.StepUntil(Ready, 20f), "no game manager");
+				var handler = Object.FindObjectOfType<LocalNotificationsHandler>();
+				var device = NPBinding.NotificationService;
+				var payload = new Dictionary<string, object> { { "Id", "DailyGift" } };
+				Assert.Null(handler.ScheduleNotification("Gift", "Your gift is ready", TimeSpan.FromHours(1), NotificationRepeatInterval.None, payload));
+				Assert.Empty(device.ScheduledNotifications);
+
+				Object.FindObjectOfType<PushService>().ConfirmPrePermission(true);
+				var once = handler.ScheduleNotification("Gift", "Your gift is ready", TimeSpan.FromHours(1), NotificationRepeatInterval.None, payload);
+				handler.ScheduleNotification("Gift", "Come back", TimeSpan.FromDays(1), NotificationRepeatInterval.Day, payload);
+				Assert.Equal(new[] { eNotificationRepeatInterval.None, eNotificationRepeatInterval.Day }, device.ScheduledNotifications.Select(n => n.RepeatInterval));
+				Assert.InRange((device.ScheduledNotifications[0].FireDate - DateTime.Now).TotalMinutes, 59, 61);
+
+				device.OpenNotification(once);
+				var store = JObject.Parse(File.ReadAllText(Path.Combine(game.DataPath, "Debug", "uns.ld")));
+				Assert.Equal(1, (int)store["Stats"]["DailyGift"]["TimesOpened"]);
+				handler.CancelAllNotifications();
+				Assert.Empty(device.ScheduledNotifications);
 			}
 		}
 

@@ -18,6 +18,7 @@ using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.UI;
 using Valdaro.Core;
+using Valdaro.Gameplay;
 using Valdaro.GameServices;
 using Valdaro.Host;
 using Valdaro.Services;
@@ -31,6 +32,26 @@ namespace Valdaro.Tests
 	public class ServicesTests
 	{
 		private static bool Ready() => GameManager.Instance != null && GameManager.Instance.IsReady;
+
+		/// <summary>
+		/// Plays the chosen stage to its end with a debug build's tester shortcut (from the settings panel: three fingers
+		/// complete each objective); the autopilot flies to the gift and presses on through the menus.
+		/// </summary>
+		private static void PlayToStageCompleted(Game game, bool untilRecord = false)
+		{
+			GameManager.Instance.EnableDebug();
+			var frame = 0;
+			var completed = game.StepUntil(() =>
+			{
+				Autopilot.Step(frame++);
+				var running = GameManager.Instance.StageSession != null && GameManager.Instance.StageSession.State == SessionState.Running
+					&& (!untilRecord || GameManager.Instance.RecordFloor > 0);
+				Input.SetTouches(running ? new[] { new Touch(), new Touch(), new Touch() } : new Touch[0]);
+				return game.ScreenManager.IsShowingScreen<StageCompletedPanel>();
+			}, 120f);
+			Input.SetTouches();
+			Assert.True(completed, "no stage completed");
+		}
 
 		[Fact]
 		public void SavesArePlainInADebugBuildAndEncryptedInARelease()
@@ -119,7 +140,7 @@ namespace Valdaro.Tests
 		{
 			Analytics.SentEvents.Clear();
 			GameAnalytics.SentEvents.Clear();
-			using (var game = new Game())
+			using (var game = new Game(true))
 			{
 				var selection = game.ToSelection();
 				var push = Object.FindObjectOfType<PushService>();
@@ -147,6 +168,12 @@ namespace Valdaro.Tests
 				Assert.Equal(new[] { true, false, false }, store["PrePermissionRequests"].Select(r => (bool)r["_hasBeenConsumed"]));
 				Assert.Equal("100", (string)store["Tags"][NotificationManager.PushTags.DailyBonusClaimPercentage]);
 				Assert.Equal(1, (int)store["BonusesCollected"]);
+
+				// A stage played to its gift: the gift's tag and the floor record.
+				PlayToStageCompleted(game, true);
+				var gift = ContentManager.Stages.GetItemById("Gold Mine").GiftId;
+				Assert.True(push.Tags.ContainsKey(gift + "Claimed"), "no gift tag");
+				Assert.Equal(GameManager.Instance.RecordFloor, push.Tags[NotificationManager.PushTags.HighestFloor]);
 			}
 		}
 
@@ -173,6 +200,46 @@ namespace Valdaro.Tests
 				Assert.Equal(1, (int)store["Stats"]["DailyGift"]["TimesOpened"]);
 				handler.CancelAllNotifications();
 				Assert.Empty(device.ScheduledNotifications);
+			}
+		}
+
+		[Fact]
+		public void ThirdSessionAsksForARatingAfterAStage()
+		{
+			Analytics.SentEvents.Clear();
+			GameAnalytics.SentEvents.Clear();
+			using (var game = new Game())
+			{
+				// The designer asks at the third app session: two earlier launches, each left by the player.
+				for (var launch = 0; launch < 2; launch++)
+				{
+					Assert.True(game.StepUntil(Ready, 20f), "no game manager");
+					Application.SetFocus(false);
+					game.Restart();
+				}
+				game.ToSelection();
+				PlayToStageCompleted(game);
+				Assert.Equal(3, GameManager.Instance.SessionCount);
+				var app = Object.FindObjectOfType<AppServices>();
+				Assert.True(app.CanAskForRating);
+
+				GenericPopup popup = null;
+				Assert.True(game.StepUntil(() => (popup = Object.FindObjectOfType<GenericPopup>()) != null && popup.gameObject.activeInHierarchy, 5f), "no rating question");
+				game.Click(popup.SubmitButton);
+				game.StepSeconds(1f);
+				var dialog = NPBinding.Utility.RateMyApp;
+				Assert.Equal("Enjoying the game? Please rate it!", dialog.ShownDialog[0]);
+				dialog.AnswerDialog(RateMyApp.Choice.Rate);
+
+				Assert.False(app.CanAskForRating);
+				Assert.Contains(Analytics.SentEvents, e => e.Key == "Social_AppRate" && (bool)e.Value["Accepted"]);
+				Assert.Contains("design:Social:AppRate:Yes", GameAnalytics.SentEvents);
+				Assert.Contains("market://details?id=" + Application.identifier, Application.OpenedUrls);
+
+				// The answer is kept: the next launch of this session count does not ask again.
+				game.Restart();
+				Assert.True(game.StepUntil(Ready, 20f), "no game manager after the restart");
+				Assert.False(Object.FindObjectOfType<AppServices>().CanAskForRating);
 			}
 		}
 

@@ -144,6 +144,11 @@ namespace Valdaro.Host
 					Add<Image>(toggle.transform, "Lock");
 				}
 				Invoke(tower, "Reset");
+				// Each stage but the tutorial has a checkpoint marker.
+				foreach (var setup in tower.StageToggles.Where(t => !ContentManager.Stages.GetItemById(t.Stage).IsTutorial))
+				{
+					Set(setup, "_checkpointGO", Create("Checkpoint", setup.Toggle.transform));
+				}
 			});
 			Design<TutorialPopup>(popup =>
 			{

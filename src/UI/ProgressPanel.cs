@@ -183,9 +183,8 @@ namespace Valdaro.UI
             {
                 if (stageToggle.CheckpointGameObject == null)
                 {
-                    // Stops at the first toggle without a checkpoint object, so later toggles keep
-                    // their old checkpoint state.
-                    return;
+                    // A toggle without a checkpoint object (a stage that can't be one) is skipped.
+                    continue;
                 }
             
                 stageToggle.CheckpointGameObject.SetActive(false);

@@ -1,0 +1,116 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Valdaro.Host;
+using Valdaro.Services;
+using Valdaro.UI;
+using Xunit;
+
+namespace Valdaro.Tests
+{
+	public class StageTests
+	{
+		[Fact]
+		public void PlayerCompletesEveryStageToTheEndPanel()
+		{
+			var errors = new List<string>();
+			Application.LogCallback log = (condition, stackTrace, type) =>
+			{
+				if (type == LogType.Exception || type == LogType.Error)
+				{
+					errors.Add(condition + "\n" + stackTrace);
+				}
+			};
+			Application.logMessageReceived += log;
+			using (var game = new Game(true))
+			{
+				// The same run every time: the bot's play is not always a winning one.
+				Random.InitState(1);
+				var player = StartRun(game);
+				var coins = GameManager.Instance.GetCoinManager();
+
+				// Gold Mine: its gift is coins.
+				PlayStage(game, "Gold Mine");
+				var balance = coins.CurrentBalance;
+				Assert.Equal("GoldMineGift", player.ClaimGift());
+				Assert.True(game.StepUntil(() => coins.CurrentBalance == balance + 150, 3f), "coins not credited: " + coins.CurrentBalance);
+
+				// The tower's progress, then the passengers it unlocked, then on to the next stage.
+				var progress = Object.FindObjectOfType<ProgressPanel>(true);
+				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<ProgressPanel>(), 5f), "no progress panel");
+				// A checkpoint at the next stage is on offer: first explained.
+				Assert.True(game.StepUntil(() => Object.FindObjectOfType<SaveCheckpointInfoPopup>() != null, 5f), "no checkpoint explanation");
+				game.StepSeconds(1f);
+				player.ClosePopups();
+				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<PassengerUnlockPanel>(), 10f), "no passenger unlock panel");
+				var unlock = Object.FindObjectOfType<PassengerUnlockPanel>();
+				Assert.True(game.StepUntil(() => Object.FindObjectOfType<BioPopup>() != null, 5f), "no passenger bio");
+				player.ClosePopups();
+				game.StepSeconds(1f);
+				game.Click(Placeholders.Get<Button>(unlock, "_menuButton"));
+				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<StageCompletedPanel>(), 3f), "no stage completed panel");
+				var completed = Object.FindObjectOfType<StageCompletedPanel>();
+				game.StepSeconds(3f);
+				player.ClosePopups();
+				game.Click(Placeholders.Get<Button>(completed, "_resumeGameButton"));
+				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<HUDPanel>(), 3f), "no HUD for the next stage");
+				Assert.False(progress.gameObject.activeSelf);
+
+				// Subway, the final stage: its gift, then the crown cutscene and the end panel.
+				PlayStage(game, "Subway");
+				balance = coins.CurrentBalance;
+				Assert.Equal("SubwayGift", player.ClaimGift());
+				Assert.True(game.StepUntil(() => coins.CurrentBalance == balance + 300, 3f), "coins not credited");
+				Assert.True(game.StepUntil(() => Object.FindObjectOfType<CutsceneController>() != null, 5f), "no cutscene");
+				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<EndPanel>(), 25f), "no end panel");
+				game.StepSeconds(1f);
+				Assert.Null(Object.FindObjectOfType<CutsceneController>());
+			}
+			Application.logMessageReceived -= log;
+			Assert.True(errors.Count == 0, string.Join("\n", errors));
+		}
+
+		/// <summary>
+		/// A player past the tutorial taps Play on the menu.
+		/// </summary>
+		private static Pilot StartRun(Game game)
+		{
+			var selection = game.ToSelection();
+			game.Click(Placeholders.Get<Button>(selection, "_startGameButton"));
+			var player = new Pilot(game);
+			player.Started();
+			return player;
+		}
+
+		/// <summary>
+		/// The bot flies the stage's objectives; the player closes what pops up on the way.
+		/// </summary>
+		private static void PlayStage(Game game, string stage)
+		{
+			Assert.True(game.StepUntil(() => GameManager.Instance.StageSession != null && GameManager.Instance.StageSession.Stage.Id == stage, 5f), "not at " + stage);
+			var session = GameManager.Instance.StageSession;
+			var frame = 0;
+			var gameOverChecks = 0;
+			Assert.True(game.StepUntil(() =>
+			{
+				if (frame++ % 60 == 59)
+				{
+					Player.ClosePopup();
+					if (game.ScreenManager.IsShowingScreen<NewFloorRecordPanel>())
+					{
+						Placeholders.Get<Button>(Object.FindObjectOfType<NewFloorRecordPanel>(), "_cancelButton").onClick.Invoke();
+					}
+					// Should the bot fail, the player watches an ad (or pays) to play on.
+					var gameOver = Object.FindObjectOfType<GameOverPanel>();
+					// (once the panel has shown its offers)
+					gameOverChecks = gameOver == null ? 0 : gameOverChecks + 1;
+					var revive = gameOverChecks < 2 ? null : new[] { "_adLivesButton", "_adTimeButton", "_coinLivesButton", "_coinTimeButton" }
+						.Select(f => Placeholders.Get<Button>(gameOver, f)).FirstOrDefault(b => b.gameObject.activeInHierarchy);
+					revive?.onClick.Invoke();
+				}
+				return session.IsCompleted;
+			}, 600f), stage + " not completed: " + session.CurrentObjective.Objective.Id + " " + session.State + " " + string.Join(",", Object.FindObjectsOfType<Fox.UI.ScreenBase>().Select(x => x.name)) + " " + string.Join(",", Object.FindObjectsOfType<Button>().Where(b => b.transform.parent != null && b.GetComponentInParent<GameOverPanel>() != null).Select(b => b.name)));
+		}
+	}
+}

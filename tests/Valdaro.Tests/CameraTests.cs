@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Valdaro.Core;
 using Valdaro.Gameplay;
 using Valdaro.Services;
 using Valdaro.UI;
@@ -75,13 +74,9 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
-				// The designer's time limit of the first objective, shortened.
-				var objective = ContentManager.Stages.Stages.First(s => !s.IsTutorial).Objectives[0];
-				var maxTime = objective.MaxTime;
-				objective.MaxTime = 4;
-				try
+				Player.WithStage(stage => stage.Objectives[0].MaxTime = 4, () =>
 				{
-					var gameManager = Player.StartRun(game);
+					var gameManager = Player.StartRun(game, 100);
 					var camera = GameCamera;
 					var atGameOver = Vector2.zero;
 					gameManager.GameOver += data => atGameOver = new Vector2(camera.Camera.orthographicSize, camera.transform.localPosition.y);
@@ -105,11 +100,44 @@ namespace Valdaro.Tests
 					Assert.True(game.StepUntil(() => gameManager.StageSession.State == SessionState.Running, 10f), "no revive");
 					Assert.Equal(atGameOver.x, camera.Camera.orthographicSize, 3);
 					Assert.Equal(atGameOver.y, camera.transform.localPosition.y, 3);
-				}
-				finally
-				{
-					objective.MaxTime = maxTime;
-				}
+				});
+			}
+		}
+
+		[Fact]
+		public void TheIntroCameraBlendsToTheGameViewAndGivesWayOnceTheFirstPassengerRides()
+		{
+			using (var game = new Game())
+			{
+				var player = new TutorialPlayer(game);
+				Assert.True(game.StepUntil(() => Object.FindObjectOfType<TutorialManager>() != null, 10f));
+				var started = false;
+				Object.FindObjectOfType<TutorialManager>().TutorialStarted += () => started = true;
+				player.Started();
+				var camera = GameCamera;
+				var intro = Get<Camera>(camera, "_introCamera");
+				var perspective = intro.projectionMatrix;
+				Assert.NotEqual(1f, perspective[3, 3]);
+				Assert.True(game.StepUntil(() => started, 5f), "no tutorial start");
+				Assert.False(game.ScreenManager.Canvas.enabled);
+
+				// After the intro's wait, the canvas shows and the intro camera's projection blends over two seconds into
+				// the game camera's orthographic view.
+				game.StepSeconds(4.7f);
+				Assert.True(game.ScreenManager.Canvas.enabled);
+				game.StepSeconds(1f);
+				var blending = intro.projectionMatrix;
+				Assert.True(blending[3, 3] > perspective[3, 3] && blending[3, 3] < 1f, blending[3, 3].ToString());
+				game.StepSeconds(1.2f);
+				var ortho = intro.projectionMatrix;
+				Assert.Equal(1f, ortho[3, 3]);
+				Assert.Equal(1f / camera.Camera.orthographicSize, ortho[1, 1], 4);
+				Assert.Equal(ortho[1, 1] * Screen.height / Screen.width, ortho[0, 0], 4);
+
+				// The first passenger rides the lift: the intro rig goes and the game camera takes over.
+				player.ClosePopupWhenShown();
+				Assert.True(intro == null);
+				Assert.True(camera.Camera.enabled);
 			}
 		}
 	}

@@ -109,7 +109,7 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
-				var player = new TutorialPlayer(game);
+				var player = new Pilot(game);
 				Assert.True(game.StepUntil(() => Object.FindObjectOfType<TutorialManager>() != null, 10f));
 				var started = false;
 				Object.FindObjectOfType<TutorialManager>().TutorialStarted += () => started = true;

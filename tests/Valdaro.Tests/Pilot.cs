@@ -122,35 +122,38 @@ namespace Valdaro.Tests
 		/// </summary>
 		public string ClaimGift()
 		{
+			var id = OpenGift().Pickup.Id;
+			_game.Click(Placeholders.Get<Button>(_hud, "_claimGiftButton"));
+			return id;
+		}
+
+		/// <summary>
+		/// Flies up to the gift and taps it open; returns once the claim button can be tapped.
+		/// </summary>
+		public GiftItem OpenGift()
+		{
 			var giftItem = Object.FindObjectOfType<GiftItem>();
 			var ready = false;
 			giftItem.ReadyToClaim += g => ready = true;
 			// The player watches the stage's score count up first.
 			_game.StepSeconds(8f);
 			Press(1);
-			Assert.True(_game.StepUntil(() => giftItem.gameObject.activeInHierarchy == false || ready || Collected(giftItem), 20f), "the lift never reached the gift");
+			Assert.True(_game.StepUntil(() => Collected(giftItem), 20f), "the lift never reached the gift");
 			Press(0);
 			_game.StepSeconds(1.5f);
 			Input.SetMouseButton(0, true);
-			PlayerLoopStep();
+			PlayerLoop.Step();
 			Input.SetMouseButton(0, false);
 			Assert.True(_game.StepUntil(() => ready, 5f), "the gift never opened");
 			var claim = Placeholders.Get<Button>(_hud, "_claimGiftButton");
 			var group = Placeholders.Get<CanvasGroup>(_hud, "_claimGiftCanvasGroup");
 			Assert.True(_game.StepUntil(() => claim.gameObject.activeInHierarchy && group.interactable, 10f), "no claim button");
-			var id = giftItem.Pickup.Id;
-			_game.Click(claim);
-			return id;
+			return giftItem;
 		}
 
 		private static bool Collected(GiftItem gift)
 		{
 			return gift.transform.parent == GameManager.Instance.GameCamera.transform;
-		}
-
-		private static void PlayerLoopStep()
-		{
-			PlayerLoop.Step();
 		}
 	}
 }

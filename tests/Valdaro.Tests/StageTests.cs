@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Valdaro.Host;
 using Valdaro.Services;
@@ -69,6 +70,44 @@ namespace Valdaro.Tests
 			}
 			Application.logMessageReceived -= log;
 			Assert.True(errors.Count == 0, string.Join("\n", errors));
+		}
+
+		[Fact]
+		public void StageGiftIsDoubledOnlyByAnAdWatchedToTheEnd()
+		{
+			using (var game = new Game(true))
+			{
+				Random.InitState(1);
+				var player = StartRun(game);
+				var coins = GameManager.Instance.GetCoinManager();
+				PlayStage(game, "Gold Mine");
+				player.OpenGift();
+				var hud = Object.FindObjectOfType<HUDPanel>();
+				var doubleUp = Placeholders.Get<Button>(hud, "_doubleCoinsButton");
+				Assert.True(doubleUp.gameObject.activeInHierarchy);
+
+				// A skipped ad doubles nothing: the player is told, and may try again.
+				Advertisement.NextResult = ShowResult.Skipped;
+				try
+				{
+					game.Click(doubleUp);
+					Assert.True(game.StepUntil(() => Object.FindObjectOfType<GenericPopup>() != null, 2f), "no failed-ad popup");
+				}
+				finally
+				{
+					Advertisement.NextResult = ShowResult.Finished;
+				}
+				player.ClosePopups();
+				Assert.True(doubleUp.gameObject.activeInHierarchy);
+
+				game.Click(doubleUp);
+				game.StepSeconds(2f);
+				Assert.False(doubleUp.gameObject.activeInHierarchy);
+				var balance = coins.CurrentBalance;
+				game.Click(Placeholders.Get<Button>(hud, "_claimGiftButton"));
+				Assert.True(game.StepUntil(() => coins.CurrentBalance != balance, 3f), "coins not credited");
+				Assert.Equal(balance + 2 * 150, coins.CurrentBalance);
+			}
 		}
 
 		/// <summary>

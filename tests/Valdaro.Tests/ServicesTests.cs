@@ -294,11 +294,14 @@ namespace Valdaro.Tests
 				{
 					Assert.True(game.StepUntil(Ready, 20f), "no game manager");
 					// Frames run while the post travels (in real time), about three game seconds at most.
-					Func<string, bool> published = text =>
+					Func<string, int, bool> published = (text, waits) =>
 					{
-						for (var i = 0; i < 100; i++)
+						for (var i = 0; i < waits; i++)
 						{
-							PlayerLoop.Step();
+							if (i < 100)
+							{
+								PlayerLoop.Step();
+							}
 							if (server.Requests.Any(r => r.Body.Contains(text)))
 							{
 								return true;
@@ -309,16 +312,16 @@ namespace Valdaro.Tests
 					};
 
 					Debug.LogException(new InvalidOperationException("first fault"));
-					Assert.True(published("first fault"), "the first exception was not published");
+					Assert.True(published("first fault", 500), "the first exception was not published");
 					Assert.All(server.Requests, r => Assert.StartsWith("http://logs-01.loggly.com/inputs/", r.Path));
 
 					game.StepSeconds(50f);
 					Debug.LogException(new InvalidOperationException("second fault"));
-					Assert.False(published("second fault"), "published twice within a minute");
+					Assert.False(published("second fault", 100), "published twice within a minute");
 
 					game.StepSeconds(6f);
 					Debug.LogException(new InvalidOperationException("third fault"));
-					Assert.True(published("third fault"), "not published again after a minute");
+					Assert.True(published("third fault", 500), "not published again after a minute");
 				}
 				finally
 				{

@@ -10,9 +10,9 @@ using System.Threading.Tasks;
 using Firebase.TestLab;
 using Fox.Helpers;
 using Fox.Services;
+using GameAnalyticsSDK;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using GameAnalyticsSDK;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -35,7 +35,8 @@ namespace Valdaro.Tests
 
 		/// <summary>
 		/// Plays the chosen stage to its end with a debug build's tester shortcut (from the settings panel: three fingers
-		/// complete each objective); the autopilot flies to the gift and presses on through the menus.
+		/// complete each objective); the autopilot flies to the gift and presses on through the menus. With untilRecord the
+		/// bot player first plays until it sets a floor record.
 		/// </summary>
 		private static void PlayToStageCompleted(Game game, bool untilRecord = false)
 		{
@@ -174,6 +175,32 @@ namespace Valdaro.Tests
 				var gift = ContentManager.Stages.GetItemById("Gold Mine").GiftId;
 				Assert.True(push.Tags.ContainsKey(gift + "Claimed"), "no gift tag");
 				Assert.Equal(GameManager.Instance.RecordFloor, push.Tags[NotificationManager.PushTags.HighestFloor]);
+			}
+		}
+
+		[Fact]
+		public void ADeclinedPermissionIsAskedAgainWithTheNextQuestionOnTheNextLaunch()
+		{
+			Analytics.SentEvents.Clear();
+			using (var game = new Game())
+			{
+				game.ToSelection();
+				var uns = Path.Combine(game.DataPath, "Debug", "uns.ld");
+				for (var launch = 1; launch <= 2; launch++)
+				{
+					GenericPopup popup = null;
+					Assert.True(game.StepUntil(() => (popup = Object.FindObjectOfType<GenericPopup>()) != null && popup.gameObject.activeInHierarchy, 10f), "no permission popup");
+					game.Click(popup.BackButton);
+					game.StepSeconds(1f);
+					Assert.False(Object.FindObjectOfType<PushService>().HasAcceptedNotifications);
+					var answered = JObject.Parse(File.ReadAllText(uns))["PrePermissionRequests"].Select(r => (bool)r["_hasBeenConsumed"]);
+					Assert.Equal(Enumerable.Range(1, 3).Select(i => i <= launch), answered);
+
+					Application.SetFocus(false);
+					game.Restart();
+					Assert.True(game.StepUntil(() => game.ScreenManager != null && game.ScreenManager.IsShowingScreen<SelectionPanel>(), 20f), "no selection panel");
+				}
+				Assert.Equal(new[] { NotificationManager.AnalyticsEvents.PrePermissionDialogDisplayed }, Analytics.SentEvents.Select(e => e.Key).Where(k => k.StartsWith("PrePermission")));
 			}
 		}
 

@@ -39,21 +39,7 @@ namespace Valdaro.Tests
 
 				// The tower's progress, then the passengers it unlocked, then on to the next stage.
 				var progress = Object.FindObjectOfType<ProgressPanel>(true);
-				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<ProgressPanel>(), 5f), "no progress panel");
-				// A checkpoint at the next stage is on offer: first explained.
-				Assert.True(game.StepUntil(() => Object.FindObjectOfType<SaveCheckpointInfoPopup>() != null, 5f), "no checkpoint explanation");
-				game.StepSeconds(1f);
-				player.ClosePopups();
-				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<PassengerUnlockPanel>(), 10f), "no passenger unlock panel");
-				var unlock = Object.FindObjectOfType<PassengerUnlockPanel>();
-				Assert.True(game.StepUntil(() => Object.FindObjectOfType<BioPopup>() != null, 5f), "no passenger bio");
-				player.ClosePopups();
-				game.StepSeconds(1f);
-				game.Click(Placeholders.Get<Button>(unlock, "_menuButton"));
-				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<StageCompletedPanel>(), 3f), "no stage completed panel");
-				var completed = Object.FindObjectOfType<StageCompletedPanel>();
-				game.StepSeconds(3f);
-				player.ClosePopups();
+				var completed = ToStageCompletedPanel(game, player);
 				game.Click(Placeholders.Get<Button>(completed, "_resumeGameButton"));
 				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<HUDPanel>(), 3f), "no HUD for the next stage");
 				Assert.False(progress.gameObject.activeSelf);
@@ -107,7 +93,38 @@ namespace Valdaro.Tests
 				game.Click(Placeholders.Get<Button>(hud, "_claimGiftButton"));
 				Assert.True(game.StepUntil(() => coins.CurrentBalance != balance, 3f), "coins not credited");
 				Assert.Equal(balance + 2 * 150, coins.CurrentBalance);
+
+				// This time the player leaves for the menu, confirming the quit.
+				var completed = ToStageCompletedPanel(game, player);
+				game.Click(Placeholders.Get<Button>(completed, "_menuButton"));
+				var confirm = Object.FindObjectOfType<GenericPopup>();
+				game.Click(confirm.BackButton);
+				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<SelectionPanel>(), 3f), "not at the menu");
+				Assert.Null(GameManager.Instance.StageSession);
 			}
+		}
+
+		/// <summary>
+		/// After the gift: the tower's progress (with the checkpoint offer explained), the passengers the stage unlocked
+		/// (with a bio), then the stage-completed panel.
+		/// </summary>
+		private static StageCompletedPanel ToStageCompletedPanel(Game game, Pilot player)
+		{
+			Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<ProgressPanel>(), 5f), "no progress panel");
+			Assert.True(game.StepUntil(() => Object.FindObjectOfType<SaveCheckpointInfoPopup>() != null, 5f), "no checkpoint explanation");
+			game.StepSeconds(1f);
+			player.ClosePopups();
+			Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<PassengerUnlockPanel>(), 10f), "no passenger unlock panel");
+			var unlock = Object.FindObjectOfType<PassengerUnlockPanel>();
+			Assert.True(game.StepUntil(() => Object.FindObjectOfType<BioPopup>() != null, 5f), "no passenger bio");
+			player.ClosePopups();
+			game.StepSeconds(1f);
+			game.Click(Placeholders.Get<Button>(unlock, "_menuButton"));
+			Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<StageCompletedPanel>(), 3f), "no stage completed panel");
+			// (a rating request may come up meanwhile)
+			game.StepSeconds(3f);
+			player.ClosePopups();
+			return Object.FindObjectOfType<StageCompletedPanel>();
 		}
 
 		/// <summary>

@@ -37,6 +37,8 @@ namespace Valdaro.Host
 
 		public static readonly string[] LiftClipNames = { "ThrustUp", "Idle", "Arrive" };
 
+		public static readonly string[] PassengerClipNames = { "Explode1", "Explode2" };
+
 		private static AudioMixer _mixer;
 
 		public static AudioMixer Mixer => _mixer != null ? _mixer : (_mixer = Ui.Art<AudioMixer>("Main"));

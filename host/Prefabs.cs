@@ -192,6 +192,8 @@ namespace Valdaro.Host
 				return setup;
 			}).ToList());
 			Fill(visual);
+			// The almost-dead mark shows only once the passenger panics.
+			Get<GameObject>(visual, "_almostDeadGameObject").SetActive(false);
 		}
 
 		/// <summary>
@@ -206,6 +208,7 @@ namespace Valdaro.Host
 			Set(model, "_tintRenderers", new List<Renderer> { body });
 			Set(model, "_topMostRenderer", body);
 			Set(model, "_animationLibrary", Resources.Load<AnimationSetupLibrary>("Content/AnimationSetupLibrary"));
+			Set(model, "_clips", Audio.Clips(Audio.PassengerClipNames));
 			Fill(model);
 			var settings = model.AnimationSettings;
 			foreach (var clips in new[] { "_liftExitClips", "_celebrationClips", "_idleClips", "_dyingClips", "_enterFromStandingClips", "_enterFromWalkingClips", "_enterFromRunningClips" })

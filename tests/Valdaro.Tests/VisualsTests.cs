@@ -78,5 +78,65 @@ namespace Valdaro.Tests
 				Assert.Equal(0, Get<List<CapacitySlot>>(visual, "_capacitySlots").Count(s => s.IsTaken));
 			}
 		}
+		[Fact]
+		public void PassengerVisualsAnimateTheirStatesRunTheirPatienceClockAndExplodeOnDying()
+		{
+			using (var game = new Game())
+			{
+				var gameManager = Player.StartRun(game);
+				var passengers = new List<IPassenger>();
+				IPassenger dead = null;
+				gameManager.PassengerSpawned += data =>
+				{
+					passengers.Add(data.Passenger);
+					data.Passenger.Died += p => dead = dead ?? p;
+				};
+				// Per state seen: the animator's Running and Standing flags; the patience clocks of waiting passengers.
+				var flags = new Dictionary<PassengerState, HashSet<(bool, bool)>>();
+				var clocks = new Dictionary<IPassenger, List<float>>();
+				System.Func<bool> sample = () =>
+				{
+					foreach (var passenger in passengers.Where(p => !p.Visual.IsDestroyed))
+					{
+						var visual = (PassengerVisual)passenger.Visual;
+						var animator = Get<Animator>(visual, "_animator");
+						if (!flags.TryGetValue(passenger.State, out var seen))
+						{
+							flags[passenger.State] = seen = new HashSet<(bool, bool)>();
+						}
+						seen.Add((animator.GetBool("Running"), animator.GetBool("Standing")));
+						if (passenger.State == PassengerState.Waiting && dead == null)
+						{
+							(clocks.TryGetValue(passenger, out var fills) ? fills : clocks[passenger] = new List<float>()).Add(Get<Image>(visual, "_timeImage").fillAmount);
+						}
+					}
+					return false;
+				};
+				Assert.True(Player.PlayUntil(game, () => sample() || flags.ContainsKey(PassengerState.ExitingLift), 60f), "no passenger delivered");
+				Assert.Equal(new[] { (false, false) }, flags[PassengerState.Walking]);
+				Assert.Contains((true, false), flags[PassengerState.Running]);
+				Assert.Equal(new[] { (true, false) }, flags[PassengerState.ExitingLift]);
+
+				// Left waiting, passengers stand, their clocks run down, and one dies: the dying trigger, the model hidden,
+				// the explosion and its sound.
+				Assert.True(game.StepUntil(() =>
+				{
+					sample();
+					Player.ClosePopup();
+					gameManager.RequestUpMove();
+					return dead != null;
+				}, 120f), "nobody died");
+				Assert.Equal(new[] { (false, true) }, flags[PassengerState.Waiting]);
+				var clock = clocks.Values.OrderByDescending(c => c.Count).First();
+				Assert.True(clock.First() > clock.Last() && clock.Last() >= 0f, string.Join(",", clock));
+				Assert.Equal(clock.OrderByDescending(f => f), clock);
+				var deadVisual = (PassengerVisual)dead.Visual;
+				var model = Get<PassengerVisualComponent>(deadVisual, "_currentVisual");
+				Assert.Contains("Dying", Get<Animator>(deadVisual, "_animator").TriggersSet);
+				Assert.False(model.gameObject.activeInHierarchy);
+				Assert.Contains(deadVisual.GetComponentsInChildren<Transform>(true), t => t.name.StartsWith(model.DeathParticles.name));
+				Assert.Contains(Object.FindObjectOfType<SoundManager>().GetComponentsInChildren<AudioSource>(), a => a.clip != null && a.clip.name.Contains("Explode"));
+			}
+		}
 	}
 }

@@ -89,7 +89,7 @@ namespace Valdaro.Host
 			var label = Add<TextMeshPro>(root.transform, "FloorNumber");
 			Set(visual, "_visualRoot", root.transform);
 			Set(visual, "_tintRenderer", floor);
-			Set(visual, "_defaultRenderer", floor);
+			Set(visual, "_defaultRenderer", Add<MeshRenderer>(root.transform, "FloorDefault"));
 			Set(visual, "_levelText", label);
 			Set(visual, "_levelTextTransform", label.gameObject.GetComponent<RectTransform>() ?? label.gameObject.AddComponent<RectTransform>());
 			Fill(visual);

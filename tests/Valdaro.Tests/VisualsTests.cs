@@ -3,6 +3,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Valdaro.Core;
 using Valdaro.Gameplay;
 using Valdaro.Services;
 using Valdaro.UI;
@@ -136,6 +137,71 @@ namespace Valdaro.Tests
 				Assert.False(model.gameObject.activeInHierarchy);
 				Assert.Contains(deadVisual.GetComponentsInChildren<Transform>(true), t => t.name.StartsWith(model.DeathParticles.name));
 				Assert.Contains(Object.FindObjectOfType<SoundManager>().GetComponentsInChildren<AudioSource>(), a => a.clip != null && a.clip.name.Contains("Explode"));
+			}
+		}
+		[Fact]
+		public void PlatformsShowTheirColourAndFloorAndTheStageItsBackgroundsAndRecordFloor()
+		{
+			using (var game = new Game())
+			{
+				var gameManager = Player.StartRun(game);
+				var stage = gameManager.StageSession;
+				game.StepSeconds(3f);
+				foreach (var platform in stage.CurrentObjective.Platforms)
+				{
+					var visual = (PlatformVisual)platform.Visual;
+					var tint = Get<Renderer>(visual, "_tintRenderer");
+					var colour = platform.ColorProfile.BaseColor;
+					Assert.Equal((colour.r, colour.g, colour.b), (tint.material.color.r, tint.material.color.g, tint.material.color.b));
+					if (!platform.ColorProfile.IsNeutral)
+					{
+						// Faded in, on the unlit shader, the untinted floor hidden.
+						Assert.Equal(1f, tint.material.color.a);
+						Assert.Same(ContentManager.Shaders.FoxUnlit, tint.material.shader);
+						Assert.True(tint.gameObject.activeInHierarchy);
+						Assert.False(Get<Renderer>(visual, "_defaultRenderer").gameObject.activeSelf);
+					}
+					// The floor number on the right-hand side only.
+					var number = Get<TextMeshPro>(visual, "_levelText");
+					Assert.Equal(platform.FloorInTower.ToString(), number.text);
+					Assert.Equal(!platform.IsLeftSide, number.gameObject.activeSelf);
+				}
+
+				// The backgrounds stack up from the view's bottom, each on top of the one before.
+				var handler = Object.FindObjectOfType<StageVisualsHandler>();
+				var backgrounds = Get<List<StageBackground>>(handler, "_backgrounds");
+				Assert.Equal(stage.Stage.Visuals.FirstLayerBackgrounds.Count, backgrounds.Count);
+				for (var i = 1; i < backgrounds.Count; i++)
+				{
+					Assert.Equal(backgrounds[i - 1].transform.position.y + backgrounds[i - 1].Renderer.bounds.size.y, backgrounds[i].transform.position.y, 3);
+				}
+
+				// A new record floor flashes the marker's effect; after a game over, the restarted objective shows the marker
+				// under the record floor.
+				var indicator = Get<GameObject>(handler, "_topFloorIndicator");
+				var record = false;
+				gameManager.NewHighestFloorAchieved += () => record = true;
+				Assert.True(Player.PlayUntil(game, () => record, 60f), "no record floor");
+				Assert.True(Get<ParticleSystem>(handler, "_topFloorFX").isPlaying);
+				Assert.False(indicator.activeSelf);
+				Assert.True(game.StepUntil(() =>
+				{
+					Player.ClosePopup();
+					if (game.ScreenManager.IsShowingScreen<NewFloorRecordPanel>())
+					{
+						Get<Button>(Object.FindObjectOfType<NewFloorRecordPanel>(), "_cancelButton").onClick.Invoke();
+					}
+					gameManager.RequestUpMove();
+					return game.ScreenManager.IsShowingScreen<GameOverPanel>();
+				}, 150f), "no game over");
+				gameManager.ResetMove();
+				game.StepSeconds(2f);
+				game.Click(Get<Button>(Object.FindObjectOfType<GameOverPanel>(), "_restartButton"));
+				Assert.True(game.StepUntil(() => gameManager.StageSession.IsRunning, 20f), "no restart");
+				var top = gameManager.StageSession.CurrentObjective.Platforms.First(p => p.FloorInTower == gameManager.UserStats.HighestFloor);
+				Assert.True(indicator.activeSelf);
+				Assert.Same(top.Transform, indicator.transform.parent);
+				Assert.Equal(top.Transform.position.y - 0.5f, indicator.transform.position.y, 3);
 			}
 		}
 	}

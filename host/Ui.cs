@@ -62,6 +62,8 @@ namespace Valdaro.Host
 				Parent(hud, "_timeSecLabel");
 				Parent(hud, "_objectiveWindowLifeParent");
 				Parent(hud, "_doubleCoinsButton");
+				// The claim button sits in the claim group, which shows and enables it.
+				Field(hud, "_claimGiftButton").transform.SetParent(Field(hud, "_claimGiftCanvasGroup").transform, false);
 				var coinTally = Field(hud, "_coinTally");
 				Also<CanvasGroup>(coinTally);
 				On<CoinTally>(coinTally);

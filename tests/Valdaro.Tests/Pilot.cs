@@ -35,7 +35,7 @@ namespace Valdaro.Tests
 
 		public TutorialPopup ClosePopupWhenShown()
 		{
-			Assert.True(PlayUntil(() => Object.FindObjectOfType<TutorialPopup>() != null, 40f), "no tutorial popup " + Time.time + " " + GameManager.Instance.StageSession.State + " " + string.Join(",", GameManager.Instance.StageSession.CurrentObjective.Levels.SelectMany(l => l.Passengers).Select(p => p.State)) + " lift " + GameManager.Instance.StageSession.Lift.Passengers.Count + " " + string.Join(",", GameManager.Instance.StageSession.Lift.Passengers.Select(p => p.State)));
+			Assert.True(PlayUntil(() => Object.FindObjectOfType<TutorialPopup>() != null, 40f), "no tutorial popup");
 			var popup = Object.FindObjectOfType<TutorialPopup>();
 			// A player reads it first; the game pauses under it meanwhile.
 			_game.StepSeconds(1f);

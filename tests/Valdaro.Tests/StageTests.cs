@@ -32,7 +32,7 @@ namespace Valdaro.Tests
 				var coins = GameManager.Instance.GetCoinManager();
 
 				// Gold Mine: its gift is coins.
-				PlayStage(game, "Gold Mine");
+				PlayStage(game, player, "Gold Mine");
 				var balance = coins.CurrentBalance;
 				Assert.Equal("GoldMineGift", player.ClaimGift());
 				Assert.True(game.StepUntil(() => coins.CurrentBalance == balance + 150, 3f), "coins not credited: " + coins.CurrentBalance);
@@ -45,7 +45,7 @@ namespace Valdaro.Tests
 				Assert.False(progress.gameObject.activeSelf);
 
 				// Subway, the final stage: its gift, then the crown cutscene and the end panel.
-				PlayStage(game, "Subway");
+				PlayStage(game, player, "Subway");
 				balance = coins.CurrentBalance;
 				Assert.Equal("SubwayGift", player.ClaimGift());
 				Assert.True(game.StepUntil(() => coins.CurrentBalance == balance + 300, 3f), "coins not credited");
@@ -66,7 +66,7 @@ namespace Valdaro.Tests
 				Random.InitState(1);
 				var player = StartRun(game);
 				var coins = GameManager.Instance.GetCoinManager();
-				PlayStage(game, "Gold Mine");
+				PlayStage(game, player, "Gold Mine");
 				player.OpenGift();
 				var hud = Object.FindObjectOfType<HUDPanel>();
 				var doubleUp = Placeholders.Get<Button>(hud, "_doubleCoinsButton");
@@ -142,7 +142,7 @@ namespace Valdaro.Tests
 		/// <summary>
 		/// The bot flies the stage's objectives; the player closes what pops up on the way.
 		/// </summary>
-		private static void PlayStage(Game game, string stage)
+		private static void PlayStage(Game game, Pilot player, string stage)
 		{
 			Assert.True(game.StepUntil(() => GameManager.Instance.StageSession != null && GameManager.Instance.StageSession.Stage.Id == stage, 5f), "not at " + stage);
 			var session = GameManager.Instance.StageSession;
@@ -152,7 +152,7 @@ namespace Valdaro.Tests
 			{
 				if (frame++ % 60 == 59)
 				{
-					Player.ClosePopup();
+					player.ClosePopups();
 					if (game.ScreenManager.IsShowingScreen<NewFloorRecordPanel>())
 					{
 						Placeholders.Get<Button>(Object.FindObjectOfType<NewFloorRecordPanel>(), "_cancelButton").onClick.Invoke();
@@ -166,7 +166,7 @@ namespace Valdaro.Tests
 					revive?.onClick.Invoke();
 				}
 				return session.IsCompleted;
-			}, 600f), stage + " not completed: " + session.CurrentObjective.Objective.Id + " " + session.State + " " + string.Join(",", Object.FindObjectsOfType<Fox.UI.ScreenBase>().Select(x => x.name)) + " " + string.Join(",", Object.FindObjectsOfType<Button>().Where(b => b.transform.parent != null && b.GetComponentInParent<GameOverPanel>() != null).Select(b => b.name)));
+			}, 600f), stage + " not completed: " + session.CurrentObjective.Objective.Id + " " + session.State);
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Valdaro.Gameplay;
 using Valdaro.Host;
@@ -32,6 +31,8 @@ namespace Valdaro.Tests
 				player.Started();
 				var tutorial = Object.FindObjectOfType<TutorialManager>();
 				tutorial.ReadyForInput += () => popups.Add(GameManager.Instance.StageSession.CurrentObjective.Objective.Id);
+				var buttonEffects = 0;
+				tutorial.ShowButtonFx += withBackground => buttonEffects++;
 
 				// The first passenger boards on its own; the popup explains, and only its closing brings the controls.
 				Assert.False(player.ControlsShown);
@@ -41,6 +42,8 @@ namespace Valdaro.Tests
 				player.ClosePopupWhenShown();
 				Assert.True(player.PlayUntil(() => GameManager.Instance.StageSession.IsCompleted, 90f), "tutorial not completed");
 				Assert.Equal(new[] { "1", "2" }, popups);
+				// Only the first explanation points at the control.
+				Assert.Equal(1, buttonEffects);
 
 				var gift = player.ClaimGift();
 				Assert.Equal("TutorialGift", gift);
@@ -72,7 +75,6 @@ namespace Valdaro.Tests
 			}
 			Application.logMessageReceived -= log;
 			Assert.True(errors.Count == 0, string.Join("\n", errors));
-
 		}
 
 		[Fact]

@@ -204,5 +204,50 @@ namespace Valdaro.Tests
 				Assert.Equal(top.Transform.position.y - 0.5f, indicator.transform.position.y, 3);
 			}
 		}
+		[Fact]
+		public void SoundPlaysTheMenuAndStageMusicStopsItWhilePausedAndPlaysTheGameOverStinger()
+		{
+			using (var game = new Game())
+			{
+				Player.WithStage(stage => stage.Objectives[0].MaxTime = 12, () =>
+				{
+					var gameManager = Player.StartRun(game);
+					var sound = Object.FindObjectOfType<SoundManager>();
+					var music = Get<AudioSource>(sound, "_musicSource");
+					var mixer = Get<UnityEngine.Audio.AudioMixer>(sound, "_mixer");
+					mixer.GetFloat("SfxVolume", out var sfx);
+
+					// Paused: the music stops and the effects fade out.
+					game.Click(Get<Button>(Object.FindObjectOfType<HUDPanel>(), "_pauseButton"));
+					Assert.True(game.ScreenManager.IsShowingScreen<PausePanel>());
+					game.StepSeconds(1.2f);
+					Assert.False(music.isPlaying);
+					mixer.GetFloat("SfxVolume", out var paused);
+					Assert.Equal(-80f, paused, 2);
+
+					// Quit to the menu, whose theme plays once its lifts are in; Play starts a stage track.
+					game.Click(Get<Button>(Object.FindObjectOfType<PausePanel>(), "_menuButton"));
+					game.Click(Object.FindObjectOfType<GenericPopup>().BackButton);
+					Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<SelectionPanel>() && music.isPlaying, 10f), "no menu music");
+					Assert.Equal("MainMenuTheme", music.clip.name);
+					game.Click(Get<Button>(Object.FindObjectOfType<SelectionPanel>(), "_startGameButton"));
+					Assert.True(game.StepUntil(() => gameManager.StageSession != null && gameManager.StageSession.IsRunning && music.isPlaying && music.clip.name != "MainMenuTheme", 20f), "no stage music");
+					var track = music.clip.name;
+					Assert.Contains(track, new[] { "InGameTwo", "InGameThree" });
+					mixer.GetFloat("SfxVolume", out var running);
+					Assert.Equal(sfx, running, 2);
+
+					// Game over: the music gives way to the stinger.
+					Assert.True(game.StepUntil(() =>
+					{
+						gameManager.RequestUpMove();
+						return gameManager.StageSession.State == SessionState.GameOver;
+					}, 30f), "no game over");
+					gameManager.ResetMove();
+					Assert.False(music.isPlaying);
+					Assert.Equal("GameOver", Get<AudioSource>(sound, "_stingerSource").clip.name);
+				});
+			}
+		}
 	}
 }

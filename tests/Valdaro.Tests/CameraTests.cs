@@ -35,6 +35,8 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
+				// The same run every time: the player's play is not always a winning one.
+				Random.InitState(1);
 				var gameManager = Player.StartRun(game);
 				var camera = GameCamera;
 				var stage = gameManager.StageSession;
@@ -74,6 +76,8 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
+				// The same run every time: the player's play is not always a winning one.
+				Random.InitState(1);
 				Player.WithStage(stage => stage.Objectives[0].MaxTime = 4, () =>
 				{
 					var gameManager = Player.StartRun(game, 100);

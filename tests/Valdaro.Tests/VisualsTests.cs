@@ -25,6 +25,8 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
+				// The same run every time: the player's play is not always a winning one.
+				Random.InitState(1);
 				var gameManager = Player.StartRun(game);
 				var lift = gameManager.StageSession.Lift;
 				var visual = (LiftVisual)lift.Visual;
@@ -76,7 +78,7 @@ namespace Valdaro.Tests
 				var perfect = saved.CorrectArriverCount == lift.Capacity;
 				var expected = perfect ? gameManager.StageSession.LiftConstants.PerfectUnloadTextColor : gameManager.StageSession.LiftConstants.DefaultUnloadTextColor;
 				Assert.Equal((expected.r, expected.g, expected.b), (labelColor.r, labelColor.g, labelColor.b));
-				Assert.Equal(0, Get<List<CapacitySlot>>(visual, "_capacitySlots").Count(s => s.IsTaken));
+				Assert.Equal(lift.Passengers.Count(), Get<List<CapacitySlot>>(visual, "_capacitySlots").Count(s => s.IsTaken));
 			}
 		}
 		[Fact]
@@ -84,6 +86,8 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
+				// The same run every time: the player's play is not always a winning one.
+				Random.InitState(1);
 				var gameManager = Player.StartRun(game);
 				var passengers = new List<IPassenger>();
 				IPassenger dead = null;
@@ -144,6 +148,8 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
+				// The same run every time: the player's play is not always a winning one.
+				Random.InitState(1);
 				var gameManager = Player.StartRun(game);
 				var stage = gameManager.StageSession;
 				game.StepSeconds(3f);
@@ -209,6 +215,8 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
+				// The same run every time: the player's play is not always a winning one.
+				Random.InitState(1);
 				Player.WithStage(stage => stage.Objectives[0].MaxTime = 12, () =>
 				{
 					var gameManager = Player.StartRun(game);

@@ -257,5 +257,80 @@ namespace Valdaro.Tests
 				});
 			}
 		}
+		[Fact]
+		public void TheStageEndCheersFramesTheOutroAndSendsTheGiftCoinsAlongATrail()
+		{
+			using (var game = new Game())
+			{
+				Random.InitState(2);
+				var gameManager = Player.StartRun(game);
+				var stage = gameManager.StageSession;
+				Assert.True(Player.PlayUntil(game, () =>
+				{
+					if (game.ScreenManager.IsShowingScreen<NewFloorRecordPanel>())
+					{
+						Get<Button>(Object.FindObjectOfType<NewFloorRecordPanel>(), "_cancelButton").onClick.Invoke();
+					}
+					return stage.IsCompleted;
+				}, 300f), "the stage isn't completed");
+
+				// The crowd at the top: each celebrating passenger in its colour, cheering at its own pace.
+				var section = Object.FindObjectOfType<EndSection>();
+				Assert.NotNull(section);
+				game.StepSeconds(2.1f);
+				foreach (var cheering in section.GetComponentsInChildren<CelebrationPassenger>())
+				{
+					var visual = cheering.GetComponentInChildren<PassengerVisual>();
+					var model = Get<PassengerVisualComponent>(visual, "_currentVisual");
+					var colour = ContentManager.Passengers.PassengerColors.First(c => c.Id == cheering.Color).BaseColor;
+					Assert.Equal(colour, model.TintRenderers[0].material.color);
+					Assert.Contains("Celebrate", model.Animator.TriggersSet);
+					Assert.InRange(model.Animator.speed, 0.9f, 1.1f);
+					Assert.Contains(model.Animator.GetInteger("celebrationAnimID"), model.AnimationSettings.CelebrationClips);
+				}
+				var mixer = Get<UnityEngine.Audio.AudioMixer>(section, "_mixer");
+				Assert.True(mixer.GetFloat("EndSectionSfxVolume", out var volume));
+				Assert.InRange(volume, -80f, 0f);
+
+				// The outro: the camera follows the lift up to the gift; the collected gift's coins fly to the tally.
+				var camera = Object.FindObjectOfType<GameCamera>();
+				var pilot = new Pilot(game);
+				pilot.Started();
+				var heights = new List<float>();
+				var collected = false;
+				var giftItem = Object.FindObjectOfType<GiftItem>();
+				giftItem.Collected += g => collected = true;
+				gameManager.SessionUpdate += (session, delta) =>
+				{
+					if (!collected)
+					{
+						heights.Add(camera.transform.localPosition.y);
+					}
+				};
+				var gift = pilot.OpenGift();
+				Assert.True(heights.Last() > heights.First() + 1f);
+				Assert.Equal(heights.OrderBy(h => h), heights);
+				// Once collected, the camera settles on the gift's framing.
+				Assert.Equal(gift.CameraEndPosition.position.y, camera.transform.position.y, 2);
+				var trails = new List<Vector3>();
+				var tally = TrailManager.GetCoinTarget();
+				game.Click(Get<Button>(Object.FindObjectOfType<HUDPanel>(), "_claimGiftButton"));
+				game.StepUntil(() =>
+				{
+					var trail = Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name.StartsWith("CoinTrail"));
+					if (trail != null)
+					{
+						trails.Add(trail.position);
+					}
+					return false;
+				}, 1.5f);
+				Assert.True(trails.Count > 5, "no coin trail");
+				Assert.True(Vector3.Distance(trails.Last(), tally.position) < Vector3.Distance(trails.First(), tally.position));
+				Assert.Null(Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name.StartsWith("CoinTrail")));
+				game.StepSeconds(1.6f);
+				mixer.GetFloat("EndSectionSfxVolume", out volume);
+				Assert.Equal(-80f, volume, 2);
+			}
+		}
 	}
 }

@@ -209,6 +209,9 @@ namespace Valdaro.Host
 			Set(model, "_topMostRenderer", body);
 			Set(model, "_animationLibrary", Resources.Load<AnimationSetupLibrary>("Content/AnimationSetupLibrary"));
 			Set(model, "_clips", Audio.Clips(Audio.PassengerClipNames));
+			Set(model, "_sources", new[] { go.AddComponent<AudioSource>() });
+			// The animator sits on the model root, beside the component (its state behaviours look for both there).
+			Set(model, "_animator", go.AddComponent<Animator>());
 			Fill(model);
 			var settings = model.AnimationSettings;
 			foreach (var clips in new[] { "_liftExitClips", "_celebrationClips", "_idleClips", "_dyingClips", "_enterFromStandingClips", "_enterFromWalkingClips", "_enterFromRunningClips" })

@@ -332,5 +332,38 @@ namespace Valdaro.Tests
 				Assert.Equal(-80f, volume, 2);
 			}
 		}
+		[Fact]
+		public void TheAnimatorsStateBehavioursSetTheirParametersAndPlayTheirClips()
+		{
+			using (var game = new Game())
+			{
+				var gameManager = Player.StartRun(game);
+				IPassenger passenger = null;
+				gameManager.PassengerSpawned += data => passenger = passenger ?? data.Passenger;
+				Assert.True(game.StepUntil(() => passenger != null, 20f), "no passenger");
+				var model = Get<PassengerVisualComponent>(passenger.Visual, "_currentVisual");
+				var animator = model.Animator;
+
+				// The passenger's controller enters its idle machine, a random start state and a state with a sound.
+				ScriptableObject.CreateInstance<Valdaro.Animation.RandomIdleState>().OnStateMachineEnter(animator, 0);
+				Assert.Contains(animator.GetInteger("idleAnimID"), model.AnimationSettings.IdleClips);
+				var randomIdle = ScriptableObject.CreateInstance<Valdaro.Animation.RandomAnimationBehavior>();
+				randomIdle.m_stateIDArray = new[] { 7, 8 };
+				randomIdle.OnStateMachineEnter(animator, 0);
+				Assert.Contains(animator.GetInteger("idleAnimID"), randomIdle.m_stateIDArray);
+				var start = ScriptableObject.CreateInstance<Valdaro.Animation.RandomStart>();
+				start.Min = 0.25f;
+				start.OnStateEnter(animator, default, 0);
+				Assert.InRange(animator.GetFloat("Random"), 0.25f, 1f);
+
+				var sound = ScriptableObject.CreateInstance<PlayAudioClipOnStateEnter>();
+				Set(sound, "_clipName", "Explode2");
+				Set(sound, "_pitch", 1.5f);
+				sound.OnStateEnter(animator, default, 0);
+				var source = model.GetComponent<AudioSource>();
+				Assert.Equal("Explode2", source.clip.name);
+				Assert.Equal(1.5f, source.pitch);
+			}
+		}
 	}
 }

@@ -58,7 +58,7 @@ namespace Valdaro.Host
 			}
 			foreach (var name in new[] { "BackgroundTutorial", "BackgroundGoldMine01", "BackgroundGoldMine02", "BackgroundSubway01", "BackgroundSubway02" })
 			{
-				Make(name, false, Background);
+				Make(name, false, go => Background(go, name));
 			}
 			foreach (var name in new[] { "PickupTrail", "CoinTrail", "PickupCollectEffect", "GiftCollectEffect" })
 			{
@@ -229,7 +229,7 @@ namespace Valdaro.Host
 			Fill(item);
 		}
 
-		private static void Background(GameObject go)
+		private static void Background(GameObject go, string name)
 		{
 			var background = go.AddComponent<StageBackground>();
 			var wall = Add<MeshRenderer>(go.transform, "Wall");
@@ -237,6 +237,24 @@ namespace Valdaro.Host
 			wall.transform.localPosition = new Vector3(0, 6f, 5f);
 			Set(background, "_renderer", wall);
 			Fill(background);
+			// The movers behind the floors: a cart and a lamp in the mine's first panel, a train in its second and in the
+			// subway's first, lamps in the subway's second. The trains run their local x the other way round.
+			if (name == "BackgroundGoldMine01")
+			{
+				var cart = Add<Env_04_MovingCar>(go.transform, "MineCart");
+				(cart.speed, cart.direction) = (1.5f, 1);
+			}
+			if (name == "BackgroundGoldMine02" || name == "BackgroundSubway01")
+			{
+				var train = Add<Env_03_FastMovingTrain>(go.transform, "Train");
+				train.transform.localPosition = new Vector3(-20f, 2f, 4f);
+				train.transform.localRotation = Quaternion.Euler(0, 180, 0);
+				(train.speed, train.direction) = (14f, -1);
+			}
+			if (name == "BackgroundGoldMine01" || name == "BackgroundSubway02")
+			{
+				Add<Env_05_MovingLights>(go.transform, "Lamp").transform.localPosition = new Vector3(1.5f, 10f, 4f);
+			}
 		}
 
 		/// <summary>

@@ -365,5 +365,42 @@ namespace Valdaro.Tests
 				Assert.Equal(1.5f, source.pitch);
 			}
 		}
+		[Fact]
+		public void TheBackgroundsCartTrainAndLampMoveAndLoop()
+		{
+			using (var game = new Game())
+			{
+				Random.InitState(1);
+				Player.StartRun(game);
+				var cart = Object.FindObjectOfType<Env_04_MovingCar>();
+				var train = Object.FindObjectOfType<Env_03_FastMovingTrain>();
+				var lamp = Object.FindObjectOfType<Env_05_MovingLights>();
+				var lanes = Enumerable.Range(0, 4).Select(k => k * 3.29f - 0.47f).ToArray();
+				var carts = new List<Vector3>();
+				var trains = new List<Vector3>();
+				var tilts = new List<float>();
+				game.StepUntil(() =>
+				{
+					carts.Add(cart.transform.position);
+					trains.Add(train.transform.position);
+					var z = lamp.transform.rotation.eulerAngles.z;
+					tilts.Add(z > 180f ? z - 360f : z);
+					return false;
+				}, 12f);
+
+				// The cart climbs a lane to the right, then starts again from a lane's start.
+				var starts = carts.Where((p, i) => i > 0 && p.x < carts[i - 1].x).ToList();
+				Assert.NotEmpty(starts);
+				Assert.All(starts, p => Assert.Equal(2.67f * cart.direction, p.x, 3));
+				Assert.All(starts, p => Assert.Contains(lanes, y => Mathf.Abs(y - p.y) < 0.001f));
+				Assert.True(carts[1].x > carts[0].x && carts[1].y > carts[0].y);
+				// The train crosses the view to the right and comes round again.
+				Assert.True(trains[1].x > trains[0].x);
+				Assert.Contains(trains, p => p.x > 10f);
+				Assert.True(trains.Where((p, i) => i > 0 && p.x < trains[i - 1].x).Any(), "the train doesn't come round");
+				// The lamp sways both ways around its rest.
+				Assert.True(tilts.Max() > 0f && tilts.Min() < 0f, tilts.Min() + " " + tilts.Max());
+			}
+		}
 	}
 }

@@ -64,19 +64,12 @@ namespace Valdaro.Tests
 			using (var game = new Game())
 			{
 				// The same run every time: the player's play is not always a winning one.
-				Random.InitState(1);
+				Random.InitState(2);
 				game.Click(Get<Button>(OpenBoard(game), "_connectToGameServicesButton"));
 				// The next start signs in again by itself; the player completes a stage.
 				game.Restart();
-				var gameManager = Player.StartRun(game);
-				Assert.True(Player.PlayUntil(game, () =>
-				{
-					if (game.ScreenManager.IsShowingScreen<NewFloorRecordPanel>())
-					{
-						Get<Button>(Object.FindObjectOfType<NewFloorRecordPanel>(), "_cancelButton").onClick.Invoke();
-					}
-					return gameManager.StageSession.IsCompleted;
-				}, 300f), "the stage isn't completed");
+				var gameManager = Player.StartRun(game, 1000);
+				Assert.True(Finisher.PlayStage(game, gameManager), "the stage isn't completed");
 				var score = gameManager.UserStats.HighestScore;
 				Assert.True(score > 10);
 

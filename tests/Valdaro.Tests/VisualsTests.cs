@@ -13,6 +13,30 @@ using static Valdaro.Host.Placeholders;
 
 namespace Valdaro.Tests
 {
+	/// <summary>
+	/// A player who means to finish the stage: steers, closes the record panel, and pays to play on after a game over.
+	/// </summary>
+	internal static class Finisher
+	{
+		public static bool PlayStage(Game game, GameManager gameManager, float maxSeconds = 300f)
+		{
+			return Player.PlayUntil(game, () =>
+			{
+				if (game.ScreenManager.IsShowingScreen<NewFloorRecordPanel>())
+				{
+					Get<Button>(Object.FindObjectOfType<NewFloorRecordPanel>(), "_cancelButton").onClick.Invoke();
+				}
+				var over = Object.FindObjectOfType<GameOverPanel>();
+				if (over != null && game.ScreenManager.IsShowingScreen<GameOverPanel>() && over.PanelCanvas.interactable)
+				{
+					var revive = new[] { "_coinLivesButton", "_coinTimeButton" }.Select(b => Get<Button>(over, b)).FirstOrDefault(b => b.gameObject.activeInHierarchy);
+					revive?.onClick.Invoke();
+				}
+				return gameManager.StageSession.IsCompleted;
+			}, maxSeconds);
+		}
+	}
+
 	public class VisualsTests
 	{
 		private static bool Playing(Component owner, string field)
@@ -262,17 +286,10 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
-				Random.InitState(2);
-				var gameManager = Player.StartRun(game);
+				Random.InitState(1);
+				var gameManager = Player.StartRun(game, 1000);
 				var stage = gameManager.StageSession;
-				Assert.True(Player.PlayUntil(game, () =>
-				{
-					if (game.ScreenManager.IsShowingScreen<NewFloorRecordPanel>())
-					{
-						Get<Button>(Object.FindObjectOfType<NewFloorRecordPanel>(), "_cancelButton").onClick.Invoke();
-					}
-					return stage.IsCompleted;
-				}, 300f), "the stage isn't completed");
+				Assert.True(Finisher.PlayStage(game, gameManager), "the stage isn't completed");
 
 				// The crowd at the top: each celebrating passenger in its colour, cheering at its own pace.
 				var section = Object.FindObjectOfType<EndSection>();

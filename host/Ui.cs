@@ -67,6 +67,12 @@ namespace Valdaro.Host
 				var coinTally = Field(hud, "_coinTally");
 				Also<CanvasGroup>(coinTally);
 				On<CoinTally>(coinTally);
+				// The rewind overlay is off and clear until a skip turns it on.
+				// Its film has a dozen frames, enough for the second layer's head start of seven.
+				var rewind = Get<RewindController>(hud, "_rewindController");
+				rewind.enabled = false;
+				Set(rewind, "_frames", Enumerable.Range(0, 12).Select(i => Art<Sprite>("Rewind" + i)).ToArray());
+				Get<CanvasGroup>(hud, "_rewindCanvas").alpha = 0f;
 				Set(hud, "_livesPrefab", Prefab<UILife>("UI/Life"));
 				Set(hud, "_objectiveWindowLifePrefab", Prefab<UILife>("UI/ObjectiveLife"));
 				Set(hud, "_passengerPrefab", PassengerPrefab<UIPassenger>("UI/Passenger"));

@@ -419,5 +419,45 @@ namespace Valdaro.Tests
 				Assert.True(tilts.Max() > 0f && tilts.Min() < 0f, tilts.Min() + " " + tilts.Max());
 			}
 		}
+		[Fact]
+		public void TheRewindOverlayPlaysWhileAnObjectiveIsSkipped()
+		{
+			using (var game = new Game())
+			{
+				// Skips are offered on a stage the player has finished once.
+				Random.InitState(1);
+				Assert.True(Finisher.PlayStage(game, Player.StartRun(game, 1000)), "the stage isn't completed");
+				game.Restart();
+				game.Click(Get<Button>(game.ToSelection(), "_startGameButton"));
+				var hud = Object.FindObjectOfType<HUDPanel>();
+				var skip = Get<Button>(hud, "_skipObjectiveButton");
+				Assert.True(game.StepUntil(() => skip.gameObject.activeInHierarchy && skip.interactable, 10f), "no skip offer");
+				var rewind = Get<RewindController>(hud, "_rewindController");
+				var canvas = Get<CanvasGroup>(hud, "_rewindCanvas");
+				Assert.False(rewind.enabled);
+				var objective = GameManager.Instance.StageSession.CurrentObjective;
+
+				game.Click(skip);
+				var frames = new List<(Sprite, Sprite)>();
+				var images = (Get<Image>(rewind, "_sprite"), Get<Image>(rewind, "_offsetSprite"));
+				game.StepUntil(() =>
+				{
+					if (rewind.enabled)
+					{
+						frames.Add((images.Item1.sprite, images.Item2.sprite));
+					}
+					return canvas.alpha >= 1f;
+				}, 1f);
+				Assert.True(rewind.enabled);
+				// Both layers run through the frames, out of step with each other.
+				Assert.True(frames.Select(f => f.Item1).Distinct().Count() > 1);
+				Assert.Contains(frames, f => f.Item1 != f.Item2);
+				Assert.Contains(Object.FindObjectOfType<SoundManager>().GetComponentsInChildren<AudioSource>(), a => a.clip != null && a.clip.name == "Rewind");
+
+				// The next objective in: the overlay fades and stops.
+				Assert.True(game.StepUntil(() => GameManager.Instance.StageSession.CurrentObjective != objective && !rewind.enabled, 10f), "the overlay stays");
+				Assert.Equal(0f, canvas.alpha);
+			}
+		}
 	}
 }

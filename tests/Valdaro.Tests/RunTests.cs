@@ -39,25 +39,13 @@ namespace Valdaro.Tests
 		}
 
 		/// <summary>
-		/// The first stage after the tutorial as the designer may set it (its first objective's time limit, the thrust
-		/// allowance, the pickups), put back after the test.
+		/// Sets the first stage after the tutorial as the designer may (time limits, lives, the thrust allowance, the
+		/// pickups). Called once the game is made, so the content it loads points at the host's prefabs; the
+		/// next game loads the content afresh.
 		/// </summary>
-		public static void WithStage(System.Action<Stage> change, System.Action test)
+		public static void SetStage(System.Action<Stage> change)
 		{
-			var stage = ContentManager.Stages.Stages.First(s => !s.IsTutorial);
-			var objective = stage.Objectives[0];
-			var (time, thrust, pickups) = (objective.MaxTime, stage.ThrustAllowance, stage.AvailablePickups);
-			change(stage);
-			try
-			{
-				test();
-			}
-			finally
-			{
-				objective.MaxTime = time;
-				stage.ThrustAllowance = thrust;
-				stage.AvailablePickups = pickups;
-			}
+			change(ContentManager.Stages.Stages.First(s => !s.IsTutorial));
 		}
 
 		/// <summary>
@@ -92,8 +80,8 @@ namespace Valdaro.Tests
 		}
 
 		/// <summary>
-		/// Waits at a floor while its passengers board, takes riders to a floor of their colour, else fetches the passenger
-		/// still needed who has waited longest.
+		/// Waits at a floor while its passengers board, fetches whoever is running out of patience, takes riders to a floor
+		/// of their colour, else fetches whoever has waited longest.
 		/// </summary>
 		public static void Steer(GameManager gameManager)
 		{
@@ -105,20 +93,21 @@ namespace Valdaro.Tests
 			var lift = session.Lift;
 			var objective = session.CurrentObjective;
 			var room = lift.Capacity - lift.CurrentLoad;
-			System.Func<IPassenger, bool> wanted = p => p.IsInActiveState && p.Type.Weight <= room && !objective.HasRequirementFulfilledForPassenger(p, lift.Passengers.ToArray());
+			var waiting = objective.Levels.SelectMany(l => l.Passengers).Where(p => p.IsInActiveState && p.Type.Weight <= room)
+				.OrderByDescending(p => p.ElapsedWaitPercent).ToList();
+			var urgent = waiting.FirstOrDefault(p => p.ElapsedWaitPercent > 0.6f);
 			ILevel target;
-			if (lift.IsDocked && (lift.Passengers.Any(p => p.IsLoading) || lift.DockedLevel.Passengers.Any(wanted)))
+			if (lift.IsDocked && (lift.Passengers.Any(p => p.IsLoading) || waiting.Any(p => p.Platform.ParentLevel == lift.DockedLevel)))
 			{
 				target = lift.DockedLevel;
 			}
-			else if (lift.Passengers.Any())
+			else if (urgent == null && lift.Passengers.Any())
 			{
 				target = objective.Levels.Where(l => l.HasColorPresent(lift.Passengers[0].Profile)).OrderBy(l => Mathf.Abs(l.YPosition - lift.YPosition)).FirstOrDefault();
 			}
 			else
 			{
-				// The passenger who has waited longest of those still needed.
-				target = objective.Levels.SelectMany(l => l.Passengers).Where(wanted).OrderByDescending(p => p.ElapsedWaitPercent).Select(p => p.Platform.ParentLevel).FirstOrDefault();
+				target = waiting.Select(p => p.Platform.ParentLevel).FirstOrDefault();
 			}
 			var distance = target == null ? 0 : target.YPosition - lift.YPosition;
 			if (Mathf.Abs(distance) < 0.25f)

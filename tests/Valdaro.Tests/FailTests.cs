@@ -78,29 +78,33 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
-				Player.SetStage(stage =>
+				Player.WithStage(stage =>
 				{
 					stage.Objectives[0].MaxTime = 6;
 					stage.ThrustAllowance = 0;
+				}, () =>
+				{
+					var gameManager = Player.StartRun(game);
+					Assert.True(gameManager.StageSession.HasTimeLimit);
+					Assert.True(HoldUpUntilGameOver(game, gameManager), "no game over");
+					Assert.Equal(FailReason.TimeDepleted, gameManager.StageSession.CurrentObjective.FailedData.Reason);
+					Assert.Equal(0f, gameManager.StageSession.RemainingTimeInSeconds);
+					Assert.True(gameManager.StageSession.CurrentObjective.RemainingLives > 0);
+					Assert.Equal(ScriptLocalization.GameOverPanel.TimeDepleted, Reason);
+					Assert.True(Shown("_coinTimeButton") && Shown("_adTimeButton"), "no revive offers");
 				});
-				var gameManager = Player.StartRun(game);
-				Assert.True(gameManager.StageSession.HasTimeLimit);
-				Assert.True(HoldUpUntilGameOver(game, gameManager), "no game over");
-				Assert.Equal(FailReason.TimeDepleted, gameManager.StageSession.CurrentObjective.FailedData.Reason);
-				Assert.Equal(0f, gameManager.StageSession.RemainingTimeInSeconds);
-				Assert.True(gameManager.StageSession.CurrentObjective.RemainingLives > 0);
-				Assert.Equal(ScriptLocalization.GameOverPanel.TimeDepleted, Reason);
-				Assert.True(Shown("_coinTimeButton") && Shown("_adTimeButton"), "no revive offers");
 			}
 			using (var game = new Game())
 			{
-				Player.SetStage(stage => stage.ThrustAllowance = 3);
-				var gameManager = Player.StartRun(game);
-				Assert.True(HoldUpUntilGameOver(game, gameManager), "no game over");
-				Assert.Equal(FailReason.ThrustDepleted, gameManager.StageSession.CurrentObjective.FailedData.Reason);
-				Assert.Equal(0f, gameManager.StageSession.RemainingThrust);
-				Assert.True(gameManager.StageSession.CurrentObjective.RemainingLives > 0);
-				Assert.InRange(gameManager.StageSession.CurrentObjective.ElapsedTime, 2.9f, 10f);
+				Player.WithStage(stage => stage.ThrustAllowance = 3, () =>
+				{
+					var gameManager = Player.StartRun(game);
+					Assert.True(HoldUpUntilGameOver(game, gameManager), "no game over");
+					Assert.Equal(FailReason.ThrustDepleted, gameManager.StageSession.CurrentObjective.FailedData.Reason);
+					Assert.Equal(0f, gameManager.StageSession.RemainingThrust);
+					Assert.True(gameManager.StageSession.CurrentObjective.RemainingLives > 0);
+					Assert.InRange(gameManager.StageSession.CurrentObjective.ElapsedTime, 2.9f, 10f);
+				});
 			}
 		}
 
@@ -184,15 +188,17 @@ namespace Valdaro.Tests
 			using (var game = new Game())
 			{
 				// The second objective would grant more lives of its own.
-				Player.SetStage(stage => stage.Objectives[1].MaximumDeathCount = stage.Objectives[0].MaximumDeathCount + 2);
-				var gameManager = Player.StartRun(game);
-				var first = gameManager.StageSession.CurrentObjective;
+				Player.WithStage(stage => stage.Objectives[1].MaximumDeathCount = stage.Objectives[0].MaximumDeathCount + 2, () =>
+				{
+					var gameManager = Player.StartRun(game);
+					var first = gameManager.StageSession.CurrentObjective;
 
-				Assert.True(Player.PlayUntil(game, () => gameManager.StageSession.CurrentObjective != first, 150f), "the objective isn't completed");
+					Assert.True(Player.PlayUntil(game, () => gameManager.StageSession.CurrentObjective != first, 150f), "the objective isn't completed");
 
-				var next = gameManager.StageSession.CurrentObjective;
-				Assert.InRange(first.RemainingLives, 1, next.Objective.MaximumDeathCount - 1);
-				Assert.Equal(first.RemainingLives, next.RemainingLives);
+					var next = gameManager.StageSession.CurrentObjective;
+					Assert.InRange(first.RemainingLives, 1, next.Objective.MaximumDeathCount - 1);
+					Assert.Equal(first.RemainingLives, next.RemainingLives);
+				});
 			}
 		}
 	}

@@ -17,7 +17,6 @@ namespace Valdaro.Tests
 		public Game(bool withBot = false)
 		{
 			PlayerLoop.Reset();
-			ForgetContent();
 			NPBinding.Reset();
 			DataPath = Path.Combine(Path.GetTempPath(), "valdaro-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(DataPath);
@@ -28,21 +27,6 @@ namespace Valdaro.Tests
 		}
 
 		public string DataPath { get; }
-
-		/// <summary>
-		/// A start loads the content afresh, as a new launch of the app does (play changes some of it, e.g. a colour swap
-		/// deals a static objective's platforms again).
-		/// </summary>
-		private static void ForgetContent()
-		{
-			foreach (var library in typeof(Valdaro.Core.ContentManager).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
-			{
-				if (typeof(UnityEngine.Object).IsAssignableFrom(library.FieldType))
-				{
-					library.SetValue(null, null);
-				}
-			}
-		}
 
 		public ValdaroScreenManager ScreenManager => UnityEngine.Object.FindObjectOfType<ValdaroScreenManager>();
 
@@ -69,7 +53,6 @@ namespace Valdaro.Tests
 		public void Restart()
 		{
 			PlayerLoop.Reset();
-			ForgetContent();
 			Application.SetPersistentDataPath(DataPath);
 			Scenes.RegisterAll();
 			SceneManager.LoadScene("MFLogo");

@@ -82,13 +82,12 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
-				Player.SetStage(stage =>
+				Player.WithStage(stage =>
 				{
 					stage.AvailablePickups = new[] { pickup };
 					Placeholders.Set(stage, "_maxSimultaneousPickups", 1);
 					change?.Invoke(stage);
-				});
-				test(game, Player.StartRun(game));
+				}, () => test(game, Player.StartRun(game)));
 			}
 		}
 

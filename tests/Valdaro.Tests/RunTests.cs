@@ -39,13 +39,36 @@ namespace Valdaro.Tests
 		}
 
 		/// <summary>
-		/// Sets the first stage after the tutorial as the designer may (time limits, lives, the thrust allowance, the
-		/// pickups). Called once the game is made, so the content it loads points at the host's prefabs; the
-		/// next game loads the content afresh.
+		/// The first stage after the tutorial as the designer may set it (time limits, lives, the thrust allowance, the
+		/// pickups) for the test, put back afterwards with the platforms a colour swap deals again (the content lives on
+		/// from game to game in the process, as in one session of the app). Called once the game is made, so the content
+		/// it loads points at the host's prefabs.
 		/// </summary>
-		public static void SetStage(System.Action<Stage> change)
+		public static void WithStage(System.Action<Stage> change, System.Action test)
 		{
-			change(ContentManager.Stages.Stages.First(s => !s.IsTutorial));
+			var stage = ContentManager.Stages.Stages.First(s => !s.IsTutorial);
+			var objectives = stage.Objectives.Select(o => (o, o.MaxTime, o.MaximumDeathCount, o.Requirements.Select(r => r.PlatformsGenerated).ToArray())).ToList();
+			var (thrust, pickups, simultaneous) = (stage.ThrustAllowance, stage.AvailablePickups, stage.MaxSimultaneousPickups);
+			change(stage);
+			try
+			{
+				test();
+			}
+			finally
+			{
+				foreach (var (objective, time, lives, platforms) in objectives)
+				{
+					objective.MaxTime = time;
+					objective.MaximumDeathCount = lives;
+					for (var i = 0; i < platforms.Length; i++)
+					{
+						objective.Requirements[i].PlatformsGenerated = platforms[i];
+					}
+				}
+				stage.ThrustAllowance = thrust;
+				stage.AvailablePickups = pickups;
+				Placeholders.Set(stage, "_maxSimultaneousPickups", simultaneous);
+			}
 		}
 
 		/// <summary>

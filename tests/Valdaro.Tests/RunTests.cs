@@ -39,15 +39,16 @@ namespace Valdaro.Tests
 		}
 
 		/// <summary>
-		/// The first stage after the tutorial as the designer may set it (time limits, lives, the thrust allowance, the
-		/// pickups) for the test, put back afterwards with the platforms a colour swap deals again (the content lives on
+		/// The first stage after the tutorial as the designer may set it (time limits, lives, spawn intervals and counts,
+		/// the thrust allowance, the pickups) for the test, put back afterwards with the platforms a colour swap deals again (the content lives on
 		/// from game to game in the process, as in one session of the app). Called once the game is made, so the content
 		/// it loads points at the host's prefabs.
 		/// </summary>
 		public static void WithStage(System.Action<Stage> change, System.Action test)
 		{
 			var stage = ContentManager.Stages.Stages.First(s => !s.IsTutorial);
-			var objectives = stage.Objectives.Select(o => (o, o.MaxTime, o.MaximumDeathCount, o.Requirements.Select(r => r.PlatformsGenerated).ToArray())).ToList();
+			var objectives = stage.Objectives.Select(o => (o, o.MaxTime, o.MaximumDeathCount, o.PassengerIntervalMin, o.PassengerIntervalMax,
+				o.Requirements.Select(r => (r.PlatformsGenerated, r.PassengersGenerated)).ToArray())).ToList();
 			var (thrust, pickups, simultaneous) = (stage.ThrustAllowance, stage.AvailablePickups, stage.MaxSimultaneousPickups);
 			change(stage);
 			try
@@ -56,13 +57,15 @@ namespace Valdaro.Tests
 			}
 			finally
 			{
-				foreach (var (objective, time, lives, platforms) in objectives)
+				foreach (var (objective, time, lives, min, max, requirements) in objectives)
 				{
 					objective.MaxTime = time;
 					objective.MaximumDeathCount = lives;
-					for (var i = 0; i < platforms.Length; i++)
+					objective.PassengerIntervalMin = min;
+					objective.PassengerIntervalMax = max;
+					for (var i = 0; i < requirements.Length; i++)
 					{
-						objective.Requirements[i].PlatformsGenerated = platforms[i];
+						(objective.Requirements[i].PlatformsGenerated, objective.Requirements[i].PassengersGenerated) = requirements[i];
 					}
 				}
 				stage.ThrustAllowance = thrust;
@@ -211,6 +214,30 @@ namespace Valdaro.Tests
 				var required = next.Requirements.ToDictionary(r => r.PassengerColorId, r => r.Count);
 				Assert.True(game.StepUntil(() => next.IsActiveAndRunning && stage.IsRunning && Counters().OrderBy(c => c.Key).SequenceEqual(required.OrderBy(c => c.Key)), 20f), "the next objective doesn't run");
 				Assert.Empty(errors);
+			}
+		}
+
+		[Fact]
+		public void AnObjectiveWithoutSpawnIntervalSpawnsEveryPassengerAtTheStart()
+		{
+			using (var game = new Game())
+			{
+				Player.WithStage(stage =>
+				{
+					var objective = stage.Objectives[0];
+					objective.PassengerIntervalMin = objective.PassengerIntervalMax = 0;
+					foreach (var requirement in objective.Requirements)
+					{
+						requirement.PassengersGenerated = requirement.Count;
+					}
+				}, () =>
+				{
+					var gameManager = Player.StartRun(game);
+					var objective = gameManager.StageSession.CurrentObjective;
+					game.StepSeconds(0.5f);
+					Assert.Equal(objective.Requirements.Sum(r => r.Count), objective.Levels.Sum(l => l.Passengers.Count()));
+					Assert.True(objective.InstantiationIsComplete);
+				});
 			}
 		}
 	}

@@ -104,7 +104,7 @@ namespace UnityEngine
                     continue;
                 }
                 object y = top.Current;
-                if (y is IEnumerator nested)
+                if (y is IEnumerator nested && !(y is CustomYieldInstruction))
                 {
                     c._stack.Push(nested);
                     continue;
@@ -133,6 +133,8 @@ namespace UnityEngine
                     return !endOfFrame && other._done;
                 case AsyncOperation op:
                     return !endOfFrame && op.isDone;
+                case CustomYieldInstruction custom:
+                    return !endOfFrame && Time.frameCount > c._waitFrame && !custom.keepWaiting;
                 case WaitForSeconds _:
                     return !endOfFrame && Time.frameCount > c._waitFrame && Time._time + 1e-5 >= c._waitUntil;
                 default:

@@ -191,13 +191,18 @@ namespace Valdaro.Tests
 				var stage = gameManager.StageSession;
 				var first = stage.CurrentObjective;
 				var saved = new List<PassengerSavedData>();
-				gameManager.PassengersSaved += saved.Add;
+				// The arrivers who count are those right at their arrival (a later colour swap may confuse them).
+				var delivered = new List<IPassenger>();
+				gameManager.PassengersSaved += s =>
+				{
+					saved.Add(s);
+					delivered.AddRange(s.CorrectArrivers.ToList());
+				};
 				Assert.Equal(first.Requirements.ToDictionary(r => r.PassengerColorId, r => r.Count), Counters());
 
 				Assert.True(Player.PlayUntil(game, () => stage.CurrentObjective != first, 150f), "the objective isn't completed");
 
 				Assert.True(first.HasAllRequirementsFulfilled);
-				var delivered = saved.SelectMany(s => s.CorrectArrivers).ToList();
 				Assert.Equal(delivered.Count, stage.PassengersDelivered);
 				foreach (var requirement in first.Requirements)
 				{

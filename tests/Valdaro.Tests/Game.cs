@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Fox;
 using UnityEngine;
@@ -23,10 +24,24 @@ namespace Valdaro.Tests
 			Application.SetPersistentDataPath(DataPath);
 			Scenes.WithBot = withBot;
 			Scenes.RegisterAll();
+			Application.logMessageReceived += CollectError;
 			SceneManager.LoadScene("MFLogo");
 		}
 
 		public string DataPath { get; }
+
+		/// <summary>
+		/// The errors and exceptions the game has logged since it started.
+		/// </summary>
+		public List<string> Errors { get; } = new List<string>();
+
+		private void CollectError(string condition, string stackTrace, LogType type)
+		{
+			if (type == LogType.Exception || type == LogType.Error)
+			{
+				Errors.Add(condition + "\n" + stackTrace);
+			}
+		}
 
 		public ValdaroScreenManager ScreenManager => UnityEngine.Object.FindObjectOfType<ValdaroScreenManager>();
 
@@ -129,6 +144,7 @@ namespace Valdaro.Tests
 		public void Dispose()
 		{
 			PlayerLoop.Reset();
+			Application.logMessageReceived -= CollectError;
 			Scenes.WithBot = false;
 			Scenes.Configure = null;
 			try

@@ -164,27 +164,6 @@ namespace Valdaro.Tests
 		[Fact]
 		public void DeliveringEveryRequiredPassengerCompletesTheObjectiveAndLoadsTheNext()
 		{
-			var errors = new List<string>();
-			Application.LogCallback log = (condition, stackTrace, type) =>
-			{
-				if (type == LogType.Exception || type == LogType.Error)
-				{
-					errors.Add(condition + "\n" + stackTrace);
-				}
-			};
-			Application.logMessageReceived += log;
-			try
-			{
-				Deliver(errors);
-			}
-			finally
-			{
-				Application.logMessageReceived -= log;
-			}
-		}
-
-		private static void Deliver(List<string> errors)
-		{
 			using (var game = new Game())
 			{
 				var gameManager = Player.StartRun(game);
@@ -218,7 +197,7 @@ namespace Valdaro.Tests
 				Assert.NotEqual(first.Objective.Id, next.Objective.Id);
 				var required = next.Requirements.ToDictionary(r => r.PassengerColorId, r => r.Count);
 				Assert.True(game.StepUntil(() => next.IsActiveAndRunning && stage.IsRunning && Counters().OrderBy(c => c.Key).SequenceEqual(required.OrderBy(c => c.Key)), 20f), "the next objective doesn't run");
-				Assert.Empty(errors);
+				Assert.Empty(game.Errors);
 			}
 		}
 

@@ -15,15 +15,6 @@ namespace Valdaro.Tests
 		[Fact]
 		public void PlayerCompletesEveryStageToTheEndPanel()
 		{
-			var errors = new List<string>();
-			Application.LogCallback log = (condition, stackTrace, type) =>
-			{
-				if (type == LogType.Exception || type == LogType.Error)
-				{
-					errors.Add(condition + "\n" + stackTrace);
-				}
-			};
-			Application.logMessageReceived += log;
 			using (var game = new Game(true))
 			{
 				// The same run every time: the bot's play is not always a winning one.
@@ -53,9 +44,8 @@ namespace Valdaro.Tests
 				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<EndPanel>(), 25f), "no end panel");
 				game.StepSeconds(1f);
 				Assert.Null(Object.FindObjectOfType<CutsceneController>());
+				Assert.True(game.Errors.Count == 0, string.Join("\n", game.Errors));
 			}
-			Application.logMessageReceived -= log;
-			Assert.True(errors.Count == 0, string.Join("\n", errors));
 		}
 
 		[Fact]

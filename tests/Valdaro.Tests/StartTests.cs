@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Valdaro.UI;
 using Xunit;
@@ -10,27 +9,11 @@ namespace Valdaro.Tests
 		[Fact]
 		public void FreshPlayerReachesTheTutorialHud()
 		{
-			var errors = new List<string>();
-			Application.LogCallback log = (condition, stackTrace, type) =>
+			using (var game = new Game())
 			{
-				if (type == LogType.Exception || type == LogType.Error)
-				{
-					errors.Add(condition + "\n" + stackTrace);
-				}
-			};
-			Application.logMessageReceived += log;
-			try
-			{
-				using (var game = new Game())
-				{
-					Assert.True(game.StepUntil(() => game.ScreenManager != null && game.ScreenManager.IsShowingScreen<HUDPanel>(), 20f), "no HUD");
-					game.StepSeconds(2f);
-					Assert.Empty(errors);
-				}
-			}
-			finally
-			{
-				Application.logMessageReceived -= log;
+				Assert.True(game.StepUntil(() => game.ScreenManager != null && game.ScreenManager.IsShowingScreen<HUDPanel>(), 20f), "no HUD");
+				game.StepSeconds(2f);
+				Assert.Empty(game.Errors);
 			}
 		}
 	}

@@ -15,15 +15,6 @@ namespace Valdaro.Tests
 		[Fact]
 		public void NewPlayerPlaysTheTutorialToTheSelectionPanel()
 		{
-			var errors = new List<string>();
-			Application.LogCallback log = (condition, stackTrace, type) =>
-			{
-				if (type == LogType.Exception || type == LogType.Error)
-				{
-					errors.Add(condition + "\n" + stackTrace);
-				}
-			};
-			Application.logMessageReceived += log;
 			using (var game = new Game())
 			{
 				var player = new Pilot(game);
@@ -72,9 +63,8 @@ namespace Valdaro.Tests
 				Assert.True(game.StepUntil(() => game.ScreenManager != null && game.ScreenManager.IsShowingScreen<SelectionPanel>(), 20f), "the next start is not at the menu");
 				Assert.Null(GameManager.Instance.StageSession);
 				Assert.Equal("2", GameManager.Instance.CurrentLiftProfile.Id);
+				Assert.True(game.Errors.Count == 0, string.Join("\n", game.Errors));
 			}
-			Application.logMessageReceived -= log;
-			Assert.True(errors.Count == 0, string.Join("\n", errors));
 		}
 
 		[Fact]

@@ -191,7 +191,7 @@ namespace Valdaro.UI
 
             start.DOFade(1, 0.3f);
             _startGameButton.enabled = true;
-            GetStoreService().Initialize();
+            this.GetStoreService().Initialize();
         }
 
         protected override void Initialize()

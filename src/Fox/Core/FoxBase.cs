@@ -73,11 +73,6 @@ namespace Fox
             return GetComponentsInChildren<T>(true).ToList();
         }
 
-        protected IStoreService GetStoreService()
-        {
-            return GetInterface<IStoreService>();
-        }
-
         public static T GetObject<T>() where T : Object
         {
             return FindObjectOfType<T>();

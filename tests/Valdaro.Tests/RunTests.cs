@@ -216,10 +216,13 @@ namespace Valdaro.Tests
 					}
 				}, () =>
 				{
+					// The same platforms every time: a random pick may find the free platforms taken and wait.
+					UnityEngine.Random.InitState(1);
 					var gameManager = Player.StartRun(game);
 					var objective = gameManager.StageSession.CurrentObjective;
 					game.StepSeconds(0.5f);
-					Assert.Equal(objective.Requirements.Sum(r => r.Count), objective.Levels.Sum(l => l.Passengers.Count()));
+					// Those spawned on the lift's floor may have boarded already.
+					Assert.Equal(objective.Requirements.Sum(r => r.Count), objective.Levels.Sum(l => l.Passengers.Count()) + gameManager.StageSession.Lift.Passengers.Count);
 					Assert.True(objective.InstantiationIsComplete);
 				});
 			}

@@ -52,9 +52,10 @@ namespace Valdaro.Host
 			{
 				Make("Passenger" + variation, false, go => Passenger(go, models));
 			}
+			var props = Make("PlatformProps", false, PlatformProps);
 			foreach (var name in new[] { "PlatformNormal", "PlatformTop" })
 			{
-				Make(name, false, Platform);
+				Make(name, false, go => Platform(go, props));
 			}
 			foreach (var name in new[] { "BackgroundTutorial", "BackgroundGoldMine01", "BackgroundGoldMine02", "BackgroundSubway01", "BackgroundSubway02" })
 			{
@@ -71,7 +72,7 @@ namespace Valdaro.Host
 			var unloadEffects = new[] { UnloadEffects("UnloadEffect"), UnloadEffects("PerfectUnloadEffect") };
 			foreach (var name in new[] { "Lift01", "Lift02", "Lift03" })
 			{
-				Make(name, false, go => Lift(go, capacitySlot, unloadEffects));
+				Make(name, false, go => Lift(go, capacitySlot, unloadEffects, name == "Lift02"));
 			}
 			Make("EndSection", false, go => EndSection(go, models));
 		}
@@ -79,7 +80,7 @@ namespace Valdaro.Host
 		/// <summary>
 		/// A platform: its visual root with the tinted floor, and the floor number in a small world-space label.
 		/// </summary>
-		private static void Platform(GameObject go)
+		private static void Platform(GameObject go, GameObject props)
 		{
 			var visual = go.AddComponent<PlatformVisual>();
 			var root = Create("Visual", go.transform);
@@ -92,7 +93,33 @@ namespace Valdaro.Host
 			Set(visual, "_defaultRenderer", Add<MeshRenderer>(root.transform, "FloorDefault"));
 			Set(visual, "_levelText", label);
 			Set(visual, "_levelTextTransform", label.gameObject.GetComponent<RectTransform>() ?? label.gameObject.AddComponent<RectTransform>());
+			Set(visual, "_propsPrefab", props);
 			Fill(visual);
+		}
+
+		/// <summary>
+		/// The props on a floor: each container holds a "Mandatory" prop and a "Random" group to pick one from (the target's
+		/// holds a shelf with items of its own), filled by the editor's Reset as the designer ran it.
+		/// </summary>
+		private static void PlatformProps(GameObject go)
+		{
+			var props = go.AddComponent<PlatformProps>();
+			Transform target = null;
+			foreach (var container in new[] { "DecoOnlyLeft", "DecoOnlyRight", "DecoLeftAndRight", "DecoOnlyTarget" })
+			{
+				var root = Create(container, go.transform).transform;
+				Add<MeshRenderer>(Create("Mandatory", root).transform, "Sign");
+				target = Create("Random", root).transform;
+				Add<MeshRenderer>(target, "Crate");
+				Add<MeshRenderer>(target, "Barrel");
+			}
+			var shelf = Create("Items", Create("Shelf", target).transform);
+			shelf.AddComponent<LeafPropsContainer>();
+			Create("Mandatory", shelf.transform);
+			var items = Create("Random", shelf.transform).transform;
+			Add<MeshRenderer>(items, "Bottle");
+			Add<MeshRenderer>(items, "Can");
+			Invoke(props, "Reset");
 		}
 
 		/// <summary>
@@ -112,7 +139,7 @@ namespace Valdaro.Host
 			return effects;
 		}
 
-		private static void Lift(GameObject go, GameObject capacitySlot, IntToGameObjectDictionary[] unloadEffects)
+		private static void Lift(GameObject go, GameObject capacitySlot, IntToGameObjectDictionary[] unloadEffects, bool capsule)
 		{
 			var visual = go.AddComponent<LiftVisual>();
 			var cabin = Add<MeshRenderer>(go.transform, "Cabin");
@@ -140,6 +167,27 @@ namespace Valdaro.Host
 			Set(visual, "_defaultUnloadVisuals", unloadEffects[0]);
 			Set(visual, "_perfectUnloadVisuals", unloadEffects[1]);
 			Fill(visual);
+			if (capsule)
+			{
+				Capsule(visual);
+			}
+		}
+
+		/// <summary>
+		/// The capsule lift's effects on the lift's animator: its pilot, shown when the lift is a gift, cheers.
+		/// </summary>
+		private static void Capsule(LiftVisual visual)
+		{
+			var effects = visual.gameObject.AddComponent<CapsuleSpecialEffects>();
+			var animator = Get<Animator>(visual, "_animator");
+			Set(effects, "_animator", animator);
+			var pilot = Create("Pilot", animator.transform);
+			var cheer = pilot.AddComponent<Valdaro.Animation.CelebrationAnimation>();
+			Set(cheer, "_animator", pilot.AddComponent<Animator>());
+			Set(cheer, "_celebrationID", 2);
+			pilot.SetActive(false);
+			Set(effects, "_objectsToShowOnGifting", new List<GameObject> { pilot });
+			Set(visual, "_liftSpecialEffects", effects);
 		}
 
 		/// <summary>

@@ -267,7 +267,12 @@ namespace Valdaro.Gameplay
 
         public void ShufflePlatforms()
         {
-            Objective.RandomizePlatformColors(Requirements);
+            // A static objective's counts are the content's own, kept for its next play: its colours are dealt again
+            // with them.
+            if (Objective.GenerationMode == ObjectiveRequirementMode.Generated)
+            {
+                Objective.RandomizePlatformColors(Requirements);
+            }
         }
 
         /// <summary>

@@ -87,7 +87,12 @@ namespace Valdaro.Tests
 					stage.AvailablePickups = new[] { pickup };
 					Placeholders.Set(stage, "_maxSimultaneousPickups", 1);
 					change?.Invoke(stage);
-				}, () => test(game, Player.StartRun(game)));
+				}, () =>
+				{
+					// The same run every time: a pickup may drift into the idle lift, or come in a later objective.
+					UnityEngine.Random.InitState(1);
+					test(game, Player.StartRun(game));
+				});
 			}
 		}
 
@@ -149,18 +154,35 @@ namespace Valdaro.Tests
 					var multiplier = 1f + pickup.SpeedChangePercentage / 100f;
 					Assert.Equal(multiplier, session.SpeedChangesMultiplier, 3);
 					Assert.Equal(speed * multiplier, session.Lift.TotalSpeed, 3);
-					// It lasts its duration, then the lift has its own speed again.
-					game.StepSeconds(pickup.SpeedChangeDuration - 1f);
+					// Above the lift the snail or the lightning fades in; the speed particles play in the slower or faster colour.
+					var visual = (Visuals.LiftVisual)session.Lift.Visual;
+					var icons = Placeholders.Get<Visuals.LiftAttributeController.Attribute[]>(Placeholders.Get<Visuals.LiftAttributeController>(visual, "_liftAttributes"), "_attributes");
+					var particles = Placeholders.Get<System.Collections.Generic.List<ParticleSystem>>(visual, "_speedChangeParticles");
+					game.StepSeconds(0.5f);
+					var icon = Assert.Single(icons, a => a.Image.gameObject.activeSelf);
+					Assert.Equal(multiplier < 1f ? "Snail" : "Lightning", icon.Id);
+					Assert.Equal(1f, icon.Image.color.a);
+					Assert.All(particles, p => Assert.True(p.isPlaying));
+					Assert.Equal(Placeholders.Get<Color>(visual, multiplier < 1f ? "_decreasedSpeedColor" : "_increasedSpeedColor"), particles[0].main.startColor);
+					// It lasts its duration, then the lift has its own speed again, and the icon and particles go.
+					game.StepSeconds(pickup.SpeedChangeDuration - 1.5f);
 					Assert.Equal(multiplier, session.SpeedChangesMultiplier, 3);
 					game.StepSeconds(2f);
 					Assert.Equal(speed, session.Lift.TotalSpeed, 3);
+					Assert.DoesNotContain(icons, a => a.Image.gameObject.activeSelf);
+					Assert.DoesNotContain(particles, p => p.isPlaying);
 				});
 			}
 
 			WithOnly("ColorSwap", (game, gameManager) =>
 			{
 				IObjectiveSession objective = null;
-				Collect(game, gameManager, () => objective = gameManager.StageSession.CurrentObjective);
+				int[] counts = null;
+				Collect(game, gameManager, () =>
+				{
+					objective = gameManager.StageSession.CurrentObjective;
+					counts = objective.Requirements.Select(r => r.PlatformsGenerated).ToArray();
+				});
 				// The platforms fade to neutral, then the colours are dealt again, every required colour on a platform.
 				Assert.All(objective.Platforms, p => Assert.True(p.ColorProfile.IsNeutral));
 				Assert.True(game.StepUntil(() => objective.Platforms.Any(p => !p.ColorProfile.IsNeutral), 2f), "no colours dealt again");
@@ -168,6 +190,9 @@ namespace Valdaro.Tests
 				{
 					Assert.Contains(objective.Platforms, p => p.ColorProfile.Id == requirement.PassengerColorId);
 				}
+				// The stage's first objective is static: it keeps the content's platform counts for its next play.
+				Assert.Equal(ObjectiveRequirementMode.Static, objective.Objective.GenerationMode);
+				Assert.Equal(counts, objective.Requirements.Select(r => r.PlatformsGenerated));
 			});
 		}
 

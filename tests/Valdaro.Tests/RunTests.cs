@@ -40,7 +40,7 @@ namespace Valdaro.Tests
 
 		/// <summary>
 		/// The first stage after the tutorial as the designer may set it (time limits, lives, spawn intervals and counts,
-		/// the thrust allowance, the pickups) for the test, put back afterwards with the platforms a colour swap deals again (the content lives on
+		/// the thrust allowance, the pickups) for the test, put back afterwards (the content lives on
 		/// from game to game in the process, as in one session of the app). Called once the game is made, so the content
 		/// it loads points at the host's prefabs.
 		/// </summary>
@@ -48,7 +48,7 @@ namespace Valdaro.Tests
 		{
 			var stage = ContentManager.Stages.Stages.First(s => !s.IsTutorial);
 			var objectives = stage.Objectives.Select(o => (o, o.MaxTime, o.MaximumDeathCount, o.PassengerIntervalMin, o.PassengerIntervalMax,
-				o.Requirements.Select(r => (r.PlatformsGenerated, r.PassengersGenerated)).ToArray())).ToList();
+				o.Requirements.Select(r => r.PassengersGenerated).ToArray())).ToList();
 			var (thrust, pickups, simultaneous) = (stage.ThrustAllowance, stage.AvailablePickups, stage.MaxSimultaneousPickups);
 			change(stage);
 			try
@@ -65,7 +65,7 @@ namespace Valdaro.Tests
 					objective.PassengerIntervalMax = max;
 					for (var i = 0; i < requirements.Length; i++)
 					{
-						(objective.Requirements[i].PlatformsGenerated, objective.Requirements[i].PassengersGenerated) = requirements[i];
+						objective.Requirements[i].PassengersGenerated = requirements[i];
 					}
 				}
 				stage.ThrustAllowance = thrust;

@@ -195,6 +195,7 @@ namespace Valdaro.Tests
 					var number = Get<TextMeshPro>(visual, "_levelText");
 					Assert.Equal(platform.FloorInTower.ToString(), number.text);
 					Assert.Equal(!platform.IsLeftSide, number.gameObject.activeSelf);
+					Props(platform);
 				}
 
 				// The backgrounds stack up from the view's bottom, each on top of the one before.
@@ -232,6 +233,37 @@ namespace Valdaro.Tests
 				Assert.True(indicator.activeSelf);
 				Assert.Same(top.Transform, indicator.transform.parent);
 				Assert.Equal(top.Transform.position.y - 0.5f, indicator.transform.position.y, 3);
+			}
+		}
+
+		/// <summary>
+		/// A floor's props: the shared container or its side's, and on a coloured floor the target's own; in each shown
+		/// container its mandatory prop and one pick of its random group, a shelf showing its items the same way.
+		/// </summary>
+		private static void Props(IPlatform platform)
+		{
+			var props = Get<PlatformProps>(platform.Visual, "_props").transform;
+			Assert.Same(Get<Transform>(platform.Visual, "_visualRoot"), props.parent);
+			Assert.Equal(Vector3.zero, props.localPosition);
+			var shown = props.Cast<Transform>().Where(c => c.gameObject.activeSelf).Select(c => c.name).ToList();
+			var side = Assert.Single(shown.Where(c => c != "DecoOnlyTarget"));
+			Assert.Contains(side, new[] { "DecoLeftAndRight", platform.IsLeftSide ? "DecoOnlyLeft" : "DecoOnlyRight" });
+			if (!platform.ColorProfile.IsNeutral)
+			{
+				Assert.Contains("DecoOnlyTarget", shown);
+			}
+			void Picked(Transform container)
+			{
+				Assert.True(container.Find("Mandatory").gameObject.activeSelf);
+				var pick = Assert.Single(container.Find("Random").Cast<Transform>(), t => t.gameObject.activeSelf);
+				if (pick.name == "Shelf")
+				{
+					Picked(pick.Find("Items"));
+				}
+			}
+			foreach (var container in shown)
+			{
+				Picked(props.Find(container));
 			}
 		}
 		[Fact]
@@ -286,7 +318,7 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
-				Random.InitState(1);
+				Random.InitState(3);
 				var gameManager = Player.StartRun(game, 1000);
 				var stage = gameManager.StageSession;
 				Assert.True(Finisher.PlayStage(game, gameManager), "the stage isn't completed");

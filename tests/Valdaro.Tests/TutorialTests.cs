@@ -38,6 +38,12 @@ namespace Valdaro.Tests
 
 				var gift = player.ClaimGift();
 				Assert.Equal("TutorialGift", gift);
+				// It opened as the capsule lift, closed and rising, its pilot shown and cheering.
+				var capsule = Object.FindObjectOfType<Visuals.CapsuleSpecialEffects>();
+				Assert.Equal((false, true), (capsule.Animator.GetBool("Open"), capsule.Animator.GetBool("IsGoingUp")));
+				var pilot = Assert.Single(Placeholders.Get<List<GameObject>>(capsule, "_objectsToShowOnGifting"));
+				Assert.True(pilot.activeInHierarchy);
+				Assert.Equal(Placeholders.Get<int>(pilot.GetComponent<Animation.CelebrationAnimation>(), "_celebrationID"), pilot.GetComponent<Animator>().GetInteger("celebrationAnimID"));
 				Assert.True(GameManager.Instance.UserStats.HasCompletedTutorial);
 				Assert.Contains(GameManager.Instance.OwnedLifts, l => l.LiftId == "2");
 				Assert.Equal("2", GameManager.Instance.CurrentLiftProfile.Id);

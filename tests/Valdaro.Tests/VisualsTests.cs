@@ -3,6 +3,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Valdaro.Animation;
 using Valdaro.Core;
 using Valdaro.Gameplay;
 using Valdaro.Services;
@@ -414,6 +415,47 @@ namespace Valdaro.Tests
 				Assert.Equal(1.5f, source.pitch);
 			}
 		}
+		[Fact]
+		public void TheCapsuleLiftShowsWhichWayItMovesAndItsStatesPassParametersToItsPilot()
+		{
+			using (var game = new Game())
+			{
+				// A player who skipped the tutorial has its gift, the capsule lift.
+				game.Click(Get<Button>(game.ToSelection(), "_startGameButton"));
+				var gameManager = GameManager.Instance;
+				Assert.True(game.StepUntil(() => gameManager.StageSession != null && gameManager.StageSession.IsRunning, 20f), "the run doesn't start");
+				var capsule = Assert.IsType<CapsuleSpecialEffects>(((LiftVisual)gameManager.StageSession.Lift.Visual).LiftSpecialEffects);
+				var animator = capsule.Animator;
+				var moves = new List<(bool, bool)>();
+				foreach (var move in new System.Action[] { gameManager.RequestUpMove, gameManager.RequestDownMove })
+				{
+					move();
+					game.StepSeconds(0.5f);
+					moves.Add((animator.GetBool("IsGoingUp"), animator.GetBool("IsGoingDown")));
+				}
+				Assert.Equal(new[] { (true, false), (false, true) }, moves);
+				gameManager.ResetMove();
+				Assert.True(game.StepUntil(() => !animator.GetBool("IsGoingUp") && !animator.GetBool("IsGoingDown"), 5f), "still moving");
+
+				// A state of the capsule's controller passes its values to the pilot's animator, on entering and on leaving.
+				var pilot = animator.GetComponentsInChildren<Animator>(true).Single(a => a != animator);
+				var state = ScriptableObject.CreateInstance<SetParameter>();
+				var enter = new ParameterUse { UseInEnter = true };
+				var exit = new ParameterUse { UseInExit = true };
+				state.Bools = new List<ParameterTypeBool> { new ParameterTypeBool { Name = "Seated", Value = true, Use = enter } };
+				state.Ints = new List<ParameterTypeInt> { new ParameterTypeInt { Name = "celebrationAnimID", Value = 3, Use = exit } };
+				state.Floats = new List<ParameterTypeFloat> { new ParameterTypeFloat { Name = "Speed", Value = 0.5f, Use = enter } };
+				state.Triggers = new List<ParameterTypeTrigger> { new ParameterTypeTrigger { Name = "Wave", Use = exit } };
+				state.OnStateEnter(animator, default, 0);
+				Assert.Equal((true, 0.5f, 0), (pilot.GetBool("Seated"), pilot.GetFloat("Speed"), pilot.GetInteger("celebrationAnimID")));
+				Assert.Empty(pilot.TriggersSet);
+				state.OnStateExit(animator, default, 0);
+				Assert.Equal(3, pilot.GetInteger("celebrationAnimID"));
+				Assert.Equal(new[] { "Wave" }, pilot.TriggersSet);
+				Assert.False(animator.GetBool("Seated"));
+			}
+		}
+
 		[Fact]
 		public void TheBackgroundsCartTrainAndLampMoveAndLoop()
 		{

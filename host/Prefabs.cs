@@ -104,16 +104,17 @@ namespace Valdaro.Host
 		private static void PlatformProps(GameObject go)
 		{
 			var props = go.AddComponent<PlatformProps>();
-			Transform target = null;
+			Transform random = null;
 			foreach (var container in new[] { "DecoOnlyLeft", "DecoOnlyRight", "DecoLeftAndRight", "DecoOnlyTarget" })
 			{
 				var root = Create(container, go.transform).transform;
 				Add<MeshRenderer>(Create("Mandatory", root).transform, "Sign");
-				target = Create("Random", root).transform;
-				Add<MeshRenderer>(target, "Crate");
-				Add<MeshRenderer>(target, "Barrel");
+				random = Create("Random", root).transform;
+				Add<MeshRenderer>(random, "Crate");
+				Add<MeshRenderer>(random, "Barrel");
 			}
-			var shelf = Create("Items", Create("Shelf", target).transform);
+			// The last group is the target's.
+			var shelf = Create("Items", Create("Shelf", random).transform);
 			shelf.AddComponent<LeafPropsContainer>();
 			Create("Mandatory", shelf.transform);
 			var items = Create("Random", shelf.transform).transform;

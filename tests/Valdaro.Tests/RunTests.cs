@@ -32,7 +32,15 @@ namespace Valdaro.Tests
 				"{\"ColorId\":\"Blue\",\"TypeId\":\"Normal\"},{\"ColorId\":\"Green\",\"TypeId\":\"Normal\"},{\"ColorId\":\"Yellow\",\"TypeId\":\"Normal\"}]}");
 			Assert.True(game.StepUntil(() => game.ScreenManager != null && game.ScreenManager.IsShowingScreen<SelectionPanel>(), 20f), "no selection panel");
 			game.StepSeconds(2f);
-			game.Click(Placeholders.Get<Button>(Object.FindObjectOfType<SelectionPanel>(), "_startGameButton"));
+			return Play(game, Object.FindObjectOfType<SelectionPanel>());
+		}
+
+		/// <summary>
+		/// Presses Play on the selection panel; returns once the first objective runs.
+		/// </summary>
+		public static GameManager Play(Game game, SelectionPanel selection)
+		{
+			game.Click(Placeholders.Get<Button>(selection, "_startGameButton"));
 			var gameManager = GameManager.Instance;
 			Assert.True(game.StepUntil(() => gameManager.StageSession != null && gameManager.StageSession.IsRunning, 20f), "the run doesn't start");
 			return gameManager;

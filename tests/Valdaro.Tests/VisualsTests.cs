@@ -421,9 +421,7 @@ namespace Valdaro.Tests
 			using (var game = new Game())
 			{
 				// A player who skipped the tutorial has its gift, the capsule lift.
-				game.Click(Get<Button>(game.ToSelection(), "_startGameButton"));
-				var gameManager = GameManager.Instance;
-				Assert.True(game.StepUntil(() => gameManager.StageSession != null && gameManager.StageSession.IsRunning, 20f), "the run doesn't start");
+				var gameManager = Player.Play(game, game.ToSelection());
 				var capsule = Assert.IsType<CapsuleSpecialEffects>(((LiftVisual)gameManager.StageSession.Lift.Visual).LiftSpecialEffects);
 				var animator = capsule.Animator;
 				var moves = new List<(bool, bool)>();

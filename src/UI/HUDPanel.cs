@@ -1519,6 +1519,13 @@ namespace Valdaro.UI
                 var life = Instantiate(_livesPrefab);
                 life.transform.SetParent(_topBarLivesParent, false);
                 life.name = "life";
+                if (i >= data.RemainingLives)
+                {
+                    var uiLife = life.GetComponent<UILife>();
+                    uiLife.Consumed = true;
+                    uiLife.FillImage.SetAlpha(0);
+                    life.transform.SetAsFirstSibling();
+                }
             }
 
             if (data.RemainingLives == 1)

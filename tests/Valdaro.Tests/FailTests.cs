@@ -198,6 +198,24 @@ namespace Valdaro.Tests
 					var next = gameManager.StageSession.CurrentObjective;
 					Assert.InRange(first.RemainingLives, 1, next.Objective.MaximumDeathCount - 1);
 					Assert.Equal(first.RemainingLives, next.RemainingLives);
+
+					// The HUD's hearts beyond the lives carried over show used, and one more death uses the next.
+					var hud = UnityEngine.Object.FindObjectOfType<HUDPanel>();
+					var hearts = Placeholders.Get<Transform>(hud, "_topBarLivesParent");
+					Assert.True(game.StepUntil(() => hearts.childCount == next.Objective.MaximumDeathCount, 10f), "no hearts for the next objective");
+					int Full() => hearts.GetComponentsInChildren<UILife>().Count(h => !h.Consumed && h.FillImage.color.a > 0f);
+					Assert.Equal(next.RemainingLives, Full());
+					var died = false;
+					gameManager.PassengerDied += () => died = true;
+					Assert.True(game.StepUntil(() =>
+					{
+						Player.ClosePopup();
+						gameManager.RequestUpMove();
+						return died;
+					}, 100f), "no passenger died");
+					game.StepSeconds(1f);
+					Assert.Equal(first.RemainingLives - 1, next.RemainingLives);
+					Assert.Equal(next.RemainingLives, Full());
 				});
 			}
 		}

@@ -151,7 +151,12 @@ namespace Valdaro.Host
 					var toggle = Add<Toggle>(tower.transform, stage.Id);
 					Add<Image>(toggle.transform, "Lock");
 				}
+				// The designer ran Reset in the editor, with the hierarchy active and nothing awake: the tower is held
+				// on its own meanwhile, as a prefab is.
+				var screen = tower.transform.parent;
+				Prefabs.Make("Editor/Tower", true, editor => tower.transform.SetParent(editor.transform, false));
 				Invoke(tower, "Reset");
+				tower.transform.SetParent(screen, false);
 				// Each stage but the tutorial has a checkpoint marker.
 				foreach (var setup in tower.StageToggles.Where(t => !ContentManager.Stages.GetItemById(t.Stage).IsTutorial))
 				{

@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using UnityEngine.UI;
+using Valdaro.Core;
 using Valdaro.Host;
 using Valdaro.Services;
 using Valdaro.UI;
@@ -30,6 +31,19 @@ namespace Valdaro.Tests
 
 				// The tower's progress, then the passengers it unlocked, then on to the next stage.
 				var progress = Object.FindObjectOfType<ProgressPanel>(true);
+				// Its tower: a toggle per stage, the checkpoint marker on the player's checkpoint stage alone, and the stage
+				// just unlocked fading in (its lock fades out).
+				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<ProgressPanel>(), 5f), "no progress panel");
+				var tower = Placeholders.Get<TowerProgressVisualiser>(progress, "_towerProgressVisualizer");
+				Assert.Equal(ContentManager.Stages.Stages.Select(s => s.Id), tower.StageToggles.Select(t => t.Stage));
+				Assert.Equal(new[] { GameManager.Instance.UserStats.CheckpointStage }, tower.StageToggles
+					.Where(t => t.CheckpointGameObject != null && t.CheckpointGameObject.activeSelf).Select(t => t.Stage));
+				float Lock(string stage) => tower.StageToggles.Single(t => t.Stage == stage).Toggle.transform.GetChild(0).GetComponent<Image>().color.a;
+				Assert.True(tower.StageToggles.Single(t => t.Stage == "Subway").Toggle.isOn);
+				Assert.Equal(1f, Lock("Subway"));
+				game.StepSeconds(2.5f);
+				Assert.Equal(0f, Lock("Subway"));
+				Assert.Equal(1f, Lock("Gold Mine"));
 				var completed = ToStageCompletedPanel(game, player);
 				game.Click(Placeholders.Get<Button>(completed, "_resumeGameButton"));
 				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<HUDPanel>(), 3f), "no HUD for the next stage");

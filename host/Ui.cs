@@ -45,6 +45,14 @@ namespace Valdaro.Host
 		}
 
 		/// <summary>
+		/// A popup whose code adds no back listener: its back button's OnClick, set in the scene, hides it.
+		/// </summary>
+		private static void HideOnBack(PopupBase popup)
+		{
+			popup.BackButton.onClick.AddListener(() => popup.Hide(true));
+		}
+
+		/// <summary>
 		/// What each screen's hierarchy holds beyond its own references: the parents, siblings and lists its code reads.
 		/// </summary>
 		public static void RegisterDesigns()
@@ -124,13 +132,18 @@ namespace Valdaro.Host
 				Add<TextMeshProUGUI>(toggle.transform, "Label");
 				Add<Toggle>(toggle.transform, "Checkbox");
 			})));
-			Design<LanguageSelectionPopup>(languages => Set(languages, "_languageSelectionPrefab", Prefab("UI/Language", language =>
+			Design<LanguageSelectionPopup>(languages =>
 			{
-				var setup = language.AddComponent<UILanguage>();
-				Set(setup, "_languageLabel", Add<TextMeshProUGUI>(language.transform, "Label"));
-				Set(setup, "_toggle", language.AddComponent<Toggle>());
-				Fill(setup);
-			})));
+				Set(languages, "_languageSelectionPrefab", Prefab("UI/Language", language =>
+				{
+					var setup = language.AddComponent<UILanguage>();
+					Set(setup, "_languageLabel", Add<TextMeshProUGUI>(language.transform, "Label"));
+					Set(setup, "_toggle", language.AddComponent<Toggle>());
+					Fill(setup);
+				}));
+				HideOnBack(languages);
+			});
+			Design<CreditsPopup>(HideOnBack);
 			Design<CoinTally>(tally =>
 			{
 				// The label sits in a frame whose first child is the coin icon; one setup for the tally's kind.

@@ -99,15 +99,29 @@ namespace Valdaro.Tests
 		}
 
 		[Fact]
-		public void CreditsOpenThePrivacyPageAndTheVersionIsShown()
+		public void CreditsOpenThePrivacyPageThePopupsCloseWithBackAndTheVersionIsShown()
 		{
 			using (var game = new Game())
 			{
-				var settings = OpenSettings(game, game.ToSelection());
+				var selection = game.ToSelection();
+				var settings = OpenSettings(game, selection);
 				Assert.Equal(Manager.VersionInfo, Get<TMPro.TextMeshProUGUI>(settings, "_versionInfoLabel").text);
 				game.Click(Get<Button>(settings, "_creditsButton"));
 				game.Click(Get<Button>(UnityEngine.Object.FindObjectOfType<CreditsPopup>(), "_privacyPolicyButton"));
 				Assert.Contains(ScriptLocalization.Popups.CreditsPrivacyURL, Application.OpenedUrls);
+
+				// Each popup closes with its back button, leaving the settings panel to take taps again.
+				foreach (var button in new[] { "_creditsButton", "_languageSelectionButton" })
+				{
+					game.Click(Get<Button>(settings, button));
+					Assert.True(game.ScreenManager.IsShowingAnyPopup(), "no popup for " + button);
+					game.Click(UnityEngine.Object.FindObjectOfType<Fox.UI.PopupBase>().BackButton);
+					game.StepSeconds(1f);
+					Assert.False(game.ScreenManager.IsShowingAnyPopup(), "the popup of " + button + " stays open");
+				}
+				Assert.True(settings.PanelCanvas.interactable);
+				game.Click(Get<Button>(settings, "_cancelButton"));
+				Assert.True(game.StepUntil(() => game.ScreenManager.IsShowingScreen<SelectionPanel>(), 2f), "the settings panel takes no taps");
 			}
 		}
 

@@ -173,10 +173,11 @@ namespace Valdaro.Host
 			Set(tutorial, "_infoSteps", TutorialSteps());
 			Fill(tutorial);
 
+			// Awake before the notification manager, which schedules through it from its own Awake.
+			On<LocalNotificationsHandler>(root("LocalNotificationsHandler"));
 			var notifications = root("NotificationManager").AddComponent<NotificationManager>();
 			Set(notifications, "_prePermissionRequests", Notifications(1, 2, 3));
 			Fill(notifications);
-			On<LocalNotificationsHandler>(root("LocalNotificationsHandler"));
 			On<LogglyHandler>(root("LogglyHandler"));
 			On<TestLoopHandler>(root("TestLoopHandler"));
 			On<ObjectPoolHandler>(root("ObjectPoolHandler"));

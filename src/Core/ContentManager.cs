@@ -19,6 +19,7 @@ namespace Valdaro.Core
 		private static GiftLibrary _gifts;
 		private static GameConstants _gameConstants;
 		private static ShaderLibrary _shaders;
+		private static NotificationsLibrary _notifications;
 
 		public static StageLibrary Stages => Get(ref _stages);
 
@@ -34,6 +35,8 @@ namespace Valdaro.Core
 
 		public static ShaderLibrary Shaders => Get(ref _shaders);
 
+		public static NotificationsLibrary Notifications => Get(ref _notifications);
+
 		/// <summary>
 		/// Starts loading every library (each is the resource named after its type in the content
 		/// folder); pass the requests to FinishAsyncInit once all are done.
@@ -48,7 +51,8 @@ namespace Valdaro.Core
 				LoadAsync<PickUpLibrary>(),
 				LoadAsync<GiftLibrary>(),
 				LoadAsync<GameConstants>(),
-				LoadAsync<ShaderLibrary>()
+				LoadAsync<ShaderLibrary>(),
+				LoadAsync<NotificationsLibrary>()
 			};
 		}
 
@@ -62,6 +66,7 @@ namespace Valdaro.Core
 			if (_gifts == null) _gifts = assets.OfType<GiftLibrary>().FirstOrDefault();
 			if (_gameConstants == null) _gameConstants = assets.OfType<GameConstants>().FirstOrDefault();
 			if (_shaders == null) _shaders = assets.OfType<ShaderLibrary>().FirstOrDefault();
+			if (_notifications == null) _notifications = assets.OfType<NotificationsLibrary>().FirstOrDefault();
 		}
 
 		/// <summary>

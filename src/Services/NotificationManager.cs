@@ -171,6 +171,21 @@ namespace Valdaro.Services
 
 		private void ProcessNotifications()
 		{
+			_localPushService.CancelAllNotifications();
+			_notificationStore.Notifications.Clear();
+			SaveStore();
+			if (!_remotePushService.HasAcceptedNotifications)
+			{
+				return;
+			}
+
+			// A notification is due at the sessions its map names, unless the player already received its gift.
+			var profile = _gameManager.Profile;
+			foreach (var notification in ContentManager.Notifications.Where(n => n.SessionIntervalMap.Contains(profile.AppSessionCount)
+				&& !profile.Gifts.Any(g => g.GiftId == n.ConnectedGiftId)))
+			{
+				ScheduleNotification(notification, TimeSpan.FromHours(notification.DelayInHours), notification.Interval);
+			}
 		}
 
 		private void ScheduleNotification(Notification notification, TimeSpan delay,

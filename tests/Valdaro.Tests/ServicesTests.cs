@@ -205,28 +205,34 @@ namespace Valdaro.Tests
 		}
 
 		[Fact]
-		public void LocalNotificationsAreScheduledCancelledAndTheirOpeningsCounted()
+		public void LocalNotificationsOfTheSessionAreScheduledReplacedOnFocusAndTheirOpeningsCounted()
 		{
 			using (var game = new Game())
 			{
 				Assert.True(game.StepUntil(Ready, 20f), "no game manager");
-				var handler = Object.FindObjectOfType<LocalNotificationsHandler>();
 				var device = NPBinding.NotificationService;
-				var payload = new Dictionary<string, object> { { "Id", "DailyGift" } };
-				Assert.Null(handler.ScheduleNotification("Gift", "Your gift is ready", TimeSpan.FromHours(1), NotificationRepeatInterval.None, payload));
+				Application.SetFocus(false);
+				Application.SetFocus(true);
 				Assert.Empty(device.ScheduledNotifications);
 
+				// Allowed, each return to the app schedules the first session's notification afresh.
 				Object.FindObjectOfType<PushService>().ConfirmPrePermission(true);
-				var once = handler.ScheduleNotification("Gift", "Your gift is ready", TimeSpan.FromHours(1), NotificationRepeatInterval.None, payload);
-				handler.ScheduleNotification("Gift", "Come back", TimeSpan.FromDays(1), NotificationRepeatInterval.Day, payload);
-				Assert.Equal(new[] { eNotificationRepeatInterval.None, eNotificationRepeatInterval.Day }, device.ScheduledNotifications.Select(n => n.RepeatInterval));
-				Assert.InRange((device.ScheduledNotifications[0].FireDate - DateTime.Now).TotalMinutes, 59, 61);
+				for (var focus = 0; focus < 2; focus++)
+				{
+					Application.SetFocus(false);
+					Application.SetFocus(true);
+				}
+				var daily = device.ScheduledNotifications.Single();
+				Assert.Equal("Your daily gift is ready!", daily.AlertBody);
+				Assert.Equal("Your tower is waiting", daily.AndroidProperties.ContentTitle);
+				Assert.Equal(eNotificationRepeatInterval.Day, daily.RepeatInterval);
+				Assert.InRange((daily.FireDate - DateTime.Now).TotalHours, 23.9, 24);
 
-				device.OpenNotification(once);
+				device.OpenNotification(daily.GetNotificationID());
 				var store = JObject.Parse(File.ReadAllText(Path.Combine(game.DataPath, "Debug", "uns.ld")));
-				Assert.Equal(1, (int)store["Stats"]["DailyGift"]["TimesOpened"]);
-				handler.CancelAllNotifications();
-				Assert.Empty(device.ScheduledNotifications);
+				Assert.Equal(new[] { daily.GetNotificationID() }, store["Notifications"].Select(n => (string)n["Id"]));
+				Assert.Equal(2, (int)store["Stats"]["DailyGiftReady"]["TimesSent"]);
+				Assert.Equal(1, (int)store["Stats"]["DailyGiftReady"]["TimesOpened"]);
 			}
 		}
 

@@ -170,8 +170,8 @@ namespace Valdaro.Host
 				Prefabs.Make("Editor/Tower", true, editor => tower.transform.SetParent(editor.transform, false));
 				Invoke(tower, "Reset");
 				tower.transform.SetParent(screen, false);
-				// Each stage but the tutorial has a checkpoint marker.
-				foreach (var setup in tower.StageToggles.Where(t => !ContentManager.Stages.GetItemById(t.Stage).IsTutorial))
+				// Each stage has a checkpoint marker (the game-over panel sets every one).
+				foreach (var setup in tower.StageToggles)
 				{
 					Set(setup, "_checkpointGO", Create("Checkpoint", setup.Toggle.transform));
 				}

@@ -1,5 +1,6 @@
 // Stand-in for the remote push-notification service (player id, push token, tags, OS permission): a device
-// that asks nothing of a server; it keeps the tags set and the permission answer given.
+// that asks nothing of a server; it keeps the tags set, and the permission answer given across launches (in
+// PlayerPrefs), as a device does.
 using System;
 using System.Collections.Generic;
 using Fox;
@@ -9,13 +10,15 @@ namespace Valdaro.GameServices
 {
 	public class PushService : MonoBehaviour, IPushService
 	{
+		private const string PermissionKey = "PushService.HasAcceptedNotifications";
+
 		private readonly Dictionary<string, object> _tags = new Dictionary<string, object>();
 
 		public event Action<string, string, string, IDictionary<string, object>> PushOpened;
 		public event Action<string, string, IDictionary<string, object>> PushReceived;
 		public event Action<string, string> PushIsReady;
 
-		public bool HasAcceptedNotifications { get; private set; }
+		public bool HasAcceptedNotifications => PlayerPrefs.GetInt(PermissionKey) == 1;
 
 		public IReadOnlyDictionary<string, object> Tags => _tags;
 
@@ -34,7 +37,20 @@ namespace Valdaro.GameServices
 		/// </summary>
 		public void ConfirmPrePermission(bool isAccepted)
 		{
-			HasAcceptedNotifications = isAccepted && SystemPermissionAnswer;
+			PlayerPrefs.SetInt(PermissionKey, isAccepted && SystemPermissionAnswer ? 1 : 0);
+			Register();
+		}
+
+		/// <summary>
+		/// A permission granted at an earlier launch: the device registers again at start.
+		/// </summary>
+		private void Start()
+		{
+			Register();
+		}
+
+		private void Register()
+		{
 			if (HasAcceptedNotifications)
 			{
 				PushIsReady?.Invoke(SystemInfo.deviceUniqueIdentifier, Guid.NewGuid().ToString("N"));

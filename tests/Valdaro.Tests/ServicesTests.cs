@@ -155,19 +155,27 @@ namespace Valdaro.Tests
 					Analytics.SentEvents.Select(e => e.Key).Where(k => k.StartsWith("PrePermission")));
 				Assert.True(push.Tags.ContainsKey(NotificationManager.PushTags.TutorialDone), "no tutorial tag");
 
+				// At the next launch the device still has the permission: no question, and the tags follow on.
+				Application.SetFocus(false);
+				game.Restart();
+				selection = game.ToSelection();
+				push = Object.FindObjectOfType<PushService>();
+				Assert.False(game.StepUntil(() => Object.FindObjectOfType<GenericPopup>() != null, 10f), "the permission is asked again");
+				Assert.True(push.HasAcceptedNotifications);
+
 				// The daily gift: the share of sessions with a claimed bonus, and its analytics.
 				game.Click(Placeholders.Get<Button>(selection, "_coinGiftButton"));
 				game.StepSeconds(1.6f);
 				game.Click(Placeholders.Get<Button>(selection, "_claimGiftButton"));
 				game.StepSeconds(2.5f);
-				Assert.Equal(100, push.Tags[NotificationManager.PushTags.DailyBonusClaimPercentage]);
+				Assert.Equal(50, push.Tags[NotificationManager.PushTags.DailyBonusClaimPercentage]);
 				var bonus = ContentManager.GameConstants.DailyBonusCoins;
 				Assert.Contains(Analytics.SentEvents, e => e.Key == "CoinGift" && (int)e.Value["CoinsAmount"] == bonus && (string)e.Value["Stage"] == "DailyGift");
 				Assert.Contains("resource:Source:Coin:Reward:DailyGift=" + bonus, GameAnalytics.SentEvents);
 
 				var store = JObject.Parse(File.ReadAllText(Path.Combine(game.DataPath, "Debug", "uns.ld")));
 				Assert.Equal(new[] { true, false, false }, store["PrePermissionRequests"].Select(r => (bool)r["_hasBeenConsumed"]));
-				Assert.Equal("100", (string)store["Tags"][NotificationManager.PushTags.DailyBonusClaimPercentage]);
+				Assert.Equal("50", (string)store["Tags"][NotificationManager.PushTags.DailyBonusClaimPercentage]);
 				Assert.Equal(1, (int)store["BonusesCollected"]);
 
 				// A stage played to its gift: the gift's tag and the floor record.

@@ -25,11 +25,27 @@ namespace Valdaro.Tests
 		/// </summary>
 		public static GameManager StartRun(Game game, int coins = 0)
 		{
+			Returning(game, coins);
+			return PlayFromMenu(game);
+		}
+
+		/// <summary>
+		/// The save of a player who has done the tutorial and has the coins, written before the game's first frame reads it.
+		/// </summary>
+		public static void Returning(Game game, int coins = 0)
+		{
 			Directory.CreateDirectory(Path.Combine(game.DataPath, "Debug"));
 			File.WriteAllText(Path.Combine(game.DataPath, "Debug", "ucs.ld"), "{\"Balance\":" + coins + "}");
 			File.WriteAllText(Path.Combine(game.DataPath, "Debug", "stats.ld"),
 				"{\"HasCompletedTutorial\":true,\"CheckpointStage\":\"Gold Mine\",\"UnlockedPassengerTypes\":[" +
 				"{\"ColorId\":\"Blue\",\"TypeId\":\"Normal\"},{\"ColorId\":\"Green\",\"TypeId\":\"Normal\"},{\"ColorId\":\"Yellow\",\"TypeId\":\"Normal\"}]}");
+		}
+
+		/// <summary>
+		/// Waits for the selection panel and presses Play; returns once the first objective runs.
+		/// </summary>
+		public static GameManager PlayFromMenu(Game game)
+		{
 			Assert.True(game.StepUntil(() => game.ScreenManager != null && game.ScreenManager.IsShowingScreen<SelectionPanel>(), 20f), "no selection panel");
 			game.StepSeconds(2f);
 			return Play(game, Object.FindObjectOfType<SelectionPanel>());

@@ -291,11 +291,14 @@ namespace Valdaro.Tests
 			// A stage file of the version the game already has: it must be ignored.
 			var sameVersionStages = Encoding.UTF8.GetBytes("{\"Version\": " + ContentManager.Stages.Version + ", \"Items\": [{\"Id\": \"Gold Mine\", \"ThrustAllowance\": 77}]}");
 			var thrust = ContentManager.Stages.GetItemById("Gold Mine").ThrustAllowance;
+			// The game loads them afresh, pointing at its prefabs.
+			Object.DestroyImmediate(ContentManager.Stages);
 			using (var server = new LoopbackServer(path => path == "/valdaro/lifts.json" ? File.ReadAllBytes(externalLifts) : path == "/valdaro/stages.json" ? sameVersionStages : null))
 			using (var game = new Game())
 			{
 				try
 				{
+					Player.Returning(game);
 					var log = new List<string>();
 					Application.LogCallback keep = (condition, stackTrace, type) => log.Add(condition);
 					Application.logMessageReceived += keep;
@@ -314,6 +317,11 @@ namespace Valdaro.Tests
 					Assert.Equal(3, ContentManager.Stages.Count());
 					Assert.Equal(thrust, ContentManager.Stages.GetItemById("Gold Mine").ThrustAllowance);
 					Assert.Equal(new[] { "/valdaro/lifts.json", "/valdaro/stages.json" }, server.Requests.Select(r => r.Path).OrderBy(p => p));
+
+					// The lifts the player already held (the first is theirs) are the downloaded ones, in the menu and the run.
+					var capacity = Player.PlayFromMenu(game).StageSession.Lift.Capacity;
+					Assert.Empty(game.Errors);
+					Assert.Equal((int)lifts["Items"][0]["Capacity"], capacity);
 				}
 				finally
 				{

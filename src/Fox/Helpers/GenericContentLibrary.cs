@@ -7,7 +7,7 @@ namespace Fox.Helpers
 {
     /// <summary>
     /// A content asset with a list of items (given by the subclass), shared constants and a version;
-    /// an external library of a higher version replaces the items at runtime.
+    /// an external library of a higher version updates the items at runtime.
     /// </summary>
     public abstract class GenericContentLibrary<TItem, TConstants> : ContentLibrary, IContentLibrary<TItem, TConstants>, IEnumerable<TItem>
         where TItem : IUpdateable<TItem>
@@ -36,8 +36,8 @@ namespace Fox.Helpers
         }
 
         /// <summary>
-        /// Each external item updates a copy of the local item with its id (or is taken as is when
-        /// there is none); the copies become the runtime content.
+        /// Each external item updates the local item with its id in place, so that the objects already
+        /// held see the new values (or is taken as is when there is none); these become the runtime content.
         /// </summary>
         public void ReadExternalValues(ExternalLibrary<TItem, TConstants> external)
         {
@@ -45,8 +45,7 @@ namespace Fox.Helpers
             var content = new List<TItem>();
             foreach (var item in external.Items)
             {
-                var source = local.FirstOrDefault(i => i.Id == item.Id);
-                source = source == null ? item : source.Clone();
+                var source = local.FirstOrDefault(i => i.Id == item.Id) ?? item;
                 source.ReadValues(item);
                 ReadItem(source, item);
                 content.Add(source);

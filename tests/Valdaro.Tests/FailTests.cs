@@ -21,17 +21,24 @@ namespace Valdaro.Tests
 		private static GameOverPanel Panel => UnityEngine.Object.FindObjectOfType<GameOverPanel>();
 
 		/// <summary>
-		/// The player keeps the lift up at the top, away from every floor (closing any popup), until the game-over panel
-		/// shows.
+		/// The player keeps the lift up at the top, away from every floor (closing any popup), until the condition holds.
 		/// </summary>
-		private static bool HoldUpUntilGameOver(Game game, GameManager gameManager)
+		private static bool HoldUpUntil(Game game, GameManager gameManager, System.Func<bool> condition)
 		{
-			if (!game.StepUntil(() =>
+			return game.StepUntil(() =>
 			{
 				Player.ClosePopup();
 				gameManager.RequestUpMove();
-				return game.ScreenManager.IsShowingScreen<GameOverPanel>();
-			}, 150f))
+				return condition();
+			}, 150f);
+		}
+
+		/// <summary>
+		/// Holds the lift up until the game-over panel shows.
+		/// </summary>
+		private static bool HoldUpUntilGameOver(Game game, GameManager gameManager)
+		{
+			if (!HoldUpUntil(game, gameManager, () => game.ScreenManager.IsShowingScreen<GameOverPanel>()))
 			{
 				return false;
 			}
@@ -207,13 +214,8 @@ namespace Valdaro.Tests
 					Assert.Equal(next.RemainingLives, Full());
 					var died = false;
 					gameManager.PassengerDied += () => died = true;
-					Assert.True(game.StepUntil(() =>
-					{
-						Player.ClosePopup();
-						gameManager.RequestUpMove();
-						return died;
-					}, 100f), "no passenger died");
-					game.StepSeconds(1f);
+					// (checked at that death's frame, before another may follow)
+					Assert.True(HoldUpUntil(game, gameManager, () => died), "no passenger died");
 					Assert.Equal(first.RemainingLives - 1, next.RemainingLives);
 					Assert.Equal(next.RemainingLives, Full());
 				});

@@ -97,6 +97,7 @@ namespace Valdaro.Host
 			{
 				BuildServices(root);
 				var gameManager = BuildGameManager(root);
+				BuildNotifications(root);
 				BuildSound(root("SoundManager"));
 				BuildStageVisuals(root("StageVisuals"));
 				Ui.Build(root("UI"), root("Lifts"), root("PlacementDummy"), gameManager.GameCamera.Camera);
@@ -173,17 +174,24 @@ namespace Valdaro.Host
 			Set(tutorial, "_infoSteps", TutorialSteps());
 			Fill(tutorial);
 
-			// Awake before the notification manager, which schedules through it from its own Awake.
-			On<LocalNotificationsHandler>(root("LocalNotificationsHandler"));
-			var notifications = root("NotificationManager").AddComponent<NotificationManager>();
-			Set(notifications, "_prePermissionRequests", Notifications(1, 2, 3));
-			Fill(notifications);
 			On<LogglyHandler>(root("LogglyHandler"));
 			On<TestLoopHandler>(root("TestLoopHandler"));
 			On<ObjectPoolHandler>(root("ObjectPoolHandler"));
 			On<PushService>(root("PushService"));
 			On<FacebookService>(root("FacebookService"));
 			On<iOSHapticFeedback>(root("HapticFeedback"));
+		}
+
+		/// <summary>
+		/// The notification manager schedules from its Awake with the game manager's profile, so it wakes after that;
+		/// the local-notification handler, which it schedules through, wakes just before it.
+		/// </summary>
+		private static void BuildNotifications(Func<string, GameObject> root)
+		{
+			On<LocalNotificationsHandler>(root("LocalNotificationsHandler"));
+			var notifications = root("NotificationManager").AddComponent<NotificationManager>();
+			Set(notifications, "_prePermissionRequests", Notifications(1, 2, 3));
+			Fill(notifications);
 		}
 
 		/// <summary>

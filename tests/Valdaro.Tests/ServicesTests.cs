@@ -162,6 +162,9 @@ namespace Valdaro.Tests
 				push = Object.FindObjectOfType<PushService>();
 				Assert.False(game.StepUntil(() => Object.FindObjectOfType<GenericPopup>() != null, 10f), "the permission is asked again");
 				Assert.True(push.HasAcceptedNotifications);
+				// The second session's notification was scheduled at launch, with the profile already loaded.
+				Assert.True(game.Errors.Count == 0, string.Join("\n", game.Errors));
+				Assert.Equal("The passengers miss you. Come back!", NPBinding.NotificationService.ScheduledNotifications.Single().AlertBody);
 
 				// The daily gift: the share of sessions with a claimed bonus, and its analytics.
 				game.Click(Placeholders.Get<Button>(selection, "_coinGiftButton"));

@@ -90,8 +90,10 @@ namespace Valdaro.Tests
 				GameManager.Instance.SessionRestarted += s => restarted++;
 
 				// Left waiting too long, a passenger gives up: the tutorial's one life is gone.
-				// (Should the first passenger board where the lift waits, its popup is read and closed once it pauses the game.)
+				// The player holds the lift up at the top, where nobody boards, whichever floor they come out on.
+				// (Should a popup pause the game meanwhile, it is read and closed.)
 				var frame = 0;
+				player.Press(1);
 				Assert.True(game.StepUntil(() =>
 				{
 					if (frame++ % 60 == 59 && !session.IsRunning && failed == 0)
@@ -100,6 +102,7 @@ namespace Valdaro.Tests
 					}
 					return failed > 0;
 				}, 60f), "no failure");
+				player.Press(0);
 				Assert.Equal(0, objective.RemainingLives);
 				Assert.False(session.IsRunning);
 				Assert.Null(Object.FindObjectOfType<GameOverPanel>());

@@ -14,8 +14,8 @@ public class RewindController : MonoBehaviour
     private const int FramesPerSecond = 30;
     private const int OffSetFramesPerSecond = 36;
 
-    private float _fps;
-    private float _fps2;
+    private float _fps = 1f / FramesPerSecond;
+    private float _fps2 = 1f / OffSetFramesPerSecond;
     private float _fpsDelta;
     private float _fpsDelta2;
 
@@ -49,8 +49,6 @@ public class RewindController : MonoBehaviour
         { 
             _playing = value;
             
-            // Frame intervals are set only when playback is turned on, so Update advances nothing
-            // until Playing has been set to true once.
             if (value)
             {
                 _fps = 1f / FramesPerSecond;

@@ -293,6 +293,10 @@ namespace Valdaro.Core
 					break;
 				}
 				
+				// A recent unlock heavier than the remaining weight goes behind the others, so one that fits comes first
+				for (var skipped = 0; skipped < recentlyUnlockedQueue.Count && recentlyUnlockedQueue.Peek().Type.Weight > remainingWeight; skipped++)
+					recentlyUnlockedQueue.Enqueue(recentlyUnlockedQueue.Dequeue());
+
 				// This is the "ideal" unit/passenger
 				var selectedPassenger = recentlyUnlockedQueue.Any(p => p.Type.Weight <= remainingWeight) ? 					
 					// A suitable recent unlock type was found, use it!

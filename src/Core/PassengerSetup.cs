@@ -77,10 +77,9 @@ namespace Valdaro.Core
 			}
 
 			PassengerSetup setupObj =  obj as PassengerSetup;
-			// Throws if this object's ids are null while the other's are not, because Equals is
-			// called on the other's ids. GetHashCode is not overridden, so hash sets and
-			// dictionary keys won't match equal setups.
-			return setupObj != null && setupObj.ColorId.Equals(ColorId) && setupObj.TypeId.Equals(TypeId);
+			// GetHashCode is not overridden, so hash sets and dictionary keys won't match equal
+			// setups.
+			return setupObj != null && string.Equals(setupObj.ColorId, ColorId) && string.Equals(setupObj.TypeId, TypeId);
 		}
 
 		public override string ToString()

@@ -149,7 +149,7 @@ namespace Valdaro.Gameplay
             {
                 var remainingCapacity = _lift.Capacity - _lift.CurrentLoad;
 
-                var possiblePassengers = _targetLevel.Passengers.Where(p => p.Type.Weight <= remainingCapacity && !ObjectiveSession.HasRequirementFulfilledForPassenger(p, p) ).ToArray();
+                var possiblePassengers = _targetLevel.Passengers.Where(p => p.Type.Weight <= remainingCapacity && !ObjectiveSession.HasRequirementFulfilledForPassenger(p, _lift.Passengers.ToArray()) ).ToArray();
                 if (!possiblePassengers.Any())
                 {
                     _state = State.Unknown;

@@ -144,7 +144,9 @@ namespace Valdaro.Gameplay
         {
             yield return new WaitForGameSeconds(_gameManager.StageSession, expiry);
 
-            this.Expire();
+            // A collected item (such as a gift waiting for its reveal) no longer expires.
+            if (!_triggered)
+                this.Expire();
         }
 
         protected virtual void OnCollected(TPickupType pickup, TPickupEventDataType eventData)

@@ -4,6 +4,8 @@ using System.Linq;
 
 namespace Valdaro.Gameplay {
     public static class Helpers {
+        private static readonly Random Dice = new Random();
+
         /// <summary>
         /// Picks one item with probability proportional to its weight. Weights should be
         /// non-negative.
@@ -12,9 +14,7 @@ namespace Valdaro.Gameplay {
             Func<T, float> weightSelector) {
             T[] itemsArray = items.ToArray();
             var totalWeight = itemsArray.Sum(weightSelector);
-            // Seeded from the clock ticks, so two calls within the same tick produce the same
-            // roll.
-            var diceWeight = new Random(unchecked((int)DateTime.Now.Ticks)).NextDouble() * totalWeight;
+            var diceWeight = Dice.NextDouble() * totalWeight;
             var weightSum = 0f;
 
             var selected = itemsArray.Select(weightedItem => new {Value = weightedItem, Weight = weightSelector(weightedItem)})

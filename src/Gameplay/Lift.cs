@@ -617,9 +617,9 @@ namespace Valdaro.Gameplay
             Visual.UpdateLoad(CurrentLoad, Capacity, new IPassenger[] { passenger }, passenger.Type.Weight);
             passenger.LoadOntoLift(this);
 
-            Bounds newBounds = Visual.Bounds;
-            // Covers both the lift and this passenger, so BoundsDiff is how far the combined
-            // centre sits above the lift's own centre.
+            Bounds newBounds = Bounds;
+            // Covers the lift, the passengers loaded before and this one, so BoundsDiff is how far
+            // the combined centre sits above the lift's own centre.
             newBounds.Encapsulate(Visual.Bounds);
             newBounds.Encapsulate(passenger.Visual.Bounds);
             LiftSession.BoundsDiff = (newBounds.center - Visual.Bounds.center).y;

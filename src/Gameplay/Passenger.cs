@@ -354,7 +354,7 @@ namespace Valdaro.Gameplay
         public void AbortBoarding(ILift lift)
         {
             _assignedLift = null;
-            _state = PassengerState.Waiting;
+            SetState(PassengerState.Waiting);
         }
 
         public void UnsuccessfulBoarding(ILift lift)

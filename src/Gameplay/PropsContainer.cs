@@ -84,8 +84,7 @@ namespace Valdaro.Gameplay {
                 }
             }
 
-            // The mandatory group is optional here, but HideInEditor and FillLeafContainers assume
-            // it is present.
+            // The mandatory group is optional.
             if (_mandatory != null) {
                 Activate(_mandatory);
             }
@@ -128,7 +127,9 @@ namespace Valdaro.Gameplay {
                 }
             }
 
-            _mandatory.SetActive(false);
+            if (_mandatory != null) {
+                _mandatory.SetActive(false);
+            }
             _root.SetActive(false);
         }
 
@@ -140,7 +141,9 @@ namespace Valdaro.Gameplay {
                 }
             }
 
-            FillLeafContainerForGameObject(_mandatory);
+            if (_mandatory != null) {
+                FillLeafContainerForGameObject(_mandatory);
+            }
             foreach (GameObjectArray arr in _randomObjects) {
                 foreach (GameObject go in arr.gameObjects) {
                     FillLeafContainerForGameObject(go);

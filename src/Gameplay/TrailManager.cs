@@ -122,9 +122,8 @@ namespace Valdaro.Gameplay
                     firstHeart = heart;
                     continue;
                 }
-                // This also runs when the current pick is consumed and the new heart is not. In
-                // that case it can still switch to a heart further left.
-                if (firstHeart.PickupTarget.position.x > heart.PickupTarget.position.x)
+                // With no consumed heart so far, the leftmost heart wins.
+                if (!firstHeart.Consumed && firstHeart.PickupTarget.position.x > heart.PickupTarget.position.x)
                 {
                     firstHeart = heart;
                     continue;

@@ -264,9 +264,7 @@ namespace Valdaro.Services
                 { "SessionCount", _sessionCount }
             });
             
-            // Unlike the other reports this calls GameAnalytics directly, without the SettingsGA
-            // check.
-            GameAnalytics.NewDesignEvent(accepted ? "Social:AppRate:Yes" : "Social:AppRate:No");
+            GameAnalyticsWrapper.NewDesignEvent(accepted ? "Social:AppRate:Yes" : "Social:AppRate:No");
         }
 
         public void ReportPassengerUnlockShare(string passengerNames)

@@ -369,7 +369,7 @@ namespace Valdaro.Services
 				TExternalLib externalLib;
 				try
 				{
-					externalLib = JsonConvert.DeserializeObject<TExternalLib>(json);
+					externalLib = JsonConvert.DeserializeObject<TExternalLib>(json) ?? throw new JsonReaderException("The loaded library is empty.");
 				}
 				catch (JsonReaderException)
 				{

@@ -60,13 +60,13 @@ namespace Valdaro.Services
 			// Register for local notification response events from NPSettings.NotificationService.
 			NotificationService.DidLaunchWithLocalNotificationEvent += notification =>
 			{
-				NotificationReceived.SafeInvoke(notification.GetNotificationID(), notification.UserInfo);
+				NotificationClicked.SafeInvoke(notification.GetNotificationID(), notification.UserInfo);
 			};
 
 			// Register for local notification response events from NPSettings.NotificationService.
 			NotificationService.DidReceiveLocalNotificationEvent += notification =>
 			{
-				NotificationClicked.SafeInvoke(notification.GetNotificationID(), notification.UserInfo);
+				NotificationReceived.SafeInvoke(notification.GetNotificationID(), notification.UserInfo);
 			};
 		}
 

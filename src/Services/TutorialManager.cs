@@ -271,11 +271,12 @@ namespace Valdaro.Services
                             DOVirtual.DelayedCall(tutorialEventData.Delay, () =>
                             {
                                 // The pause waits 0.5 s after the popup appears; closing the popup
-                                // unpauses and allows input again.
-                                Delay(.5f, () => _gameManager.Pause());
+                                // drops a pause still to come, unpauses and allows input again.
+                                var pause = Delay(.5f, () => _gameManager.Pause());
                                 var popup = _screenManager.ShowPopup<TutorialPopup>();
                                 popup.Init(_gameManager.StageSession.CurrentObjective.Objective.LevelNumber, () =>
                                 {
+                                    StopCoroutine(pause);
                                     _gameManager.UnPause();
                                     ReadyForInput.SafeInvoke();
                                     

@@ -295,9 +295,9 @@ namespace Valdaro.User
 
 		public ILiftProfile CheckLiftInGift(IGift gift)
 		{
-			// Picks the first awarded lift, in AwardedLiftIds order, that the user does not own.
-			// Returns null when all are owned.
-			return gift.AwardedLiftIds.Select(liftId => ContentManager.Lifts.GetItemById(liftId)).FirstOrDefault(lift => !OwnsLift(lift));
+			// Picks the first awarded lift, in AwardedLiftIds order, that the user's lift list holds
+			// and the user does not own. Returns null when there is none.
+			return gift.AwardedLiftIds.Select(liftId => ContentManager.Lifts.GetItemById(liftId)).FirstOrDefault(lift => GetLift(lift.Id) != null && !OwnsLift(lift));
 		}
 	}
 }

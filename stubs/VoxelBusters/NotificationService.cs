@@ -1,6 +1,6 @@
 // Stand-in for the VoxelBusters native plug-ins: the device's local-notification service. It keeps
-// the scheduled notifications; a test "opens" one with OpenNotification, which raises the event the
-// device would raise when the player taps it.
+// the scheduled notifications; a test fires one with FireNotification, which raises the event the
+// device would raise when the player taps it or when it comes while the app runs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -52,10 +52,10 @@ namespace VoxelBusters.NativePlugins
         private readonly List<CrossPlatformNotification> _scheduled = new List<CrossPlatformNotification>();
         private int _nextId;
 
-        /// <summary>Raised when the app was started by tapping a notification.</summary>
+        /// <summary>Raised when the player taps a notification and the app starts from it.</summary>
         public static event Action<CrossPlatformNotification> DidLaunchWithLocalNotificationEvent;
 
-        /// <summary>Raised when a notification is tapped while the app runs.</summary>
+        /// <summary>Raised when a notification fires while the app runs.</summary>
         public static event Action<CrossPlatformNotification> DidReceiveLocalNotificationEvent;
 
         /// <summary>A fresh device: nothing listens any more.</summary>
@@ -80,8 +80,11 @@ namespace VoxelBusters.NativePlugins
             _scheduled.Clear();
         }
 
-        /// <summary>The player taps a scheduled notification (test entry); a one-off notification leaves the list.</summary>
-        public void OpenNotification(string id, bool launchesApp = false)
+        /// <summary>
+        /// A scheduled notification fires (test entry): the player taps it and the app starts from it, or it comes while
+        /// the app runs; a one-off notification leaves the list.
+        /// </summary>
+        public void FireNotification(string id, bool whileRunning = false)
         {
             CrossPlatformNotification notification = _scheduled.Find(n => n.Id == id);
             if (notification == null)
@@ -94,7 +97,7 @@ namespace VoxelBusters.NativePlugins
                 _scheduled.Remove(notification);
             }
 
-            (launchesApp ? DidLaunchWithLocalNotificationEvent : DidReceiveLocalNotificationEvent)?.Invoke(notification);
+            (whileRunning ? DidReceiveLocalNotificationEvent : DidLaunchWithLocalNotificationEvent)?.Invoke(notification);
         }
     }
 }

@@ -167,6 +167,12 @@ namespace Valdaro.Tests
 				Assert.Equal(objective.UnitsToDeliver, units);
 				Assert.Equal("Sum: " + objective.UnitsToDeliver, lines.Last());
 				Assert.Contains(lines, l => l.StartsWith(unlocked.ColorId + "/" + heavy.Id + ":"));
+
+				// Six units from recent unlocks of 3, 2, 3 and 1: the second 3 no longer fits, the 1 behind it is taken.
+				Assert.Equal(6, objective.UnitsToDeliver);
+				var recent = new[] { "Large", "Heavy", "Large", "Normal" }.Select((t, i) => new PassengerSetup { ColorId = passengers.PassengerColors[i].Id, TypeId = t }).ToList();
+				var items = objective.GenerateObjectiveRequirements(passengers.PassengerTypes.Select(t => new PassengerSetup { ColorId = "Blue", TypeId = t.Id }).ToList(), recent);
+				Assert.Equal(new[] { recent[0], recent[1], recent[3] }.Select(s => s + ":1"), items.Select(i => i.PassengerColorId + "/" + i.PassengerTypeId + ":" + i.Count));
 			}
 		}
 

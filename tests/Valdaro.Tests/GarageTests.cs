@@ -48,6 +48,28 @@ namespace Valdaro.Tests
 		}
 
 		[Fact]
+		public void AGiftsLiftKeptOutOfTheGarageIsNotGiven()
+		{
+			using (var game = new Game())
+			{
+				// The designer takes the tutorial gift's lift out of the garage (order 0): the gift gives no lift.
+				var rocket = ContentManager.Lifts.GetItemById("2");
+				rocket.Order = 0;
+				try
+				{
+					game.ToSelection();
+					Assert.True(game.Errors.Count == 0, string.Join("\n", game.Errors));
+					Assert.DoesNotContain(Manager.AvailableLifts, l => l.LiftId == "2");
+					Assert.Equal("1", Manager.CurrentLiftProfile.Id);
+				}
+				finally
+				{
+					rocket.Order = 2;
+				}
+			}
+		}
+
+		[Fact]
 		public void UpgradeIsPaidAndAppliedOrRefusedForWantOfCoins()
 		{
 			using (var game = new Game())

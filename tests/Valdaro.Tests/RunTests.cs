@@ -248,6 +248,25 @@ namespace Valdaro.Tests
 					// Those spawned on the lift's floor may have boarded already.
 					Assert.Equal(objective.Requirements.Sum(r => r.Count), objective.Levels.Sum(l => l.Passengers.Count()) + gameManager.StageSession.Lift.Passengers.Count);
 					Assert.True(objective.InstantiationIsComplete);
+
+					// The top floor's two passengers, one on each side, board together: the lift's bounds (what pickups
+					// touch) cover both riders.
+					var top = objective.Levels.OrderBy(l => l.YPosition).Last();
+					var lift = gameManager.StageSession.Lift;
+					Assert.True(game.StepUntil(() =>
+					{
+						Player.ClosePopup();
+						if (Mathf.Abs(top.YPosition - lift.YPosition) < 0.25f)
+						{
+							gameManager.ResetMove();
+						}
+						else
+						{
+							gameManager.RequestUpMove();
+						}
+						return lift.Passengers.Count == 2;
+					}, 30f), "no two riders");
+					Assert.True(lift.Bounds.min.x < lift.Visual.Bounds.min.x && lift.Bounds.max.x > lift.Visual.Bounds.max.x, lift.Bounds.min.x + " " + lift.Bounds.max.x);
 				});
 			}
 		}

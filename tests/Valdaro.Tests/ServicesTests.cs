@@ -239,7 +239,10 @@ namespace Valdaro.Tests
 				Assert.Equal(eNotificationRepeatInterval.Day, daily.RepeatInterval);
 				Assert.InRange((daily.FireDate - DateTime.Now).TotalHours, 23.9, 24);
 
-				device.OpenNotification(daily.GetNotificationID());
+				// Come while the app runs, it isn't opened; tapped, it starts the app and counts.
+				device.FireNotification(daily.GetNotificationID(), true);
+				Assert.Equal(0, (int)JObject.Parse(File.ReadAllText(Path.Combine(game.DataPath, "Debug", "uns.ld")))["Stats"]["DailyGiftReady"]["TimesOpened"]);
+				device.FireNotification(daily.GetNotificationID());
 				var store = JObject.Parse(File.ReadAllText(Path.Combine(game.DataPath, "Debug", "uns.ld")));
 				Assert.Equal(new[] { daily.GetNotificationID() }, store["Notifications"].Select(n => (string)n["Id"]));
 				Assert.Equal(2, (int)store["Stats"]["DailyGiftReady"]["TimesSent"]);
@@ -325,6 +328,32 @@ namespace Valdaro.Tests
 					var capacity = Player.PlayFromMenu(game).StageSession.Lift.Capacity;
 					Assert.Empty(game.Errors);
 					Assert.Equal((int)lifts["Items"][0]["Capacity"], capacity);
+				}
+				finally
+				{
+					Object.DestroyImmediate(ContentManager.Lifts);
+					Object.DestroyImmediate(ContentManager.Stages);
+				}
+			}
+
+			// Answered with nothing, the game keeps its own libraries and plays.
+			var localCapacity = ContentManager.Lifts.First().Capacity;
+			Object.DestroyImmediate(ContentManager.Lifts);
+			using (var server = new LoopbackServer(path => null))
+			using (var game = new Game())
+			{
+				try
+				{
+					Player.Returning(game);
+					game.Setup<GameManager>(gm =>
+					{
+						Placeholders.Set(gm, "_loadExternalLibraries", true);
+						Placeholders.Set(ContentManager.Lifts, "_externalLibUrl", server.Url + "valdaro/lifts.json");
+						Placeholders.Set(ContentManager.Stages, "_externalLibUrl", server.Url + "valdaro/stages.json");
+					});
+					Assert.True(SpinWait.SpinUntil(() => game.StepUntil(() => Ready() && game.Errors.Count == 2, 1f), 10000), "no fallback");
+					Assert.All(game.Errors, e => Assert.StartsWith("Failed to deserialize the loaded library", e));
+					Assert.Equal(localCapacity, Player.PlayFromMenu(game).StageSession.Lift.Capacity);
 				}
 				finally
 				{

@@ -30,7 +30,11 @@ namespace Valdaro.Tests
 				player.ClosePopupWhenShown();
 				Assert.True(game.StepUntil(() => player.ControlsShown, 2f), "no controls after the first popup");
 				Assert.True(player.PlayUntil(() => GameManager.Instance.StageSession.CurrentObjective.Objective.Id == "2", 60f), "objective 1 not done");
-				player.ClosePopupWhenShown();
+				// Closed at once, before its pause comes, the second popup leaves the game running.
+				Assert.True(player.PlayUntil(() => Object.FindObjectOfType<TutorialPopup>() != null, 40f), "no second popup");
+				game.Click(Object.FindObjectOfType<TutorialPopup>().BackButton);
+				game.StepSeconds(1f);
+				Assert.True(GameManager.Instance.StageSession.IsRunning, "paused with no popup");
 				Assert.True(player.PlayUntil(() => GameManager.Instance.StageSession.IsCompleted, 90f), "tutorial not completed");
 				Assert.Equal(new[] { "1", "2" }, popups);
 				// Only the first explanation points at the control.

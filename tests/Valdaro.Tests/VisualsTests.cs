@@ -525,6 +525,27 @@ namespace Valdaro.Tests
 				Assert.True(frames.Select(f => f.Item1).Distinct().Count() > 1);
 				Assert.Contains(frames, f => f.Item1 != f.Item2);
 				Assert.Contains(Object.FindObjectOfType<SoundManager>().GetComponentsInChildren<AudioSource>(), a => a.clip != null && a.clip.name == "Rewind");
+				// On a device drawing 60 frames a second, the layers keep their own 30 and 36.
+				var frameTime = PlayerLoop.FrameTime;
+				PlayerLoop.FrameTime = 1f / 60f;
+				try
+				{
+					var changes = new int[2];
+					for (var i = 0; i < 30; i++)
+					{
+						var shown = (images.Item1.sprite, images.Item2.sprite);
+						PlayerLoop.Step();
+						changes[0] += images.Item1.sprite != shown.Item1 ? 1 : 0;
+						changes[1] += images.Item2.sprite != shown.Item2 ? 1 : 0;
+					}
+					Assert.True(rewind.enabled);
+					Assert.InRange(changes[0], 14, 16);
+					Assert.InRange(changes[1], 17, 19);
+				}
+				finally
+				{
+					PlayerLoop.FrameTime = frameTime;
+				}
 
 				// The next objective in: the overlay fades and stops.
 				Assert.True(game.StepUntil(() => GameManager.Instance.StageSession.CurrentObjective != objective && !rewind.enabled, 10f), "the overlay stays");

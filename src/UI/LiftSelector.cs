@@ -171,16 +171,16 @@ namespace Valdaro.UI
             if (_configuration.LogoAnimation != null)
             {
                 _configuration.LogoAnimation.transform.localScale = Vector3.zero;
-                // The curve rises to 1.222, then settles through smaller swings and ends at
-                // exactly 1, giving a spring feel.
-                _bottomButtonsAnimationCurve = new AnimationCurve(new Keyframe(0, 0),
-                    new Keyframe(0.183f, 1.222f),
-                    new Keyframe(0.333f, 0.8f),
-                    new Keyframe(0.517f, 1.034f),
-                    new Keyframe(0.65f, 0.979f),
-                    new Keyframe(0.8f, 1.01f),
-                    new Keyframe(1, 1));
             }
+            // The curve rises to 1.222, then settles through smaller swings and ends at
+            // exactly 1, giving a spring feel.
+            _bottomButtonsAnimationCurve = new AnimationCurve(new Keyframe(0, 0),
+                new Keyframe(0.183f, 1.222f),
+                new Keyframe(0.333f, 0.8f),
+                new Keyframe(0.517f, 1.034f),
+                new Keyframe(0.65f, 0.979f),
+                new Keyframe(0.8f, 1.01f),
+                new Keyframe(1, 1));
         }
 
         private void PrewarmSlotPool()
@@ -228,8 +228,8 @@ namespace Valdaro.UI
                 _currentSelected.Visual.GameObject.transform.DOPunchScale(Vector3.one, 0.75f, 1, 0f);
                 _soundManager.PlayClip("GiftCollect");
                 UpdateCurrentLiftUI();
-                // The bought lift becomes the current lift before the UI refresh runs, so the play
-                // button appears for it.
+                // The bought lift is owned now, so the refresh shows its play button; then it
+                // becomes the current lift.
                 _gameManager.SetCurrentLift(_currentSelected.Profile, true);
             }
         }

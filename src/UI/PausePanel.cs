@@ -53,6 +53,20 @@ namespace Valdaro.UI
                         _soundManager.PlayClip("PauseQuit");
                     });
             });
+
+            // The expander button opens the tower and closes it again; its close button closes it.
+            _towerExpanderButton.SafeAddListenerWithTap(() =>
+            {
+                if (_towerIsShowing)
+                {
+                    HideTowerExpander();
+                }
+                else
+                {
+                    ShowTowerExpander();
+                }
+            });
+            _towerExpanderCloseButton.SafeAddListenerWithTap(HideTowerExpander);
         }
 
         /// <summary>

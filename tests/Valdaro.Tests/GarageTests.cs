@@ -83,6 +83,27 @@ namespace Valdaro.Tests
 		}
 
 		[Fact]
+		public void BottomButtonsSpringInOnAMenuWithoutALogo()
+		{
+			using (var game = new Game())
+			{
+				game.Setup<SelectionPanel>(selection => Set(Config(selection), "_logoAnimation", null));
+				Player.Returning(game);
+				Assert.True(game.StepUntil(() => game.ScreenManager != null && game.ScreenManager.IsShowingScreen<SelectionPanel>(), 20f), "no selection panel");
+				var button = Get<RectTransform>(Config(Object.FindObjectOfType<SelectionPanel>()), "_bottomButtonsRect").GetChild(0);
+				var largest = 0f;
+				game.StepUntil(() =>
+				{
+					largest = Mathf.Max(largest, button.localScale.x);
+					return false;
+				}, 4f);
+				// The spring curve overshoots, then settles at full size.
+				Assert.True(largest > 1.1f, "no overshoot: " + largest);
+				Assert.Equal(1f, button.localScale.x, 2);
+			}
+		}
+
+		[Fact]
 		public void UnpaidPurchaseLeavesTheLiftLocked()
 		{
 			TestStore.Reset();

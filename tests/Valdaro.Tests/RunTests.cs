@@ -251,5 +251,34 @@ namespace Valdaro.Tests
 				});
 			}
 		}
+
+		[Fact]
+		public void ThePausePanelsTowerExpanderOpensAndCloses()
+		{
+			using (var game = new Game())
+			{
+				Player.StartRun(game);
+				game.Click(Placeholders.Get<Button>(Object.FindObjectOfType<HUDPanel>(), "_pauseButton"));
+				Assert.True(game.ScreenManager.IsShowingScreen<PausePanel>());
+				game.StepSeconds(1f);
+				var pause = Object.FindObjectOfType<PausePanel>();
+				var holder = Placeholders.Get<RectTransform>(pause, "_expanderHolder");
+				var expander = Placeholders.Get<Button>(pause, "_towerExpanderButton");
+
+				// The expander button opens the tower and closes it again; the close button closes it too.
+				foreach (var close in new[] { expander, Placeholders.Get<Button>(pause, "_towerExpanderCloseButton") })
+				{
+					game.Click(expander);
+					game.StepSeconds(1f);
+					Assert.Equal(1990f, holder.anchoredPosition.y, 1);
+					Assert.True(game.ScreenManager.CanvasGroup.interactable);
+					game.Click(close);
+					game.StepSeconds(1f);
+					Assert.Equal(-40f, holder.anchoredPosition.y, 1);
+					Assert.True(game.ScreenManager.CanvasGroup.interactable);
+				}
+				Assert.Empty(game.Errors);
+			}
+		}
 	}
 }

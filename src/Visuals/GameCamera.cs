@@ -337,6 +337,10 @@ namespace Valdaro.Visuals
 
     void HandleGameCamera(IStageSession session, float deltaTime)
     {
+      if (session.Lift == null) {
+        return;
+      }
+
       // Lift height 0..10 maps to 0..1 as an extra camera lift above the target height.
       _liftPos = FoxUtilities.RemapValue(session.Lift.YPosition, 0, 10, 0, 1);
       // Faster lifts zoom out: speed 0 gives the close-up factor, speed 0.8 the default factor.
@@ -348,7 +352,7 @@ namespace Valdaro.Visuals
         return;
       }
 
-      if (session.Lift == null || _animatingCamera) {
+      if (_animatingCamera) {
         return;
       }
 

@@ -920,7 +920,7 @@ namespace Valdaro.UI
                         continue;
                     }
 
-                    if (oldLives > 1 && !firstTimeCallingLastLife)
+                    if (oldLives == 1 && !firstTimeCallingLastLife)
                     {
                         firstTimeCallingLastLife = true;
                         ResetFlashingBorder();

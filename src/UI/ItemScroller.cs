@@ -123,10 +123,18 @@ namespace Valdaro.UI
                 item.Transform.DOKill(false);
             }
 
+            // The hover loop is a sequence, which the item kills above don't reach.
+            if (_hoverLoop != null)
+            {
+                _hoverLoop.Kill(false);
+            }
+
             // Clearing _items turns Pause and Resume into no-ops until Setup runs again.
             _items = null;
 
+            // A selection tween killed here never completes, so its flag is cleared with it.
             _scrollRoot.DOKill(false);
+            _isMovingToCurrent = false;
         }
 
         public void Pause()
@@ -138,6 +146,11 @@ namespace Valdaro.UI
             foreach (var item in _items)
             {
                 item.Transform.DOPause();
+            }
+
+            if (_hoverLoop != null)
+            {
+                _hoverLoop.Pause();
             }
 
             _scrollRoot.DOPause();
@@ -152,6 +165,11 @@ namespace Valdaro.UI
             foreach (var item in _items)
             {
                 item.Transform.DOPlay();
+            }
+
+            if (_hoverLoop != null)
+            {
+                _hoverLoop.Play();
             }
 
             _scrollRoot.DOPlay();

@@ -169,12 +169,10 @@ namespace Valdaro.UI
             sshot.ReadPixels(new Rect(rect.min.x, rect.min.y, rect.width, rect.height), 0, 0);
             sshot.Apply();
 
-            // In the editor the capture is also written to a file, and the texture is destroyed
-            // right after encoding.
+            // In the editor the capture is also written to a file.
             if (Application.isEditor && !string.IsNullOrEmpty(filePath))
             {
                 var bytes = sshot.EncodeToPNG();
-                Object.Destroy(sshot);
                 File.WriteAllBytes(filePath, bytes);
             }
 
@@ -187,6 +185,8 @@ namespace Valdaro.UI
             floorShareSheet.AttachImage(sshot);
             NPBinding.UI.SetPopoverPointAtLastTouchPosition();
             NPBinding.Sharing.ShowView(floorShareSheet, FinishedSharing);
+            // The sheet has taken the image, so the capture is released at the end of the frame.
+            Object.Destroy(sshot);
 
             this.GetAnalyticsManager().ReportFloorRecordShare(floor);
         }

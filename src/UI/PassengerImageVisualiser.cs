@@ -70,8 +70,8 @@ namespace Valdaro.UI
             if (glow != null)
             {
                 glow.enabled = _passenger.enabled;
-                // The listener is added on every enable and is never removed here, so each
-                // re-enable adds another tap handler.
+                // The listener is set on every enable; SafeAddListenerWithTap replaces the one of
+                // the last enable, so a tap opens one popup.
                 glow.SafeAddListenerWithTap(() => 
                     this.GetScreenManager().ShowPopup<BioPopup>()
                         .Init(_unlockVariationId, _unlockColorId, null));

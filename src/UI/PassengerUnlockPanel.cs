@@ -203,7 +203,6 @@ namespace Valdaro.UI
             if (Application.isEditor && !string.IsNullOrEmpty(filePath))
             {
                 var btes = screenImage.EncodeToPNG();
-                Destroy(screenImage);
                 File.WriteAllBytes(filePath, btes);
             }
             
@@ -215,6 +214,8 @@ namespace Valdaro.UI
             unlockSheet.AttachImage(screenImage);
             NPBinding.UI.SetPopoverPointAtLastTouchPosition();
             NPBinding.Sharing.ShowView(unlockSheet, FinishedSharing);
+            // The sheet has taken the image, so the capture is released at the end of the frame.
+            Destroy(screenImage);
             
             var unlockedPassengers = this.GetGameManager().Session.PreviousStage.UnlockedPassengerVariations;
             // Joins every unlocked id as "a, b, c". Aggregate with no seed throws on an empty

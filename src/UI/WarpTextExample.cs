@@ -45,6 +45,14 @@ namespace Valdaro.UI {
 		}
 
 		[JetBrains.Annotations.UsedImplicitly]
+		private void OnDestroy()
+		{
+			// The text outlives this component, so the callback registered in Start goes with it.
+			if (_textComponent != null)
+				_textComponent.UnregisterDirtyLayoutCallback(RebuildText);
+		}
+
+		[JetBrains.Annotations.UsedImplicitly]
 		private void Update()
 		{
 			if (_canUpdate)

@@ -116,5 +116,17 @@ namespace DG.Tweening
             if (t == null) return;
             t.Kill(complete);
         }
+
+        public static T Pause<T>(this T t) where T : Tween
+        {
+            if (t != null) t.isPlaying = false;
+            return t;
+        }
+
+        public static T Play<T>(this T t) where T : Tween
+        {
+            if (t != null) t.Play();
+            return t;
+        }
     }
 }

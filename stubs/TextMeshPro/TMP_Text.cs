@@ -89,6 +89,11 @@ namespace TMPro
             _dirtyLayoutCallbacks.Add(action);
         }
 
+        public void UnregisterDirtyLayoutCallback(UnityAction action)
+        {
+            _dirtyLayoutCallbacks.Remove(action);
+        }
+
         /// <summary>Lays the text out again: one quad per character, left to right on the baseline y = 0.</summary>
         public void ForceMeshUpdate()
         {

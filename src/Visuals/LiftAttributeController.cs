@@ -48,12 +48,15 @@ namespace Valdaro.Visuals
       var oldAtt = _attributes.FirstOrDefault(a => a.Image.gameObject.activeSelf);
 
       if (oldAtt != null) {
-        // The same icon already showing is left as it is.
+        // The same icon already showing stays; a fade-out it may still be in is turned back.
         if (oldAtt != newAtt) {
           oldAtt.Image.DOKill();
           oldAtt.Image.DOFade(0, 0.35f).OnComplete(() => oldAtt.Image.gameObject.SetActive(false));
           newAtt.Image.SetAlpha(0);
           newAtt.Image.gameObject.SetActive(true);
+          newAtt.Image.DOFade(1, 0.35f);
+        } else {
+          newAtt.Image.DOKill();
           newAtt.Image.DOFade(1, 0.35f);
         }
       } else {

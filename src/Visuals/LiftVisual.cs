@@ -881,9 +881,9 @@ namespace Valdaro.Visuals
                 IsMovingIntoPosition = false;
             });
             
-            // Thrusters stop 0.45 s before the unscaled tween would end. This holds only when
-            // factor is about 1, and the OnComplete call stops them again either way.
-            Delay(tDuration + tDelay + objectiveDelay - 0.45f, StopThrusters);
+            // Thrusters stop 0.45 s before the tween ends; the OnComplete call stops them again
+            // either way.
+            Delay(tDuration * factor + tDelay + objectiveDelay - 0.45f, StopThrusters);
         }
 
         public void HandleConfirmedDocking(ILevel level)

@@ -661,7 +661,7 @@ namespace Valdaro.Visuals
 								if (walkBackDistance < 0)
 								{
 									_visualTransform.DORotate(
-										new Vector3(0.0f, _visualTransform.localPosition.y + 45 * _direction, 0.0f),
+										new Vector3(0.0f, _visualTransform.eulerAngles.y + 45 * _direction, 0.0f),
 										0.25f).SetEase(Ease.Linear);
 								}
 								

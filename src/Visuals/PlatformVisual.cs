@@ -291,7 +291,7 @@ namespace Valdaro.Visuals
                 _defaultRenderer.gameObject.SetActive(true);
             }
             _tintRenderer.material.shader = _defaultShader;
-            _ = _tintRenderer.material.DOFade(0, FadeTime).SetEase(Ease.OutBack).OnComplete(() =>
+            _ = _tintRenderer.material.DOFade(0, fadeTime).SetEase(Ease.OutBack).OnComplete(() =>
             {
                 SetColor(color, false, false);
             });

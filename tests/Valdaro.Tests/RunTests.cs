@@ -159,7 +159,15 @@ namespace Valdaro.Tests
 			{
 				target = waiting.Select(p => p.Platform.ParentLevel).FirstOrDefault();
 			}
-			var distance = target == null ? 0 : target.YPosition - lift.YPosition;
+			FlyTo(gameManager, target);
+		}
+
+		/// <summary>
+		/// Holds the arrow towards the floor and lets go once the lift is at it (or there is none).
+		/// </summary>
+		public static void FlyTo(GameManager gameManager, ILevel target)
+		{
+			var distance = target == null ? 0 : target.YPosition - gameManager.StageSession.Lift.YPosition;
 			if (Mathf.Abs(distance) < 0.25f)
 			{
 				gameManager.ResetMove();
@@ -256,14 +264,7 @@ namespace Valdaro.Tests
 					Assert.True(game.StepUntil(() =>
 					{
 						Player.ClosePopup();
-						if (Mathf.Abs(top.YPosition - lift.YPosition) < 0.25f)
-						{
-							gameManager.ResetMove();
-						}
-						else
-						{
-							gameManager.RequestUpMove();
-						}
+						Player.FlyTo(gameManager, top);
 						return lift.Passengers.Count == 2;
 					}, 30f), "no two riders");
 					Assert.True(lift.Bounds.min.x < lift.Visual.Bounds.min.x && lift.Bounds.max.x > lift.Visual.Bounds.max.x, lift.Bounds.min.x + " " + lift.Bounds.max.x);

@@ -290,6 +290,19 @@ namespace Valdaro.Tests
 			}
 		}
 
+		/// <summary>
+		/// The game manager as the designer may set it: the lift and stage libraries are downloaded from the server.
+		/// </summary>
+		private static void LoadLibrariesFrom(Game game, LoopbackServer server)
+		{
+			game.Setup<GameManager>(gm =>
+			{
+				Placeholders.Set(gm, "_loadExternalLibraries", true);
+				Placeholders.Set(ContentManager.Lifts, "_externalLibUrl", server.Url + "valdaro/lifts.json");
+				Placeholders.Set(ContentManager.Stages, "_externalLibUrl", server.Url + "valdaro/stages.json");
+			});
+		}
+
 		[Fact]
 		public void ExternalLibrariesDownloadAndApplyOnlyANewerVersion()
 		{
@@ -308,12 +321,7 @@ namespace Valdaro.Tests
 					var log = new List<string>();
 					Application.LogCallback keep = (condition, stackTrace, type) => log.Add(condition);
 					Application.logMessageReceived += keep;
-					game.Setup<GameManager>(gm =>
-					{
-						Placeholders.Set(gm, "_loadExternalLibraries", true);
-						Placeholders.Set(ContentManager.Lifts, "_externalLibUrl", server.Url + "valdaro/lifts.json");
-						Placeholders.Set(ContentManager.Stages, "_externalLibUrl", server.Url + "valdaro/stages.json");
-					});
+					LoadLibrariesFrom(game, server);
 					Assert.True(SpinWait.SpinUntil(() => game.StepUntil(() => Ready() && log.Any(l => l.Contains("StageLibrary")), 1f), 10000), "not downloaded");
 					Application.logMessageReceived -= keep;
 
@@ -345,12 +353,7 @@ namespace Valdaro.Tests
 				try
 				{
 					Player.Returning(game);
-					game.Setup<GameManager>(gm =>
-					{
-						Placeholders.Set(gm, "_loadExternalLibraries", true);
-						Placeholders.Set(ContentManager.Lifts, "_externalLibUrl", server.Url + "valdaro/lifts.json");
-						Placeholders.Set(ContentManager.Stages, "_externalLibUrl", server.Url + "valdaro/stages.json");
-					});
+					LoadLibrariesFrom(game, server);
 					Assert.True(SpinWait.SpinUntil(() => game.StepUntil(() => Ready() && game.Errors.Count == 2, 1f), 10000), "no fallback");
 					Assert.All(game.Errors, e => Assert.StartsWith("Failed to deserialize the loaded library", e));
 					Assert.Equal(localCapacity, Player.PlayFromMenu(game).StageSession.Lift.Capacity);

@@ -617,11 +617,12 @@ namespace Valdaro.Gameplay
             Visual.UpdateLoad(CurrentLoad, Capacity, new IPassenger[] { passenger }, passenger.Type.Weight);
             passenger.LoadOntoLift(this);
 
-            Bounds newBounds = Bounds;
-            // Covers the lift, the passengers loaded before and this one, so BoundsDiff is how far
-            // the combined centre sits above the lift's own centre.
+            Bounds newBounds = Visual.Bounds;
+            // Covers the lift and each passenger aboard where it stands now, this one included, so
+            // BoundsDiff is how far the combined centre sits above the lift's own centre.
             newBounds.Encapsulate(Visual.Bounds);
-            newBounds.Encapsulate(passenger.Visual.Bounds);
+            foreach (IPassenger rider in Passengers)
+                newBounds.Encapsulate(rider.Visual.Bounds);
             LiftSession.BoundsDiff = (newBounds.center - Visual.Bounds.center).y;
 
             LiftSession.LoadedBounds = newBounds;

@@ -64,7 +64,7 @@ namespace Valdaro.Tests
 			using (var game = new Game())
 			{
 				// The same run every time: the player's play is not always a winning one.
-				Random.InitState(2);
+				Random.InitState(3);
 				game.Click(Get<Button>(OpenBoard(game), "_connectToGameServicesButton"));
 				// The next start signs in again by itself; the player completes a stage.
 				game.Restart();

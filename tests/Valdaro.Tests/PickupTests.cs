@@ -216,5 +216,38 @@ namespace Valdaro.Tests
 				Assert.Equal(balance, coins.CurrentBalance);
 			});
 		}
+
+		[Fact]
+		public void APickupAwayFromTheLoadedLiftIsLeftAlone()
+		{
+			WithOnly("Time", (game, gameManager) =>
+			{
+				// A rider boards in a model that an earlier rider gave back to the pool, and another rider boards after it.
+				var lift = gameManager.StageSession.Lift;
+				Assert.True(Player.PlayUntil(game, () => lift.IsDocked && lift.Passengers.Count >= 2 && lift.Passengers.All(p => !p.IsLoading)
+					&& Placeholders.Get<PassengerVisualComponent>(lift.Passengers[0].Visual, "_currentVisual").HasBeenResumed, 300f), "no two riders");
+				// The player waits at the floor; the next pickup spawns away from the lift, out of reach of it and its riders.
+				gameManager.ResetMove();
+				IPickup collected = null;
+				gameManager.PickupConfirmed += (pickup, data) => collected = pickup;
+				PickupItem item = null;
+				Assert.True(game.StepUntil(() =>
+				{
+					Player.ClosePopup();
+					item = Item;
+					return item != null || collected != null;
+				}, 200f), "no pickup");
+				Assert.Null(collected);
+				var expired = false;
+				item.PickupExpired += pickup => expired = true;
+
+				Assert.True(game.StepUntil(() => expired || collected != null, item.RemainingTime + 1f), "the pickup stays");
+				Assert.Null(collected);
+			}, stage =>
+			{
+				stage.Objectives[0].MaxTime = 600;
+				stage.Objectives[0].MaximumDeathCount = 100;
+			});
+		}
 	}
 }

@@ -497,7 +497,7 @@ namespace Valdaro.Tests
 			using (var game = new Game())
 			{
 				// Skips are offered on a stage the player has finished once.
-				Random.InitState(1);
+				Random.InitState(3);
 				Assert.True(Finisher.PlayStage(game, Player.StartRun(game, 1000)), "the stage isn't completed");
 				game.Restart();
 				game.Click(Get<Button>(game.ToSelection(), "_startGameButton"));

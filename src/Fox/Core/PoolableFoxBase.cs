@@ -14,7 +14,7 @@ namespace Fox
 
         public virtual void PoolNow(Transform poolRoot)
         {
-            transform.SetParent(poolRoot, true);
+            transform.SetParent(poolRoot, false);
             gameObject.SetActive(false);
         }
 

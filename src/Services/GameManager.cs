@@ -365,7 +365,7 @@ namespace Valdaro.Services
 		{
 			StartCoroutine(LoadExternalDataAsync(localLibrary.ExternalLibUrl, (result) =>
 			{
-				var json = Encoding.ASCII.GetString(result);
+				var json = Encoding.UTF8.GetString(result);
 				TExternalLib externalLib;
 				try
 				{

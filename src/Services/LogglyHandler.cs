@@ -26,8 +26,10 @@ namespace Valdaro.Services
 
 		private IEnumerator SendData(WWWForm form)
 		{
-			var sendLog = new WWW($"http://logs-01.loggly.com/inputs/{_token}/tag/Unity3D", form);
-			yield return sendLog;
+			using (var sendLog = new WWW($"http://logs-01.loggly.com/inputs/{_token}/tag/Unity3D", form))
+			{
+				yield return sendLog;
+			}
 		}
 
 		#region INetworkSender Members

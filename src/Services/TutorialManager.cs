@@ -98,6 +98,10 @@ namespace Valdaro.Services
         {
             _gameManager.StageCompleted -= StageCompleted;
             _gameManager.PassengerSpawned -= PassengerSpawned;
+            _hud.ThrustUpButtonPressed -= ThrustButtonPressed;
+            foreach (var passenger in _activeInfos.Keys)
+                passenger.StateChanged -= PassengerStateChanged;
+            _activeInfos.Clear();
             enabled = false;
         }
 

@@ -194,8 +194,12 @@ namespace Valdaro.Tests
 		{
 			using (var game = new Game())
 			{
-				// The second objective would grant more lives of its own.
-				Player.WithStage(stage => stage.Objectives[1].MaximumDeathCount = stage.Objectives[0].MaximumDeathCount + 2, () =>
+				// The second objective would grant more lives of its own; no pickups, as a life picked up on the way counts too.
+				Player.WithStage(stage =>
+				{
+					stage.Objectives[1].MaximumDeathCount = stage.Objectives[0].MaximumDeathCount + 2;
+					stage.AvailablePickups = new string[0];
+				}, () =>
 				{
 					var gameManager = Player.StartRun(game);
 					var first = gameManager.StageSession.CurrentObjective;

@@ -227,16 +227,9 @@ namespace Valdaro.Tests
 				Assert.True(Player.PlayUntil(game, () => lift.IsDocked && lift.Passengers.Count >= 2 && lift.Passengers.All(p => !p.IsLoading)
 					&& Placeholders.Get<PassengerVisualComponent>(lift.Passengers[0].Visual, "_currentVisual").HasBeenResumed, 300f), "no two riders");
 				// The player waits at the floor; the next pickup spawns away from the lift, out of reach of it and its riders.
-				gameManager.ResetMove();
 				IPickup collected = null;
 				gameManager.PickupConfirmed += (pickup, data) => collected = pickup;
-				PickupItem item = null;
-				Assert.True(game.StepUntil(() =>
-				{
-					Player.ClosePopup();
-					item = Item;
-					return item != null || collected != null;
-				}, 200f), "no pickup");
+				var item = AwaitPickup(game, gameManager, false, () => collected != null);
 				Assert.Null(collected);
 				var expired = false;
 				item.PickupExpired += pickup => expired = true;

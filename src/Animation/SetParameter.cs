@@ -15,33 +15,33 @@ namespace Valdaro.Animation
         public List<ParameterTypeTrigger> Triggers;
         public List<ParameterTypeFloat> Floats;
         
-        private Animator _carAnimator;
+        private Animator _childAnimator;
         
         public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
             // The child animator is looked up again on every call, so a swapped child is picked
             // up; a null result throws on the first set.
-            _carAnimator = FoxBase.GetComponentInChildrenOnly<Animator>(animator.transform);
+            _childAnimator = FoxBase.GetComponentInChildrenOnly<Animator>(animator.transform);
 
             foreach (var boolParam in Bools)
             {
                 if (boolParam.Use.UseInEnter)
                 {
-                    _carAnimator.SetBool(boolParam.Name, boolParam.Value);
+                    _childAnimator.SetBool(boolParam.Name, boolParam.Value);
                 }
             }
             foreach (var intParam in Ints)
             {
                 if (intParam.Use.UseInEnter)
                 {
-                    _carAnimator.SetInteger(intParam.Name, intParam.Value);
+                    _childAnimator.SetInteger(intParam.Name, intParam.Value);
                 }
             }
             foreach (var floatParam in Floats)
             {
                 if (floatParam.Use.UseInEnter)
                 {
-                    _carAnimator.SetFloat(floatParam.Name, floatParam.Value);
+                    _childAnimator.SetFloat(floatParam.Name, floatParam.Value);
                 }
             }
             // Triggers go last, after bools, ints and floats, so a transition they start sees the
@@ -50,7 +50,7 @@ namespace Valdaro.Animation
             {
                 if (triggerParam.Use.UseInEnter)
                 {
-                    _carAnimator.SetTrigger(triggerParam.Name);
+                    _childAnimator.SetTrigger(triggerParam.Name);
                 }
             }
         }
@@ -59,27 +59,27 @@ namespace Valdaro.Animation
         {
             // Enter and exit each look up the animator themselves, since one behaviour asset may
             // serve several animators.
-            _carAnimator = FoxBase.GetComponentInChildrenOnly<Animator>(animator.transform);
+            _childAnimator = FoxBase.GetComponentInChildrenOnly<Animator>(animator.transform);
             
             foreach (var boolParam in Bools)
             {
                 if (boolParam.Use.UseInExit)
                 {
-                    _carAnimator.SetBool(boolParam.Name, boolParam.Value);
+                    _childAnimator.SetBool(boolParam.Name, boolParam.Value);
                 }
             }
             foreach (var intParam in Ints)
             {
                 if (intParam.Use.UseInExit)
                 {
-                    _carAnimator.SetInteger(intParam.Name, intParam.Value);
+                    _childAnimator.SetInteger(intParam.Name, intParam.Value);
                 }
             }
             foreach (var floatParam in Floats)
             {
                 if (floatParam.Use.UseInExit)
                 {
-                    _carAnimator.SetFloat(floatParam.Name, floatParam.Value);
+                    _childAnimator.SetFloat(floatParam.Name, floatParam.Value);
                 }
             }
             foreach (var triggerParam in Triggers)
@@ -88,7 +88,7 @@ namespace Valdaro.Animation
                 // neither is never applied.
                 if (triggerParam.Use.UseInExit)
                 {
-                    _carAnimator.SetTrigger(triggerParam.Name);
+                    _childAnimator.SetTrigger(triggerParam.Name);
                 }
             }
         }

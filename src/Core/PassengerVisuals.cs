@@ -70,10 +70,10 @@ namespace Valdaro.Core
 				return false;
 			}
 
-			PassengerVisuals setupObj =  obj as PassengerVisuals;
+			PassengerVisuals visualsObj =  obj as PassengerVisuals;
 			// Calls Equals on the other object's ids, so null ids on that side throw instead of
 			// returning false.
-			return setupObj != null && setupObj.Id.Equals(Id) && setupObj.TypeId.Equals(TypeId);
+			return visualsObj != null && visualsObj.Id.Equals(Id) && visualsObj.TypeId.Equals(TypeId);
 		}
 	}
 }

@@ -220,7 +220,7 @@ namespace Valdaro.User
 			                               .ToDictionary(l => l.Id, l => l.Order);
 			
 			//used to check the selected lift against the lifts in the library
-			var prevLifts = allLifts.Select(l => l.LiftId).ToList();
+			var libraryLiftIds = allLifts.Select(l => l.LiftId).ToList();
 
 			//check for missing lifts
 			foreach (var lift in allLifts)
@@ -246,7 +246,7 @@ namespace Valdaro.User
 			Lifts = Lifts.OrderBy(ul => liftOrders[ul.LiftId]).ToList();
 			
 			// The selection stays when none is set or its id still exists in content.
-			if(SelectedLiftId == null || prevLifts.Contains(SelectedLiftId)) return;
+			if(SelectedLiftId == null || libraryLiftIds.Contains(SelectedLiftId)) return;
 			
 			//update the current used lift, if it was removed we switch to the first owned lift with a capacity of at least 3
 			var baseLift = GetLift(ContentManager.Lifts.First(l => l.Capacity >= 3 && OwnsLift(l)).Id);

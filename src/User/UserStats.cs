@@ -141,7 +141,7 @@ namespace Valdaro.User
 		/// Removes at most one matching entry per argument and returns only the arguments that were
 		/// removed. Returns an empty list when nothing is unlocked.
 		/// </summary>
-		public List<PassengerSetup> LockPassengers(params PassengerSetup[] stagePassengersToUnlock)
+		public List<PassengerSetup> LockPassengers(params PassengerSetup[] passengersToLock)
 		{
 			var lockedNow = new List<PassengerSetup>();
 
@@ -150,7 +150,7 @@ namespace Valdaro.User
 				return lockedNow;
 			}
 
-			foreach (var passengerSetup in stagePassengersToUnlock)
+			foreach (var passengerSetup in passengersToLock)
 			{
 				var unlockedPassengerType = UnlockedPassengerTypes.FirstOrDefault(p => p.Equals(passengerSetup));
 				if (unlockedPassengerType == null) continue;

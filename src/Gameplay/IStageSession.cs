@@ -54,7 +54,7 @@ namespace Valdaro.Gameplay
         IGift AwardedGift { get; }
         bool GiftWasDoubled { get; }
         bool HasTimeLimit { get; }
-        bool HasLiftLimit { get; }
+        bool HasLifeLimit { get; }
         PickupHolder[] PickupHolders { get; set; }
         /// <summary>
         /// An objective held back so it can be destroyed later rather than at once.

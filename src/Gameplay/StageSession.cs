@@ -616,7 +616,7 @@ namespace Valdaro.Gameplay
 			get { return CurrentObjective != null && CurrentObjective.Objective.HasTimeLimit; }
 		}
 
-		public bool HasLiftLimit
+		public bool HasLifeLimit
 		{
             get { return CurrentObjective != null && CurrentObjective.Objective.HasLifeLimit; }
 		}

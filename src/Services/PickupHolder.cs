@@ -54,7 +54,7 @@ namespace Valdaro.Services
         return false;
       }
 
-      if (Pickup.Lives > 0 && !session.HasLiftLimit)
+      if (Pickup.Lives > 0 && !session.HasLifeLimit)
       {
         return false;
       }

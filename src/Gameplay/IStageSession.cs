@@ -75,7 +75,7 @@ namespace Valdaro.Gameplay
         /// <summary>
         /// The second argument tells whether the gift was doubled, as reported by GiftWasDoubled.
         /// </summary>
-        void OutroCompleted(IGift gift, GiftPickupEventData wasDoubled);
+        void OutroCompleted(IGift gift, GiftPickupEventData eventData);
         /// <summary>
         /// setupFollowing also prepares the objective after this one, exposed as PendingObjective.
         /// </summary>

@@ -35,10 +35,10 @@ namespace Valdaro.Gameplay
             // new burst is detected.
             if (_enabled && ParticleSystem.particleCount > _numberOfParticles)
             {
-                // Despite its name, this value is the vertical screen position divided by screen
-                // height, so 0 to 1 means on screen vertically.
-                var screenX = _camera.WorldToScreenPoint(transform.position).y / Screen.height;
-                if (screenX >= 0 && screenX <= 1) PlaySFX();
+                // The vertical screen position divided by screen height, so 0 to 1 means on screen
+                // vertically.
+                var screenY = _camera.WorldToScreenPoint(transform.position).y / Screen.height;
+                if (screenY >= 0 && screenY <= 1) PlaySFX();
             }
 
             // Updated even while disabled, so a burst during a pause does not trigger sound on

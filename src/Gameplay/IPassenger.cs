@@ -37,7 +37,7 @@ namespace Valdaro.Gameplay
 
         event Action<IPassenger> Died;
         /// <summary>
-        /// The arguments are the passenger, then the old state, then the new state.
+        /// The arguments are the passenger, then the new state, then the old state.
         /// </summary>
         event Action<IPassenger, PassengerState, PassengerState> StateChanged;
 

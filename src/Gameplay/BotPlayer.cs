@@ -178,8 +178,8 @@ namespace Valdaro.Gameplay
             var remainingCapacity = _lift.Capacity - _lift.CurrentLoad;
 
             var allPassengers = ObjectiveSession.Levels.SelectMany(l => l.Passengers).ToArray();
-            var all = _lift.Passengers.Union(ObjectiveSession.Arrivers).ToList();
-            var allCompleted = ObjectiveSession.RemainingRequirements.Select(q => q.Key).All(o => o.IsFulfilled(all));
+            var passengersAndArrivers = _lift.Passengers.Union(ObjectiveSession.Arrivers).ToList();
+            var allCompleted = ObjectiveSession.RemainingRequirements.Select(q => q.Key).All(o => o.IsFulfilled(passengersAndArrivers));
 
             // Panic means some passenger has waited past the threshold fraction and does not fit;
             // the bot then drops off to make room.
@@ -191,10 +191,10 @@ namespace Valdaro.Gameplay
 
             if (anyWaitingToFetch && !anyOnPanic && !allCompleted && remainingCapacity > 0)
             {
-                var all2 = _lift.Passengers.ToArray();
+                var liftPassengers = _lift.Passengers.ToArray();
                 // Passengers past half their wait are taken even if their requirement is met;
                 // longest-waiting first, then earliest spawned.
-                var possiblePassengers = allPassengers.Where(p => p.Type.Weight <= remainingCapacity && (!ObjectiveSession.HasRequirementFulfilledForPassenger(p, all2 ) || p.ElapsedWaitPercent > 0.5f)).OrderByDescending(p => p.ElapsedWaitPercent).ThenBy(p => p.SpawnNumber).ToArray();
+                var possiblePassengers = allPassengers.Where(p => p.Type.Weight <= remainingCapacity && (!ObjectiveSession.HasRequirementFulfilledForPassenger(p, liftPassengers ) || p.ElapsedWaitPercent > 0.5f)).OrderByDescending(p => p.ElapsedWaitPercent).ThenBy(p => p.SpawnNumber).ToArray();
                 if (possiblePassengers.Any())
                 {
                     var passenger = possiblePassengers.First();

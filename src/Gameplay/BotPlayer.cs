@@ -142,7 +142,7 @@ namespace Valdaro.Gameplay
 
         void HandleFetching()
         {
-            var platformDis = MoveTowardsPlatform(_targetPlatform);
+            MoveTowardsPlatform(_targetPlatform);
             // Once docked at the target, the bot waits there until no passenger both fits and
             // still has an unmet requirement, then decides again.
             if (_lift.IsDocked && _lift.DockedLevel == _targetLevel)
@@ -159,7 +159,7 @@ namespace Valdaro.Gameplay
 
         void HandleDroppingOff()
         {
-            var platformDis = MoveTowardsPlatform(_targetPlatform);
+            MoveTowardsPlatform(_targetPlatform);
             // While dropping off, any active input with room left allows switching to a pickup on
             // the way.
             if (_gameManager.CurrentInput != MoveInput.None && _lift.HasAnyRoom)

@@ -157,9 +157,9 @@ namespace Valdaro.Gameplay {
 
             // Only direct children are checked; enumerating a Transform yields only direct
             // children, so this test always passes.
-            foreach (Transform objParent in obj.transform) {
-                if (objParent.parent == obj.transform) {
-                    var leafContainer = objParent.GetComponent<LeafPropsContainer>();
+            foreach (Transform child in obj.transform) {
+                if (child.parent == obj.transform) {
+                    var leafContainer = child.GetComponent<LeafPropsContainer>();
                     if (leafContainer != null) {
                         leafContainer.Show();
                     }

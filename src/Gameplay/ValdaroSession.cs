@@ -90,8 +90,8 @@ namespace Valdaro.Gameplay
             {
                 // Revive attempts are summed over every stage of the session, so the cost rises
                 // with all earlier revives, not only those on this objective.
-                var revivesForObjective = StageSessions.Sum(s => s.ReviveAttempts);
-                return Constants.GetCostForRevive(this.CurrentStage.CurrentObjective.FailedData.Reason, revivesForObjective);
+                var revivesInSession = StageSessions.Sum(s => s.ReviveAttempts);
+                return Constants.GetCostForRevive(this.CurrentStage.CurrentObjective.FailedData.Reason, revivesInSession);
             }
         }
         public bool CanReviveUsingCoins => true;

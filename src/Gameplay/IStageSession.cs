@@ -54,7 +54,7 @@ namespace Valdaro.Gameplay
         IGift AwardedGift { get; }
         bool GiftWasDoubled { get; }
         bool HasTimeLimit { get; }
-        bool HasLiftLimit { get; }
+        bool HasLifeLimit { get; }
         PickupHolder[] PickupHolders { get; set; }
         /// <summary>
         /// An objective held back so it can be destroyed later rather than at once.
@@ -75,7 +75,7 @@ namespace Valdaro.Gameplay
         /// <summary>
         /// The second argument tells whether the gift was doubled, as reported by GiftWasDoubled.
         /// </summary>
-        void OutroCompleted(IGift gift, GiftPickupEventData wasDoubled);
+        void OutroCompleted(IGift gift, GiftPickupEventData eventData);
         /// <summary>
         /// setupFollowing also prepares the objective after this one, exposed as PendingObjective.
         /// </summary>

@@ -1304,9 +1304,9 @@ namespace Valdaro.Services
 			{
 				return false;
 			}
-			var capacityCost = _liftConstants.GetSpeedUpgradeCost(currentSetup, speedChange);
-			var speedCost = _liftConstants.GetCapacityUpgradeCost(currentSetup, capacityChange);
-			var totalCost = capacityCost + speedCost;
+			var speedCost = _liftConstants.GetSpeedUpgradeCost(currentSetup, speedChange);
+			var capacityCost = _liftConstants.GetCapacityUpgradeCost(currentSetup, capacityChange);
+			var totalCost = speedCost + capacityCost;
 			if (!_coinManager.CanAffordCost(totalCost))
 			{
 				return false;

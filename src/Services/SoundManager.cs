@@ -267,23 +267,23 @@ namespace Valdaro.Services
       
       StopMusic();
 
-      var e = data.Stage.EnvironmentClip;
+      var environmentClip = data.Stage.EnvironmentClip;
 
-      if (e == null)
+      if (environmentClip == null)
       {
         return;
       }
 
       // Environment clips are added on first use and kept for later stages.
-      if (!_specialClips.ContainsKey(e.Name))
+      if (!_specialClips.ContainsKey(environmentClip.Name))
       {
-        _specialClips.Add(e.Name, e);
+        _specialClips.Add(environmentClip.Name, environmentClip);
       }
 
-      _specialClips.SafePlayClip(e, 0);
+      _specialClips.SafePlayClip(environmentClip, 0);
     }
 
-    private void SessionDestroyed(ValdaroSession obj1, bool obj2)
+    private void SessionDestroyed(ValdaroSession session, bool isRestart)
     {
       StopSfx();
     }

@@ -217,7 +217,7 @@ namespace Valdaro.Services
     {
       // The mixer fades over one second. FadeInSfx brings the effects back to the level the user's
       // setting allows.
-      _mixer.DOSetFloat(SfxVolume, -80, 1);
+      _mixer.DOSetFloat(SfxVolume, MutedValue, 1);
     }
 
     private void FadeInSfx()

@@ -64,27 +64,27 @@ namespace Valdaro.Services
         return false;
       }
 
-      var t = session.ElapsedTime;
+      var elapsedTime = session.ElapsedTime;
       // True only after at least one life has been lost, so a life pickup never appears while the
       // player is at full lives.
-      var p = session.CurrentObjective.RemainingLives < session.CurrentObjective.Objective.MaximumDeathCount;
+      var hasLostLife = session.CurrentObjective.RemainingLives < session.CurrentObjective.Objective.MaximumDeathCount;
 
-      if (!p && Pickup.Lives > 0)
+      if (!hasLostLife && Pickup.Lives > 0)
       {
         return false;
       }
 
       // With a cap of 3, a fourth spawn is refused once _spawnCount reaches 3.
-      var b = _pickup.HasSpawnCap && !(_spawnCount < _pickup.MaxPickupCount);
+      var hasReachedCap = _pickup.HasSpawnCap && !(_spawnCount < _pickup.MaxPickupCount);
 
-      if (b)
+      if (hasReachedCap)
       {
         return false;
       }
 
       // Only the minimum of SpawnFrequency is used. With a minimum of 10 and the last spawn at
       // 25s, the next is allowed from 35s.
-      return t - _lastSpawnTime >= _pickup.SpawnFrequency.Min;
+      return elapsedTime - _lastSpawnTime >= _pickup.SpawnFrequency.Min;
     }
 
     /// <summary>

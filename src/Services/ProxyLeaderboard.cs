@@ -147,11 +147,11 @@ namespace Valdaro.Services
       // the best entries.
       _players = _players.OrderByDescending(i => i.Score).ToList();
 
-      var i2 = 1;
+      var placement = 1;
       
       foreach (var p in _players)
       {
-        p.Placement = i2++;
+        p.Placement = placement++;
       }
       
     }

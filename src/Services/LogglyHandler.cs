@@ -32,7 +32,7 @@ namespace Valdaro.Services
 			}
 		}
 
-		#region INetworkSender Members
+		#region ILogPublisher Members
 
 		public void PublishLogContainer(ILogContainer container)
 		{
@@ -73,6 +73,6 @@ namespace Valdaro.Services
 			StartCoroutine(SendData(form));
 		}
 
-		#endregion INetworkSender Members
+		#endregion ILogPublisher Members
 	}
 }

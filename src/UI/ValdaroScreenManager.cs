@@ -199,14 +199,14 @@ namespace Valdaro.UI
             else if (data.StageSession.Stage.ShowAdOnCompletion && !_gameManager.UserStats.AdsDisabled &&
                      ContentManager.GameConstants.UseAdsOnStageComplete)
             {
-                // Every stage except "Gold Mine" and "Subway" requests the easy ad variant.
-                var easyAd = !(data.StageSession.Stage.Id == "Gold Mine" || data.StageSession.Stage.Id == "Subway");
+                // Every stage except "Gold Mine" and "Subway" requests the rewarded video ad.
+                var isRewardVideo = !(data.StageSession.Stage.Id == "Gold Mine" || data.StageSession.Stage.Id == "Subway");
                 _adsManager.ShowAd(_gameManager.StageSession, (related, res) =>
                 {
                     // The panel is shown whatever the ad result was, so progress continues even if
                     // the ad fails or is skipped.
                     HandleStageCompletedAdResult(data);
-                }, easyAd);
+                }, isRewardVideo);
             }
             else
             {

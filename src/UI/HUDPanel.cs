@@ -276,9 +276,9 @@ namespace Valdaro.UI
         }
 
         [UsedImplicitly]
-        private void OnApplicationFocus(bool paused)
+        private void OnApplicationFocus(bool hasFocus)
         {
-            if (!paused && _gameManager.StageSession != null && _gameManager.StageSession.IsRunning &&
+            if (!hasFocus && _gameManager.StageSession != null && _gameManager.StageSession.IsRunning &&
                 !_gameManager.StageSession.Stage.IsTutorial)
             {
                 _gameManager.Pause(usePausePanel: true);
@@ -1216,12 +1216,12 @@ namespace Valdaro.UI
                     _newGiftLabel.CountLabelToValue(gift.AwardedCoins, gift.AwardedCoins * 2, 1f, 0.4f, true, false, string.Empty, " " + ScriptLocalization.CoinStore.Coins);
                     Delay(0.4f, () =>
                     {
-                        AudioSource _sfx = _soundManager.PlayClip("CounterUp");
+                        AudioSource sfx = _soundManager.PlayClip("CounterUp");
                         Delay(0.85f, () =>
                         {
-                            if (_sfx != null)
+                            if (sfx != null)
                             {
-                                _sfx.Stop();
+                                sfx.Stop();
                             }
                             _soundManager.PlayClip("CounterUpEnd");
                         });
@@ -1447,10 +1447,10 @@ namespace Valdaro.UI
             }
 
             initialDelay = 1.2f;
-            var orered = data.Requirements.ToArray();
-            for (var i = 0; i < orered.Count(); i++)
+            var requirements = data.Requirements.ToArray();
+            for (var i = 0; i < requirements.Count(); i++)
             {
-                var requirement = orered[i];
+                var requirement = requirements[i];
                 var passenger = Instantiate(_objectiveWindowPassengerPrefab);
                 passenger.transform.SetParent(_objectiveWindowPassengerParent.transform, false);
                 passenger.name = "Passenger";
@@ -1666,9 +1666,9 @@ namespace Valdaro.UI
             label.transform.DOPunchScale(new Vector3(0.5f, 0.5f, 0.5f), inDur, 10, 1).SetDelay(start);
             label.DOFade(1f, inDur).SetDelay(start);
 
-            var out1 = readDur + start;
-            label.transform.DOScale(3.5f, 0.2f).SetDelay(out1);
-            label.DOFade(0f, 0.2f).SetDelay(out1);
+            var outDelay = readDur + start;
+            label.transform.DOScale(3.5f, 0.2f).SetDelay(outDelay);
+            label.DOFade(0f, 0.2f).SetDelay(outDelay);
         }
 
         [UsedImplicitly]

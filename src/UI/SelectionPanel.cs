@@ -319,16 +319,16 @@ namespace Valdaro.UI
 
             Delay(0.4f, () =>
             {
-                AudioSource _sfx = _soundManager.PlayClip("CounterUp");
+                AudioSource sfx = _soundManager.PlayClip("CounterUp");
 
                 Delay(0.85f, () =>
                 {
                     // The clip may have failed to start, and the null check covers that. The
                     // looping count sound is stopped after 0.85s to match the 1s count that starts
                     // 0.4s in.
-                    if (_sfx != null)
+                    if (sfx != null)
                     {
-                        _sfx.Stop();
+                        sfx.Stop();
                     }
 
                     _soundManager.PlayClip("CounterUpEnd");

@@ -122,10 +122,10 @@ namespace Valdaro.UI
 			AnimateCoinBalance(oldValue, _coinManager.CurrentBalance, delay);
 		}
 
-		private void CoinBalanceChanged(CoinBalanceChangedData obj)
+		private void CoinBalanceChanged(CoinBalanceChangedData data)
 		{
 			float delay = 0;
-			AnimateCoinBalance(obj.OldBalance, obj.NewBalance, delay);
+			AnimateCoinBalance(data.OldBalance, data.NewBalance, delay);
 		}
 
 		private void AnimateCoinBalance(int oldValue, int newValue, float initialDelay)

@@ -403,7 +403,7 @@ namespace Valdaro.UI
             _lastSeconds = remainInt;
         }
 
-        private void SessionRestarted(IStageSession obj)
+        private void SessionRestarted(IStageSession session)
         {
             _userSkippingObjective = false;
         }
@@ -536,9 +536,9 @@ namespace Valdaro.UI
             }
         }
 
-        private void PassengersSaved(PassengerSavedData obj)
+        private void PassengersSaved(PassengerSavedData data)
         {
-            foreach (var passenger in obj.CorrectArrivers)
+            foreach (var passenger in data.CorrectArrivers)
             {
                 var uiPassenger = _uiPassengers.FirstOrDefault(c => Equals(c.Profile, passenger.Profile) &&
                                                                     c.Type == passenger.Type);
@@ -578,12 +578,12 @@ namespace Valdaro.UI
                 uiPassenger.CountLabel.transform.DOPunchScale(new Vector3(0.5f, 0.5f, 1), 0.3f, 1, 0).SetDelay(0.4f);
             }
 
-            PlayDropOffSfx(obj);
+            PlayDropOffSfx(data);
         }
 
-        private void PlayDropOffSfx(PassengerSavedData obj)
+        private void PlayDropOffSfx(PassengerSavedData data)
         {
-            var weight = obj.CorrectArrivers.Select(p => p.Type.Weight).Sum();
+            var weight = data.CorrectArrivers.Select(p => p.Type.Weight).Sum();
             if (weight == _gameManager.CurrentLift.Capacity)
             {
                 switch (weight)
@@ -623,7 +623,7 @@ namespace Valdaro.UI
             }
         }
 
-        private void GameOver(ObjectiveFailedData obj)
+        private void GameOver(ObjectiveFailedData data)
         {
             _gameOverTransform.gameObject.SetActive(true);
             _gameOverClockLabel.SetActive(false);
@@ -638,9 +638,9 @@ namespace Valdaro.UI
             var factor = 1f;
             _gameOverImage.GetComponent<CanvasGroup>().alpha = 1;
 
-            _lastFailReason = obj.Reason;
+            _lastFailReason = data.Reason;
 
-            switch (obj.Reason)
+            switch (data.Reason)
             {
                 case FailReason.TooManyDead:
                     _gameOverImage.sprite = _outOfLivesSprite;
@@ -720,7 +720,7 @@ namespace Valdaro.UI
             _flashingBorder.gameObject.SetActive(false);
         }
 
-        private void ObjectiveCompleted(ObjectiveCompletedData obj)
+        private void ObjectiveCompleted(ObjectiveCompletedData data)
         {
             if (_timePickupCoroutine != null)
             {
@@ -734,9 +734,9 @@ namespace Valdaro.UI
                 _lifePickupCoroutine = null;
             }
 
-            _analyticsManager.ReportProgress(obj);
+            _analyticsManager.ReportProgress(data);
 
-            if (obj.WasSkipped)
+            if (data.WasSkipped)
             {
                 _userSkippingObjective = true;
                 _skipObjectiveButton.interactable = false;
@@ -1136,12 +1136,12 @@ namespace Valdaro.UI
             });
         }
 
-        private void GiftAreaReached(GiftItem obj)
+        private void GiftAreaReached(GiftItem gift)
         {
             _gameManager.CurrentLift.Visual.HideMoveUpArrow();
         }
 
-        private void GiftHitByLift(GiftItem obj)
+        private void GiftHitByLift(GiftItem gift)
         {
             if (_stageCompletedStinger != null)
             {
@@ -1276,7 +1276,7 @@ namespace Valdaro.UI
                 });
         }
 
-        private void StageOutroCompleted(StageOutroCompletedData obj)
+        private void StageOutroCompleted(StageOutroCompletedData data)
         {
             _claimGiftCanvasGroup.interactable = false;
             _claimGiftCanvasGroup.DOFade(0, 0.3f);
@@ -1728,7 +1728,7 @@ namespace Valdaro.UI
         }
 
 
-        private void ButtonReleased(PointerEventData obj)
+        private void ButtonReleased(PointerEventData eventData)
         {
             _downButtonImage.sprite = _downButtonOff;
             _upButtonImage.sprite = _upButtonOff;
@@ -1737,7 +1737,7 @@ namespace Valdaro.UI
             _gameManager.ResetMove();
         }
 
-        private void DownButtonPressed(PointerEventData obj)
+        private void DownButtonPressed(PointerEventData eventData)
         {
             _downButtonImage.sprite = _downButtonOn;
             _soundManager.PlayClip("ArrowDownPress");
@@ -1746,7 +1746,7 @@ namespace Valdaro.UI
             _gameManager.RequestDownMove();
         }
 
-        private void UpButtonPressed(PointerEventData obj)
+        private void UpButtonPressed(PointerEventData eventData)
         {
             _upButtonImage.sprite = _upButtonOn;
             _soundManager.PlayClip("ArrowUpPress");
@@ -1756,9 +1756,9 @@ namespace Valdaro.UI
             ThrustUpButtonPressed.SafeInvoke();
         }
 
-        private void DownButtonEnter(PointerEventData obj)
+        private void DownButtonEnter(PointerEventData eventData)
         {
-            if (obj.pointerEnter != _downButtonImage.gameObject || !Input.anyKey) return;
+            if (eventData.pointerEnter != _downButtonImage.gameObject || !Input.anyKey) return;
 
             _downButtonImage.sprite = _downButtonOn;
             _soundManager.PlayClip("ArrowDownPress");
@@ -1766,9 +1766,9 @@ namespace Valdaro.UI
             _gameManager.RequestDownMove();
         }
 
-        private void UpButtonEnter(PointerEventData obj)
+        private void UpButtonEnter(PointerEventData eventData)
         {
-            if (obj.pointerEnter != _upButtonImage.gameObject || !Input.anyKey) return;
+            if (eventData.pointerEnter != _upButtonImage.gameObject || !Input.anyKey) return;
 
             _upButtonImage.sprite = _upButtonOn;
             _soundManager.PlayClip("ArrowUpPress");

@@ -41,9 +41,9 @@ namespace Valdaro.UI
             
             // Sorted by the translated name, so the order shown depends on the language active
             // when the popup was built.
-            var theList = languages.OrderBy(l => l.Value).Select(l => new {English = l.Key, Native = l.Value});
+            var sortedLanguages = languages.OrderBy(l => l.Value).Select(l => new {English = l.Key, Native = l.Value});
 
-            foreach (var pair in theList)
+            foreach (var pair in sortedLanguages)
             {
                 GameObject go = Instantiate(_languageSelectionPrefab);
                 go.transform.SetParent(_languageSelectionParent, false);
@@ -60,12 +60,12 @@ namespace Valdaro.UI
         public override void Show(IPanelSubmitResult result, IGUITheme theme, bool isBackNav = false)
         {
             base.Show(result, theme, isBackNav);
-            foreach (UILanguage UILanguage in UILanguages)
+            foreach (UILanguage uiLanguage in UILanguages)
             {
                 // Only the toggle whose name matches the active language is turned on; the toggle
                 // group clears the others.
-                if (UILanguage.name != LocalizationManager.CurrentLanguage) continue;
-                UILanguage.Toggle.isOn = true;
+                if (uiLanguage.name != LocalizationManager.CurrentLanguage) continue;
+                uiLanguage.Toggle.isOn = true;
             }
         }
     }

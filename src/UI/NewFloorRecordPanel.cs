@@ -192,7 +192,7 @@ namespace Valdaro.UI
         }
 
         // Declaring callback
-        private void FinishedSharing(eShareResult _result)
+        private void FinishedSharing(eShareResult result)
         {
             Debug.Log("Sharing succeeded");
         }

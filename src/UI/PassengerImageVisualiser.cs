@@ -66,13 +66,13 @@ namespace Valdaro.UI
                       });
             }
 
-            var glow = GetComponent<Button>();
-            if (glow != null)
+            var button = GetComponent<Button>();
+            if (button != null)
             {
-                glow.enabled = _passenger.enabled;
+                button.enabled = _passenger.enabled;
                 // The listener is set on every enable; SafeAddListenerWithTap replaces the one of
                 // the last enable, so a tap opens one popup.
-                glow.SafeAddListenerWithTap(() => 
+                button.SafeAddListenerWithTap(() => 
                     this.GetScreenManager().ShowPopup<BioPopup>()
                         .Init(_unlockVariationId, _unlockColorId, null));
             }

@@ -123,11 +123,11 @@ namespace Valdaro.UI
                             // it.
                             Delay(0.75f, () =>
                             {
-                                GenericPopup popup1 = _screenManager.ShowPopup<GenericPopup>();
+                                GenericPopup resetDonePopup = _screenManager.ShowPopup<GenericPopup>();
 
                                 // A null OK label and a null callback leave this as an
                                 // acknowledgement with a single button.
-                                popup1.Init(ScriptLocalization.Popups.ResetUserHead,
+                                resetDonePopup.Init(ScriptLocalization.Popups.ResetUserHead,
                                     ScriptLocalization.Popups.ResetUserText,
                                     null,
                                     ScriptLocalization.Popups.ResetUserButton, null);

@@ -37,15 +37,15 @@ namespace Valdaro.UI {
 			_group.alpha = 1f;
 		}
 
-		public void Show(bool shouldBeHighlighted, bool isUpgrade, float speedDelay) {
+		public void Show(bool shouldBeHighlighted, bool isUpgrade, float delay) {
 			_group.alpha = 1f;
 			if (shouldBeHighlighted) {
 				if (isUpgrade) {
 					// A zero-length tween with the same delay applies the green tint exactly when
 					// the fade begins.
-					FillImage.DOColor(Color.green, 0f).SetDelay(speedDelay);
+					FillImage.DOColor(Color.green, 0f).SetDelay(delay);
 				}
-				FillImage.DOFade(1f, .2f).SetDelay(speedDelay);
+				FillImage.DOFade(1f, .2f).SetDelay(delay);
 			}
 			else {
 				FillImage.SetAlpha(0f);

@@ -21,11 +21,11 @@ namespace Valdaro.UI {
             _toggle.onValueChanged.AddListener(a=>ToggleValueChanged(_toggle));
         }
 
-        private void ToggleValueChanged(Toggle change)
+        private void ToggleValueChanged(Toggle toggle)
         {
             // Only a toggle turning on changes the language, so switching off the previous toggle
             // in a group does nothing.
-            if (change.isOn)
+            if (toggle.isOn)
             {
                 // The label's parent object must be named exactly as an I2 language name.
                 LocalizationManager.CurrentLanguage = _languageLabel.transform.parent.name;

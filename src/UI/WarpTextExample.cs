@@ -107,16 +107,16 @@ namespace Valdaro.UI {
 				// This could cause issues when overflowing with no margin.
 				var lookAheadOffsetY = _vertexCurve.Evaluate(offsetToMidBaselineLookAhead) * _curveScale;
 
-				var ax1 = new Vector3(1, 0, 0);
-				var ax2 = new Vector3(offsetToMidBaselineLookAhead * boundsScale + boundsMinX, lookAheadOffsetY) - (new Vector3(midBaseline.x, offsetY));
-				var res = Mathf.Acos(Vector3.Dot(ax1, ax2.normalized)) * Mathf.Rad2Deg;
+				var horizontal = new Vector3(1, 0, 0);
+				var tangent = new Vector3(offsetToMidBaselineLookAhead * boundsScale + boundsMinX, lookAheadOffsetY) - (new Vector3(midBaseline.x, offsetY));
+				var angle = Mathf.Acos(Vector3.Dot(horizontal, tangent.normalized)) * Mathf.Rad2Deg;
 				// If the slope was negative, flip the angle since Acos returns in [0,180]
-				var vectorCross = Vector3.Cross(ax1, ax2);
+				var vectorCross = Vector3.Cross(horizontal, tangent);
 				// A falling slope gives acos 30° with a negative cross z, so the angle becomes
 				// 330°, the same as -30°.
-				res = vectorCross.z > 0 ? res : 360 - res;
+				angle = vectorCross.z > 0 ? angle : 360 - angle;
 				// Rotates to match the slope, then lifts the glyph by the curve height.
-				var matrix = Matrix4x4.TRS(new Vector3(0, offsetY, 0), Quaternion.Euler(0, 0, res), Vector3.one);
+				var matrix = Matrix4x4.TRS(new Vector3(0, offsetY, 0), Quaternion.Euler(0, 0, angle), Vector3.one);
 
 				vertices[vertexIndex + 0] = matrix.MultiplyPoint3x4(vertices[vertexIndex + 0]);
 				vertices[vertexIndex + 1] = matrix.MultiplyPoint3x4(vertices[vertexIndex + 1]);

@@ -285,8 +285,7 @@ namespace Valdaro.UI
 			// With no effect prefab assigned, PlayFX does nothing.
 			if (_purchaseFX == null) return;
 
-			var parent = t;
-			var fx = Instantiate(_purchaseFX, parent, false);
+			var fx = Instantiate(_purchaseFX, t, false);
 			fx.AddComponent<ParticleSystemDestroyer>();
 			// The effect sits 160 units above the given transform and 1 unit in front of it;
 			// ParticleSystemDestroyer is added to the instance.

@@ -1659,14 +1659,13 @@ namespace Valdaro.UI
             label.transform.DOKill();
             label.DOKill();
             label.transform.localScale = Vector3.one;
-            var start = initDelay;
             label.SetText(text);
 
             label.alpha = 0;
-            label.transform.DOPunchScale(new Vector3(0.5f, 0.5f, 0.5f), inDur, 10, 1).SetDelay(start);
-            label.DOFade(1f, inDur).SetDelay(start);
+            label.transform.DOPunchScale(new Vector3(0.5f, 0.5f, 0.5f), inDur, 10, 1).SetDelay(initDelay);
+            label.DOFade(1f, inDur).SetDelay(initDelay);
 
-            var outDelay = readDur + start;
+            var outDelay = readDur + initDelay;
             label.transform.DOScale(3.5f, 0.2f).SetDelay(outDelay);
             label.DOFade(0f, 0.2f).SetDelay(outDelay);
         }

@@ -220,28 +220,27 @@ namespace Valdaro.UI
                     return;
                 }
                 
-                var local = localEntry;
-                _logger.LogInfo("local user found, name is = " + local.Name);
+                _logger.LogInfo("local user found, name is = " + localEntry.Name);
 
                 _leaderboardScroller.enabled = entriesArray.Length > 10;
                 
                 _topPlayerItem.SetupItem(entriesArray.FirstOrDefault());
                 _myPlayerItem.SetupItem(localEntry);
                 
-                var placementText = local.Placement == 0 ? "-" : local.Placement.ToString();
+                var placementText = localEntry.Placement == 0 ? "-" : localEntry.Placement.ToString();
                 
                 _localPlayerBottomImageTop3Label.text = placementText;
                 _localPlayerBottomImageNotTop3Label.text = placementText;
 
-                if (local.Placement < 4 && local.Placement > 0)
+                if (localEntry.Placement < 4 && localEntry.Placement > 0)
                 {
-                    _localPlayerBottomTop3Image.sprite = _localPlayerBottomPlacementSprites.Length > local.Placement
-                        ? _localPlayerBottomPlacementSprites[local.Placement]
+                    _localPlayerBottomTop3Image.sprite = _localPlayerBottomPlacementSprites.Length > localEntry.Placement
+                        ? _localPlayerBottomPlacementSprites[localEntry.Placement]
                         : _localPlayerBottomPlacementSprites[0];
 
                     _localPlayerBottomImageTop3GO.SetActive(true);
                 }
-                else if (local.Placement < 0)
+                else if (localEntry.Placement < 0)
                 {
                     var popup = _screenManager.ShowPopup<GenericPopup>();
                     popup.Init(ScriptLocalization.Leaderboards.PrivateProfileHeader,
@@ -256,7 +255,7 @@ namespace Valdaro.UI
                 _myPlayerItem.gameObject.SetActive(true);
                 _topPlayerItem.gameObject.SetActive(true);
 
-                if (entriesArray.Length == 1 && local.Placement >= 0)
+                if (entriesArray.Length == 1 && localEntry.Placement >= 0)
                 {
                     SetupEmptyPanel(true);
                     return;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using DG.Tweening.Core;
 using Fox;
 using Fox.UI;
 using Fox.Extensions;
@@ -385,10 +384,10 @@ namespace Valdaro.UI
 
             // Slides the bottom buttons 300 units down out of view over 0.5s. CleanUpDailyCoin
             // runs the mirror tween.
-            DOTween.To((DOSetter<float>) (interpolator =>
+            DOTween.To(interpolator =>
             {
                 _selectorConfig.BottomButtonsRect.anchoredPosition = new Vector2(0.0f, Mathf.Lerp(0.0f, -300f, interpolator));
-            }), 0.0f, 1f, 0.5f);
+            }, 0.0f, 1f, 0.5f);
 
             _claimGiftCanvasGroup.gameObject.SetActive(true);
 
@@ -487,10 +486,10 @@ namespace Valdaro.UI
 
             _giftBackButtonCanvasGroup.DOFade(0, 0.25f);
 
-            DOTween.To((DOSetter<float>) (interpolator =>
+            DOTween.To(interpolator =>
             {
                 _selectorConfig.BottomButtonsRect.anchoredPosition = new Vector2(0.0f, Mathf.Lerp(-300, 0f, interpolator));
-            }), 0.0f, 1f, 0.25f);
+            }, 0.0f, 1f, 0.25f);
 
             _dailyGiftLabelCanvasGroup.DOFade(0, 0.25f).OnComplete(() => { _dailyCoinLabel.gameObject.SetActive(false); });
 

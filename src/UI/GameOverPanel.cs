@@ -316,7 +316,7 @@ namespace Valdaro.UI
             _liftSelectorShowing = true;
             _liftSelector.InitLifts(0f, false, _currentSelectedLift);
 
-            _noUndergroundCanvasGroup.DOFade(1f, 0.5f);
+            _noUndergroundCanvasGroup.DOFade(1f, duration);
         }
 
         /// <param name="keepCurrentLift">Resets to the currently selected lift, instead of the default lift in GameManager</param> 
@@ -352,7 +352,7 @@ namespace Valdaro.UI
                 _gameManager.SetCurrentLift(_currentSelectedLift, false);
             }
 
-            _noUndergroundCanvasGroup.DOFade(0f, 0.5f);
+            _noUndergroundCanvasGroup.DOFade(0f, duration);
             // Shows only the thumbnail matching the resulting selection.
             UpdateLiftButton();
         }

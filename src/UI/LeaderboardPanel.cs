@@ -208,7 +208,7 @@ namespace Valdaro.UI
                 {
                     ShowInfo(ScriptLocalization.Leaderboards.NoConnection);
                     _spinngerImage.DOFade(0, 0.2f);
-                    this.HandleError(1);
+                    this.HandleError(Errors.FailedToLoadHighscore);
                     return;
                 }
 
@@ -286,7 +286,7 @@ namespace Valdaro.UI
 
         private void SetupEmptyPanel( bool singleScoreOnly = false)
         {
-            _spinngerImage.DOFade(0, 0.4f);
+            _spinngerImage.DOFade(0, _fadeDuration);
             ShowInfo(singleScoreOnly ? ScriptLocalization.Leaderboards.SingleScore : ScriptLocalization.Leaderboards.NoScoresYet);
         }
 

@@ -233,8 +233,8 @@ namespace Valdaro.UI
             {
                 yield return null;
             }
-            var cb = FindObjectOfType<CutsceneController>();
-            cb.StartCutscene(() => { ShowScreen<EndPanel>(); });
+            var cutsceneController = FindObjectOfType<CutsceneController>();
+            cutsceneController.StartCutscene(() => { ShowScreen<EndPanel>(); });
         }
 
         private void HandleStageCompletedAdResult(StageOutroCompletedData data)

@@ -357,7 +357,7 @@ namespace Valdaro.Visuals
 
             // The hero seat uses up one unit of capacity, so only the rest are laid out as regular
             // seats.
-            if ((Object) _heroSeat != null)
+            if (_heroSeat != null)
             {
                 capacity--;
             }
@@ -469,7 +469,7 @@ namespace Valdaro.Visuals
         {
             int capacity = _lift.Capacity;
 
-            if ((Object) _heroSeat != null)
+            if (_heroSeat != null)
             {
                 capacity--;
             }
@@ -480,7 +480,7 @@ namespace Valdaro.Visuals
             // _seatMap from earlier objectives are not cleared here.
             _seats = GetSeatPositions(capacity).Select(p => new LiftSeat(p, _seatParent)).ToArray(); // Create new
             
-            if ((Object) _heroSeat != null)
+            if (_heroSeat != null)
             {
                 // The priority seat is created under the seat parent at the hero anchor's local
                 // position. Disconnect later hands it over together with the regular seats.
@@ -507,7 +507,7 @@ namespace Valdaro.Visuals
                 // Recalculate capacity and seats
                 int capacity = _lift.Capacity;
 
-                if ((Object) _heroSeat != null)
+                if (_heroSeat != null)
                 {
                     capacity--;
                 }

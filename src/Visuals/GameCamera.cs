@@ -480,14 +480,12 @@ namespace Valdaro.Visuals
       var leftBottomInWorldSpace = _camera.ViewportToWorldPoint(new Vector3(0, 0, hitR.distance));
       var rightTopInWorldSpace = _camera.ViewportToWorldPoint(new Vector3(1, 1, hitL.distance));
 
-      var bounds = new Rect {
+      return new Rect {
           x = leftBottomInWorldSpace.x,
           y = leftBottomInWorldSpace.y,
           width = rightTopInWorldSpace.x - leftBottomInWorldSpace.x,
           height = rightTopInWorldSpace.y - leftBottomInWorldSpace.y
       };
-
-      return bounds;
     }
   }
 }

@@ -444,9 +444,8 @@ namespace Valdaro.Visuals
             var go = Instantiate(_capacitySlotPrefab);
             go.transform.SetParent(_capacityParent.transform, false);
             go.name = "CapacitySlot";
-            var capacitySlot = go.GetComponent<CapacitySlot>();
 
-            return capacitySlot;
+            return go.GetComponent<CapacitySlot>();
         }
 
         #endregion

@@ -94,7 +94,7 @@ namespace Valdaro.Visuals
 
         public static void SpawnCollectParticle(GameObject prefab, Vector3 startLocation)
         {
-            var collectParticle = Object.Instantiate(prefab, startLocation, Quaternion.identity);
+            Object.Instantiate(prefab, startLocation, Quaternion.identity);
         }
     }
 }

@@ -168,10 +168,10 @@ namespace Valdaro.Visuals
             // Each slot's ExtraWeight counts as one more visible slot. With 8 slots and a total
             // ExtraWeight of 2, the 6 lowest sorted slots stay shown and the last 2 are hidden.
             int requiredSlots = _capacitySlots.Sum(s => s.ExtraWeight);
-            int slotsToHide = _capacitySlots.Count - requiredSlots;
+            int slotsToShow = _capacitySlots.Count - requiredSlots;
             List<CapacitySlot> sortedSlots = _capacitySlots.OrderBy(s => s.Availability).ThenBy(s => s.SiblingOrder).ToList();
             
-            foreach (CapacitySlot slot in sortedSlots.Skip(slotsToHide))
+            foreach (CapacitySlot slot in sortedSlots.Skip(slotsToShow))
             {
                 slot.Hide();
             }
@@ -411,14 +411,14 @@ namespace Valdaro.Visuals
             var seatPositions = GetSeatPositions(capacity);
             int seatNumber = 0;
             
-            // Despite the name, this is the number of seats that already exist. Those keep their
-            // objects and only move, and only positions past this count get new seats.
-            int newSeats = _seats.Length;
+            // The seats that already exist keep their objects and only move, and only positions
+            // past this count get new seats.
+            int existingSeatCount = _seats.Length;
             List<LiftSeat> seats = new List<LiftSeat>();
 
             foreach (Vector3 seatPosition in seatPositions)
             {
-                if (seatNumber < newSeats) // Re-assign existing
+                if (seatNumber < existingSeatCount) // Re-assign existing
                 {
                     _seats[seatNumber].Reparent(_seatParent, seatPosition);
                 }
@@ -514,10 +514,10 @@ namespace Valdaro.Visuals
                 {
                     // The slot count grows by the same number of seats that were missing, which
                     // keeps slots in step with seats when both started at the old capacity.
-                    var existing = capacity - _seats.Length;
+                    var missingSeats = capacity - _seats.Length;
                     AddAdditionalSeats();
                     
-                    for (int i = 0; i < existing; i++)
+                    for (int i = 0; i < missingSeats; i++)
                     {
                         _capacitySlots.Add(CreateCapacitySlot());
                     }
@@ -609,17 +609,17 @@ namespace Valdaro.Visuals
                 _liftAttributes = instance.GetComponent<LiftAttributeController>();
             }
             
-            var transform = _liftAttributes.GetComponent<RectTransform>();
-            transform.SetParent(_arriversScoreLabel.transform.parent);
-            transform.localScale = Vector3.one;
-            transform.localRotation = Quaternion.identity;
+            var attributesTransform = _liftAttributes.GetComponent<RectTransform>();
+            attributesTransform.SetParent(_arriversScoreLabel.transform.parent);
+            attributesTransform.localScale = Vector3.one;
+            attributesTransform.localRotation = Quaternion.identity;
             
             var capacityRect = _capacityParent.transform.parent.GetComponent<RectTransform>();
             // The attribute display is placed 150 units above the capacity panel's anchored Y. Its
             // first child is pushed back in Z so it renders behind or in front consistently.
-            transform.anchoredPosition = new Vector3(0, capacityRect.anchoredPosition.y + 150, 0);
+            attributesTransform.anchoredPosition = new Vector3(0, capacityRect.anchoredPosition.y + 150, 0);
             
-            transform.GetChild(0).localPosition = new Vector3(0f, 0f, -200f);
+            attributesTransform.GetChild(0).localPosition = new Vector3(0f, 0f, -200f);
             
             _liftAttributes.Setup();
         }

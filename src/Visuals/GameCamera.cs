@@ -79,7 +79,7 @@ namespace Valdaro.Visuals
     [SerializeField]
     float _far = 1000;
 
-    float _liftVal;
+    float _giftAreaLiftY;
     float _currentZoomFactor;
     IGameManager _gameManager;
     ITutorialManager _tutorialManager;
@@ -104,7 +104,7 @@ namespace Valdaro.Visuals
     bool _animatingToOutroCamera;
     float _screenMultiplier;
     bool _giftAreaReached;
-    float _camVal;
+    float _giftAreaOrthoSize;
     float _camDefaultZoomSpeed;
     float _ratioAdjustment;
     float _widthHeightAspect;
@@ -134,7 +134,7 @@ namespace Valdaro.Visuals
       _tutorialManager.TutorialStarted += TutorialStarted;
       _tutorialManager.DisableIntroCam += DisableIntroCam;
       _gameManager.SessionUpdate += SessionUpdate;
-      _gameManager.ObjectiveCompleted += ObjectiveLoaded;
+      _gameManager.ObjectiveCompleted += ObjectiveCompleted;
       _gameManager.PassengerDied += () => _cameraShake.Shake(0);
       _gameManager.ObjectiveLoaded += ObjectiveLoaded;
       _gameManager.SessionRevived += SessionRevived;
@@ -169,9 +169,9 @@ namespace Valdaro.Visuals
     }
 
     /// <summary>
-    /// Also handles ObjectiveCompleted; a skipped objective does not shake the camera.
+    /// A skipped objective does not shake the camera.
     /// </summary>
-    void ObjectiveLoaded(ObjectiveCompletedData objectiveCompletedData)
+    void ObjectiveCompleted(ObjectiveCompletedData objectiveCompletedData)
     {
       if (!objectiveCompletedData.WasSkipped) {
         _cameraShake.Shake(0.95f);
@@ -223,8 +223,8 @@ namespace Valdaro.Visuals
     void GiftAreaReached(GiftItem obj)
     {
       _giftAreaReached = true;
-      _liftVal = _gameManager.StageSession.Lift.YPosition;
-      _camVal = _camera.orthographicSize;
+      _giftAreaLiftY = _gameManager.StageSession.Lift.YPosition;
+      _giftAreaOrthoSize = _camera.orthographicSize;
       // The outro zoom targets the size of the stage's first objective.
       SetTargetSize(_gameManager.StageSession.Stage.Objectives[0]);
     }
@@ -359,8 +359,8 @@ namespace Valdaro.Visuals
       transform.localPosition = Vector3.Lerp(transform.localPosition,
           new Vector3(transform.localPosition.x, _liftPos + _targetY, transform.localPosition.z),
           Mathf.SmoothStep(0, 1, deltaTime * _cameraZoomSpeed));
-      var v = _targetOrthoSize * _currentZoomFactor;
-      _camera.orthographicSize = Mathf.Lerp(_camera.orthographicSize, v,
+      var targetSize = _targetOrthoSize * _currentZoomFactor;
+      _camera.orthographicSize = Mathf.Lerp(_camera.orthographicSize, targetSize,
           Mathf.SmoothStep(0, 1, deltaTime * _cameraZoomSpeed));
 
       // The off-screen distance is refreshed only after the size changes by more than 0.1, to
@@ -386,8 +386,8 @@ namespace Valdaro.Visuals
         }
 
         if (!_giftAreaReached) {
-          var v = _targetOrthoSize * _currentZoomFactor;
-          _camera.orthographicSize = Mathf.Lerp(_camera.orthographicSize, v,
+          var targetSize = _targetOrthoSize * _currentZoomFactor;
+          _camera.orthographicSize = Mathf.Lerp(_camera.orthographicSize, targetSize,
               Mathf.SmoothStep(0, 1, deltaTime * _cameraZoomSpeed));
         }
       }
@@ -395,9 +395,9 @@ namespace Valdaro.Visuals
       if (_giftAreaReached && lift != null) {
         // Over the first 5 units the lift climbs after reaching the gift area, size blends from
         // the size at that moment to the target.
-        var diff = lift.YPosition - _liftVal;
+        var diff = lift.YPosition - _giftAreaLiftY;
         var liftHeight = FoxUtilities.RemapValue(diff, 0, 5, 0, 1);
-        _camera.orthographicSize = Mathf.Lerp(_camVal, _targetOrthoSize, liftHeight);
+        _camera.orthographicSize = Mathf.Lerp(_giftAreaOrthoSize, _targetOrthoSize, liftHeight);
       }
     }
 
@@ -454,11 +454,11 @@ namespace Valdaro.Visuals
       return StartCoroutine(LerpFromTo(cam, cam.projectionMatrix, targetMatrix, duration, ease, reverse));
     }
 
-    void SwitchCameraMode(bool perspective)
+    void SwitchCameraMode(bool orthographic)
     {
       var size = _camera.orthographicSize;
       // The flag picks orthographic when true, perspective when false.
-      Matrix4x4 destination = perspective
+      Matrix4x4 destination = orthographic
           ? Matrix4x4.Ortho(-size * _widthHeightAspect, size * _widthHeightAspect, -size, size, _near, _far)
           : Matrix4x4.Perspective(_fov, _widthHeightAspect, _near, _far);
       BlendToMatrix(_introCamera, destination, 2, 8, true);
@@ -471,14 +471,14 @@ namespace Valdaro.Visuals
       var camPos = _camera.transform.position;
       // Rays cast forward from the camera at the top and bottom edges of the original size; their
       // hit distances set the depth for the two view corners.
-      var castingRayLeft = new Ray(camPos + (cameraTransform.up * origSize), cameraTransform.forward);
-      var castingRayRight = new Ray(camPos + (cameraTransform.up * -origSize), cameraTransform.forward);
+      var castingRayTop = new Ray(camPos + (cameraTransform.up * origSize), cameraTransform.forward);
+      var castingRayBottom = new Ray(camPos + (cameraTransform.up * -origSize), cameraTransform.forward);
       // If a ray hits nothing, its distance stays 0.
-      Physics.Raycast(castingRayLeft, out var hitL);
-      Physics.Raycast(castingRayRight, out var hitR);
+      Physics.Raycast(castingRayTop, out var hitTop);
+      Physics.Raycast(castingRayBottom, out var hitBottom);
 
-      var leftBottomInWorldSpace = _camera.ViewportToWorldPoint(new Vector3(0, 0, hitR.distance));
-      var rightTopInWorldSpace = _camera.ViewportToWorldPoint(new Vector3(1, 1, hitL.distance));
+      var leftBottomInWorldSpace = _camera.ViewportToWorldPoint(new Vector3(0, 0, hitBottom.distance));
+      var rightTopInWorldSpace = _camera.ViewportToWorldPoint(new Vector3(1, 1, hitTop.distance));
 
       return new Rect {
           x = leftBottomInWorldSpace.x,

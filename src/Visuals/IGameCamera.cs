@@ -14,9 +14,9 @@ namespace Valdaro.Visuals
         float OutsideViewDistance { get; }
 
         /// <summary>
-        /// Returns the visible rectangle for a given orthographic size, so callers can test a size
-        /// before applying it.
+        /// Returns the visible rectangle for the camera's original orthographic size plus the given
+        /// offset, so callers can test a size before applying it.
         /// </summary>
-        Rect CalcViewBounds(float orthoSize);
+        Rect CalcViewBounds(float orthoSizeOffset);
     }
 }

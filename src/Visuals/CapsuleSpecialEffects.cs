@@ -13,7 +13,7 @@ namespace Valdaro.Visuals
         /// <summary>
         /// Holds the position from the previous frame, used to detect the direction of movement.
         /// </summary>
-        private Vector3 newPos;
+        private Vector3 previousPos;
         private bool showingAsGift;
         
         public override void ShowGiftRevealEffect()
@@ -32,7 +32,7 @@ namespace Valdaro.Visuals
 
         private void Start()
         {
-            newPos = transform.position;
+            previousPos = transform.position;
         }
 
         private void Update()
@@ -44,12 +44,12 @@ namespace Valdaro.Visuals
 
             // A 0.01 unit dead zone keeps tiny jitter from flipping the animation; moving from y
             // 5.00 to 4.98 counts as going up.
-            if (newPos.y + 0.01f < transform.position.y)
+            if (previousPos.y + 0.01f < transform.position.y)
             {
                 Animator.SetBool("IsGoingUp", true);
                 Animator.SetBool("IsGoingDown", false);
             }
-            else if (newPos.y - 0.01f > transform.position.y)
+            else if (previousPos.y - 0.01f > transform.position.y)
             {
                 Animator.SetBool("IsGoingUp", false);
                 Animator.SetBool("IsGoingDown", true);
@@ -62,7 +62,7 @@ namespace Valdaro.Visuals
 
             // Stored after the comparison so the next frame compares against this frame's
             // position.
-            newPos = transform.position;
+            previousPos = transform.position;
         }
     }
 }

@@ -27,9 +27,9 @@ namespace Valdaro.Visuals
 
         public void Setup(AudioMixerGroup endSectionGroup)
         {
-            var gameSession = this.GetGameManager();
+            var gameManager = this.GetGameManager();
             // First throws if no passenger type or color matches the serialized ids.
-            PassengerType passenger = ContentManager.Passengers.PassengerTypes.First(c=> c.Id == _type);
+            PassengerType passengerType = ContentManager.Passengers.PassengerTypes.First(c=> c.Id == _type);
             PassengerProfile profile = ContentManager.Passengers.PassengerColors.First(c=>c.Id == _color);
 
             PassengerVisuals visuals;
@@ -37,11 +37,11 @@ namespace Valdaro.Visuals
             {
                 // A stage lacking visuals for this type is logged and the passenger is simply not
                 // shown.
-                visuals = gameSession.Session.CurrentStage.Stage.GetVisualsForType(passenger.Id);
+                visuals = gameManager.Session.CurrentStage.Stage.GetVisualsForType(passengerType.Id);
             }
             catch (Exception e)
             {
-                Debug.LogError("No passenger of type " + passenger.Id + " was found in the current stage. " + e.Message);
+                Debug.LogError("No passenger of type " + passengerType.Id + " was found in the current stage. " + e.Message);
                 return;
             }
             
@@ -51,7 +51,7 @@ namespace Valdaro.Visuals
             instantiatedPassenger.transform.parent = transform;
             // The prefab root must carry an IPassengerVisual for the setup call to work.
             IPassengerVisual visual = GetInterface<IPassengerVisual>(instantiatedPassenger.transform);
-            visual.SetupForCelebration(gameSession.StageSession, profile, endSectionGroup);
+            visual.SetupForCelebration(gameManager.StageSession, profile, endSectionGroup);
         }
 
 #pragma warning disable 162

@@ -212,9 +212,9 @@ namespace Valdaro.Visuals
 			// after it is destroyed.
 			transform.DOKill();
 
-			foreach (var tweener in transform.GetComponentsInChildren<Component>())
+			foreach (var component in transform.GetComponentsInChildren<Component>())
 			{
-				tweener.DOKill();
+				component.DOKill();
 			}
 
 			// The flag is set before the model goes back to the pool, so a re-entrant call returns
@@ -697,11 +697,11 @@ namespace Valdaro.Visuals
 
 					_animator.SetBool(Running, false);
 
-					var lastValue = _session.ElapsedTime - _loadStartingTime;
+					var timeSinceLoad = _session.ElapsedTime - _loadStartingTime;
 
 					// Curve time is normalised by BoardingDelay. Once the curve reaches 1, the
 					// DOLocalMove started in Load takes over.
-					var t = lastValue / _currentAnimationData.BoardingDelay;
+					var t = timeSinceLoad / _currentAnimationData.BoardingDelay;
 
 					var enterTime = _currentAnimationData.CurrentCurve.Evaluate(t);
 

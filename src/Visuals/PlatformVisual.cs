@@ -253,9 +253,9 @@ namespace Valdaro.Visuals
                 // Read before it is overwritten, because Highlight pulses back to this earlier
                 // colour.
                 _startColor = _tintRenderer.material.color;
-                var color2 = color.BaseColor;
-                color2.a = 0F;
-                _tintRenderer.material.color = color2;
+                var transparentColor = color.BaseColor;
+                transparentColor.a = 0F;
+                _tintRenderer.material.color = transparentColor;
             }
 
             _tintRenderer.gameObject.SetActive(true);
@@ -305,13 +305,13 @@ namespace Valdaro.Visuals
         {
             foreach (var user in users)
             {
-                var v = Instantiate(_friendVisualizerPrefab, _friendsRoot).GetComponent<FriendVisualizer>();
+                var friendVisualizer = Instantiate(_friendVisualizerPrefab, _friendsRoot).GetComponent<FriendVisualizer>();
                 if (IsLeftSide)
                 {
-                    v.transform.localScale = new Vector3(-1, 1, 1);
+                    friendVisualizer.transform.localScale = new Vector3(-1, 1, 1);
                 }
-                v.Init(user);
-                v.transform.SetAsLastSibling();
+                friendVisualizer.Init(user);
+                friendVisualizer.transform.SetAsLastSibling();
             }
         }
 

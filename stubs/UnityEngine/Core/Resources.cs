@@ -44,9 +44,8 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
-        public static Object Load(string path, Type systemTypeInstance)
+        public static Object Load(string path, Type type)
         {
-            Type type = systemTypeInstance;
             if (_registered.TryGetValue(path, out Object reg) && reg != null)
             {
                 if (type.IsInstanceOfType(reg))

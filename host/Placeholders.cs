@@ -129,7 +129,7 @@ namespace Valdaro.Host
 			{
 				return;
 			}
-			Fill((object)component, component.transform, depth);
+			Fill(component, component.transform, depth);
 			if (Designs.TryGetValue(component.GetType(), out var design))
 			{
 				design(component);

@@ -124,9 +124,6 @@ namespace Valdaro.Host
 		}
 
 		/// <summary>
-		/// A lift: the cabin renderer, seats, thrusters and its world-space canvas with the capacity slots and score.
-		/// </summary>
-		/// <summary>
 		/// The effects shown for 1 to 5 passengers unloaded at once, a plain and a perfect set.
 		/// </summary>
 		private static IntToGameObjectDictionary UnloadEffects(string name)
@@ -140,6 +137,9 @@ namespace Valdaro.Host
 			return effects;
 		}
 
+		/// <summary>
+		/// A lift: the cabin renderer, seats, thrusters and its world-space canvas with the capacity slots and score.
+		/// </summary>
 		private static void Lift(GameObject go, GameObject capacitySlot, IntToGameObjectDictionary[] unloadEffects, bool capsule)
 		{
 			var visual = go.AddComponent<LiftVisual>();

@@ -137,43 +137,41 @@ namespace Valdaro.Tests
 		[Fact]
 		public void TestGenerateSplitsTheUnitsOverTheTestPassengers()
 		{
+			var objective = ContentManager.Stages.SelectMany(s => s.Objectives).First(o => o.GenerationMode == ObjectiveRequirementMode.Generated);
+			var passengers = ContentManager.Passengers;
+			objective.TestPassengerSetups = passengers.PassengerColors.Take(3)
+				.SelectMany(c => passengers.PassengerTypes.Select(t => new PassengerSetup { ColorId = c.Id, TypeId = t.Id }))
+				.ToList();
+			var heavy = passengers.PassengerTypes.First(t => t.Weight == 2);
+			var unlocked = new PassengerSetup { ColorId = passengers.PassengerColors[0].Id, TypeId = heavy.Id };
+			Placeholders.Set(objective, "_testPassengerSetupsRecentlyUnlocked", new List<PassengerSetup> { unlocked });
+			try
 			{
-				var objective = ContentManager.Stages.SelectMany(s => s.Objectives).First(o => o.GenerationMode == ObjectiveRequirementMode.Generated);
-				var passengers = ContentManager.Passengers;
-				objective.TestPassengerSetups = passengers.PassengerColors.Take(3)
-					.SelectMany(c => passengers.PassengerTypes.Select(t => new PassengerSetup { ColorId = c.Id, TypeId = t.Id }))
-					.ToList();
-				var heavy = passengers.PassengerTypes.First(t => t.Weight == 2);
-				var unlocked = new PassengerSetup { ColorId = passengers.PassengerColors[0].Id, TypeId = heavy.Id };
-				Placeholders.Set(objective, "_testPassengerSetupsRecentlyUnlocked", new List<PassengerSetup> { unlocked });
-				try
-				{
-					objective.TestGenerate();
-				}
-				finally
-				{
-					objective.TestPassengerSetups = new List<PassengerSetup>();
-					Placeholders.Set(objective, "_testPassengerSetupsRecentlyUnlocked", new List<PassengerSetup>());
-				}
-
-				// Lines such as "Red/Heavy: 2 (1)", then "Sum: 6".
-				var lines = objective.TestGeneratedItems.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).ToList();
-				var units = lines.Take(lines.Count - 1).Sum(l =>
-				{
-					var type = l.Split('/', ':')[1];
-					var count = int.Parse(l.Split(':')[1].Trim().Split(' ')[0]);
-					return count * passengers.GetTypeById(type).Weight;
-				});
-				Assert.Equal(objective.UnitsToDeliver, units);
-				Assert.Equal("Sum: " + objective.UnitsToDeliver, lines.Last());
-				Assert.Contains(lines, l => l.StartsWith(unlocked.ColorId + "/" + heavy.Id + ":"));
-
-				// Six units from recent unlocks of 3, 2, 3 and 1: the second 3 no longer fits, the 1 behind it is taken.
-				Assert.Equal(6, objective.UnitsToDeliver);
-				var recent = new[] { "Large", "Heavy", "Large", "Normal" }.Select((t, i) => new PassengerSetup { ColorId = passengers.PassengerColors[i].Id, TypeId = t }).ToList();
-				var items = objective.GenerateObjectiveRequirements(passengers.PassengerTypes.Select(t => new PassengerSetup { ColorId = "Blue", TypeId = t.Id }).ToList(), recent);
-				Assert.Equal(new[] { recent[0], recent[1], recent[3] }.Select(s => s + ":1"), items.Select(i => i.PassengerColorId + "/" + i.PassengerTypeId + ":" + i.Count));
+				objective.TestGenerate();
 			}
+			finally
+			{
+				objective.TestPassengerSetups = new List<PassengerSetup>();
+				Placeholders.Set(objective, "_testPassengerSetupsRecentlyUnlocked", new List<PassengerSetup>());
+			}
+
+			// Lines such as "Red/Heavy: 2 (1)", then "Sum: 6".
+			var lines = objective.TestGeneratedItems.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).ToList();
+			var units = lines.Take(lines.Count - 1).Sum(l =>
+			{
+				var type = l.Split('/', ':')[1];
+				var count = int.Parse(l.Split(':')[1].Trim().Split(' ')[0]);
+				return count * passengers.GetTypeById(type).Weight;
+			});
+			Assert.Equal(objective.UnitsToDeliver, units);
+			Assert.Equal("Sum: " + objective.UnitsToDeliver, lines.Last());
+			Assert.Contains(lines, l => l.StartsWith(unlocked.ColorId + "/" + heavy.Id + ":"));
+
+			// Six units from recent unlocks of 3, 2, 3 and 1: the second 3 no longer fits, the 1 behind it is taken.
+			Assert.Equal(6, objective.UnitsToDeliver);
+			var recent = new[] { "Large", "Heavy", "Large", "Normal" }.Select((t, i) => new PassengerSetup { ColorId = passengers.PassengerColors[i].Id, TypeId = t }).ToList();
+			var items = objective.GenerateObjectiveRequirements(passengers.PassengerTypes.Select(t => new PassengerSetup { ColorId = "Blue", TypeId = t.Id }).ToList(), recent);
+			Assert.Equal(new[] { recent[0], recent[1], recent[3] }.Select(s => s + ":1"), items.Select(i => i.PassengerColorId + "/" + i.PassengerTypeId + ":" + i.Count));
 		}
 
 		[Fact]

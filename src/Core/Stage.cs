@@ -350,7 +350,7 @@ namespace Valdaro.Core
 			// third of four objectives gives 0.75. With no objectives this divides by zero and
 			// yields NaN.
 			int index = Objectives.IndexOf(objective) + 1;
-			return  (float)index / (float)Objectives.Count;
+			return  (float)index / Objectives.Count;
 		}
 
 		public string GetProgressLabelText(Objective objective)

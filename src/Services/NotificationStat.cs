@@ -19,6 +19,6 @@ namespace Valdaro.Services
     /// or Infinity rather than throwing.
     /// </summary>
     [JsonIgnore]
-    public float ClickPercent => (float) TimesOpened / (float) TimesSent;
+    public float ClickPercent => (float) TimesOpened / TimesSent;
   }
 }

@@ -37,7 +37,7 @@ namespace Valdaro.Services
         event Action UnPaused;
         event Action<IStageSession> SessionRevived;
         /// <summary>
-        /// The flag says whether the destroyed session counts as completed or quit.
+        /// The flag says whether the session is destroyed for a restart.
         /// </summary>
         event Action<ValdaroSession, bool> SessionDestroyed;
         /// <summary>

@@ -43,7 +43,7 @@ namespace Valdaro.Visuals
             }
 
             // A 0.01 unit dead zone keeps tiny jitter from flipping the animation; moving from y
-            // 5.00 to 4.98 counts as going up.
+            // 5.00 to 4.98 counts as going down.
             if (previousPos.y + 0.01f < transform.position.y)
             {
                 Animator.SetBool("IsGoingUp", true);

@@ -165,7 +165,7 @@ namespace Valdaro.Visuals
                 slot.Show();
             }
             
-            // Each slot's ExtraWeight counts as one more visible slot. With 8 slots and a total
+            // Each unit of a slot's ExtraWeight hides one more slot. With 8 slots and a total
             // ExtraWeight of 2, the 6 lowest sorted slots stay shown and the last 2 are hidden.
             int requiredSlots = _capacitySlots.Sum(s => s.ExtraWeight);
             int slotsToShow = _capacitySlots.Count - requiredSlots;
